@@ -1,0 +1,9 @@
+namespace IxleLia.Data.Database
+{
+    public enum DatabaseChangeType
+    {
+        Insert,
+        Update,
+        Delete
+    }
+}

@@ -1,0 +1,10 @@
+using System.Data.Common;
+
+namespace IxleLia.Data
+{
+    public interface IDatabaseConnectionProvider
+    {
+        string GetExclusiveModeConnectionString();
+        DbConnection GetExclusiveModeConnection();
+    }
+}

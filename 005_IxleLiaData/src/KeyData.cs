@@ -1,0 +1,5 @@
+namespace IxleLia.Data
+{
+    class KeyData
+    {}
+}

@@ -1,0 +1,11 @@
+namespace IxleLia.Data
+{
+    public enum KeyFormat
+    {
+        Camelot,
+        Sharps,
+        Flats,
+        Keys,
+        Traktor
+    }
+}

@@ -1,0 +1,9 @@
+namespace IxleLia.Data
+{
+    public enum ReferenceKeyFormat
+    {
+        None,
+        Sharps,
+        Flats
+    }
+}

@@ -1,0 +1,7 @@
+namespace IxleLia.Data
+{
+    public class SchemaVersion
+    {
+        public virtual int Version { get; set; }
+    }
+}

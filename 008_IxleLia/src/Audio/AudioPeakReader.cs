@@ -1,0 +1,99 @@
+using System.IO;
+using System.Management;
+using System.Windows;
+using System.Windows.Interop;
+using IxleLia.Framework.Extensions;
+using IxleLia.Helpers;
+
+namespace IxleLia.Audio {
+	using System;
+	using DirectShowLib;
+	using IxleLia.Audio;
+
+	public partial class AudioPeakReader : IAudioPeakReader {
+		#region DirectShow constants & interop.
+		/// <summary>
+		/// Window message used for filter graph event notification, and it must match the value the
+		/// graph was set up to post.
+		/// </summary>
+		private const int WMGraphNotify = 0x0419;
+		#endregion
+
+		public ReadAudioPeaksResult ReadPeaks(string fileName, int requiredNumberOfPeaks) {
+      if (!File.Exists(fileName))
+        throw new IOException(string.Format("File '{0}' could not be found.", fileName));
+      var job = new Job(fileName, requiredNumberOfPeaks);
+			job.BuildAndRunFilterGraph();
+			return job.Result;
+		}
+
+		private partial class Job {
+			private FilterGraph _filterGraph;
+			private HwndSource _hwndSource;
+			private readonly string _fileName;
+			private AudioPeakSampleGrabber _sampleGrabber;
+			private readonly int _requiredNumberOfPeaks;
+			public readonly ReadAudioPeaksResult Result;
+			private IFileSourceFilter _sourceReader;
+
+			public Job(string fileName, int requiredNumberOfPeaks) {
+				_fileName = fileName;
+				_requiredNumberOfPeaks = requiredNumberOfPeaks;
+
+				Result = new ReadAudioPeaksResult();
+			}
+
+			private void HandleCancellation() {
+				// Before the graph and window exist there is nothing to tear down.
+				if (_filterGraph == null || _hwndSource == null)
+					return;
+
+				// Tidyup is posted to the window's dispatcher, so it runs on that thread and not
+				// on the cancelling one.
+				_hwndSource.Dispatcher.BeginInvoke((Action) Tidyup);
+			}
+
+			private HwndSourceHook CreateHwndSourceHook() {
+				return ProcessWindowMessage;
+			}
+
+			private void ProcessDirectShowMessageForJob() {
+				bool foundQuitEvent = false;
+				var mediaEvent = (IMediaEventEx)_filterGraph;
+
+				EventCode eventCode;
+				IntPtr intPtr, intPtr2;
+				// Drains all queued events without waiting, freeing each event's parameters so
+				// none leak.
+				while (mediaEvent.GetEvent(out eventCode, out intPtr, out intPtr2, 0) == 0) {
+					// Abort, completion and state change all end the read, so the partial last
+					// block is still reported.
+					if (eventCode == EventCode.ErrorAbort || eventCode == EventCode.UserAbort || eventCode == EventCode.Complete || eventCode == EventCode.StateChange) {
+						foundQuitEvent = true;
+					}
+
+					mediaEvent.FreeEventParams(eventCode, intPtr, intPtr2);
+				}
+
+				if (foundQuitEvent)
+					CompleteProcessing();
+			}
+
+			private void CompleteProcessing() {
+				_sampleGrabber.FinaliseResult();
+				Tidyup();
+			}
+
+			private IntPtr ProcessWindowMessage(IntPtr hwnd, int msg, IntPtr wparam, IntPtr lparam, ref bool handled) {
+				// Other messages are left unhandled so the window keeps its normal processing.
+				if (msg != WMGraphNotify) {
+					handled = false;
+					return IntPtr.Zero;
+				}
+
+				ProcessDirectShowMessageForJob();
+				return IntPtr.Zero;
+			}
+		}
+	}
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace IxleLia.Audio
+{
+    [Serializable]
+    public class FileTooLongException : IxleLiaException
+    {
+        public FileTooLongException() : base("File is too long - only files up to 15 minutes long can be analyzed.") { }
+    }
+    
+}

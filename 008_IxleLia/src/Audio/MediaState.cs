@@ -1,0 +1,13 @@
+/*
+ * Playback state of media: either stopped or playing.
+ */
+using System.Windows;
+
+namespace IxleLia.Audio
+{
+    public enum MediaState
+    {
+        Stopped,
+        Playing
+    }
+}

@@ -1,0 +1,12 @@
+/*
+ * Where included values go in a tag: before, after, or overwriting.
+ */
+namespace IxleLia.Audio
+{
+    public enum TagInclusionsPosition
+    {
+        Before,
+        After,
+        Overwrite
+    }
+}

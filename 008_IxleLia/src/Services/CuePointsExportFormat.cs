@@ -1,0 +1,11 @@
+/*
+ * The two cue point export formats this setting can select.
+ */
+namespace IxleLia.Services
+{
+    public enum CuePointsExportFormat
+    {
+        Serato,
+        Traktor
+    }
+}

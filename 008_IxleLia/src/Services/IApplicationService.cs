@@ -1,0 +1,10 @@
+/*
+ * Exposes a single call that closes the application.
+ */
+namespace IxleLia.Services
+{
+    public interface IApplicationService
+    {
+        void Close();
+    }
+}

@@ -1,0 +1,18 @@
+using IxleLia.Domain;
+using IxleLia.Framework.Extensions;
+using IxleLia.Services;
+using IxleLia.UI.Framework.Services;
+using System.ComponentModel.Composition;
+using IxleLia.UI.Framework.ViewModels;
+
+namespace IxleLia.UI.ViewModels
+{
+    /// <summary>
+    /// Each section pairs a heading with the file name of the page it shows.
+    /// </summary>
+    public interface IWebPageSectionViewModel
+    {
+        string Title { get; }
+        string FileName { get; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace IxleLia.UI.ViewModels;
+
+public enum TutorialSections
+{
+    Serato,
+    Traktor,
+    ITunes,
+    Pioneer,
+    Ableton
+}

@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace IxleLia.UI.Views
+{
+    public partial class AddFilesDialogView : UserControl
+    {
+        /// <summary>
+        /// Markup-only view whose layout and bindings live in its XAML.
+        /// </summary>
+        public AddFilesDialogView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace IxleLia.UI.Views
+{
+    public partial class AnalyzeView : UserControl
+    {
+        /// <summary>
+        /// Markup-only view whose layout and bindings live in its XAML.
+        /// </summary>
+        public AnalyzeView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using System.Runtime.Serialization;
+using System.ServiceModel;
+
+namespace IxleLia.Analysis5.Contracts
+{
+    [DataContract(Namespace = ServiceConstants.ContractsNamespace)]
+    public class FeedbackResponse
+    {
+        [DataMember]
+        public string Message
+        {
+            get;
+            set;
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using Newtonsoft.Json;
+
+namespace IxleLia.Analysis5.Contracts
+{
+    public class LANRAVANPluginVIPCodeCheckRequest
+    {
+        /// <summary>
+        /// The engine version (1.0=original 2.0=encrypted on wire)
+        /// </summary>
+        [JsonProperty("v")]
+        public string KeyAlgorithmVersion { get; set; }
+
+        /// <summary>
+        /// The version of the plugin client.
+        /// </summary>
+        [JsonProperty("cv")]
+        public string ClientVersion { get; set; }
+
+        /// <summary>
+        /// The host platform type
+        /// </summary>
+        [JsonProperty("f")]
+        public string Platform { get; set; }
+    }
+}
