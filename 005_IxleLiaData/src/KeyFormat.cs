@@ -6,6 +6,13 @@ namespace IxleLia.Data
         Sharps,
         Flats,
         Keys,
-        Traktor
+        Traktor,
+        Numeric,
+        Alpha,
+        OpenKey,
+        OpenKeyNotation,
+        Id3,
+        ShortName,
+        Custom
     }
 }

@@ -5,12 +5,10 @@ using FluentNHibernate.Cfg;
 using FluentNHibernate.Cfg.Db;
 
 using NHibernate;
-using NHibernate.ByteCode.Castle;
+using NHibernate.Bytecode;
 using NHibernate.Cfg;
 using NHibernate.Driver;
 using NHibernate.Tool.hbm2ddl;
-
-using ConfigurationException = NHibernate.Cfg.ConfigurationException;
 
 namespace IxleLia.Data
 {
@@ -91,10 +89,10 @@ namespace IxleLia.Data
             cfg.SetProperty("LANRAVAN.Version", GetCurrentAssemblyVersion());
 
 
-            cfg.Proxy(p => p.ProxyFactoryFactory<ProxyFactoryFactory>())
+            cfg.Proxy(p => p.ProxyFactoryFactory<DefaultProxyFactoryFactory>())
                 .DataBaseIntegration(db =>
                 {
-                    db.Dialect<NHibernate.Dialect.SQLiteDialect>();
+                    db.Dialect<global::NHibernate.Dialect.SQLiteDialect>();
                     db.Driver<SQLite20Driver>();
                 });
             AddMappingConfiguration(cfg);

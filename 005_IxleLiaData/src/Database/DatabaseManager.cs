@@ -34,15 +34,16 @@ namespace IxleLia.Data.Database
 
         ISessionFactory CreateSessionFactory()
         {
+            // The data folder must exist before the configuration cache can be written into it.
+            EnsureDatabaseExists();
+            EnsureDatabaseSchemaVersionIsCorrect();
+
             var sessionFactoryBuilder = new SessionFactoryBuilder(ApplicationPaths.ConfigurationCacheFile);
 
             var configuration = sessionFactoryBuilder.CreateConfiguration()
                 .SetInterceptor(new LoggingQueryInterceptor(_applicationVersion))
                 .SetConnectionString(_databaseConnectionProvider.ConnectionString)
                 .AttachDatabaseChangedListener(DatabaseChangedListener);
-
-            EnsureDatabaseExists();
-            EnsureDatabaseSchemaVersionIsCorrect();
 
             return configuration.BuildSessionFactory();
         }

@@ -13,7 +13,7 @@ namespace IxleLia.Data.UserTypes
 		{
 			if (x == null)
 			{
-				return false;
+				return y == null;
 			}
 			
 			return x.Equals(y);
