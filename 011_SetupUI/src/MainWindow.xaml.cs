@@ -1,6 +1,7 @@
 /*
- * Hosts the setup window. Closing it shuts down the model's dispatcher, dragging anywhere moves
- * it, and a MainWindowViewModel set as DataContext can close it by raising CloseRequested.
+ * Hosts the setup window. Once loaded it closes the engine's splash screen, closing it shuts down
+ * the model's dispatcher, dragging anywhere moves it, and a MainWindowViewModel set as DataContext
+ * can close it by raising CloseRequested.
  */
 using SetupUI.Framework;
 using System.Windows;
@@ -11,6 +12,8 @@ namespace SetupUI
 	{
 		public MainWindow()
 		{
+			Loaded += (d, e) => Bootstrapper.Model.Engine.CloseSplashScreen();
+
 			// NOTE: Force closing the window down the Burn Bootstrapper, this will lead to the host process terminating.
 			Closed += (d, e) => Bootstrapper.Model.Shutdown();
 

@@ -92,12 +92,7 @@ namespace SetupUI
 		{
 			get
 			{
-				return _isRestartRequired;
-			}
-			set
-			{
-				_isRestartRequired = value;
-				RaisePropertyChanged(() => IsRestartRequired);
+				return _model.IsRestartRequired;
 			}
 		}
 		//------------------------------------------------------------------------------
@@ -351,9 +346,9 @@ namespace SetupUI
 					_model.Log(LogLevel.Verbose, "Framework detection value: "+val);
 					if (val != null)
 					{
-						// The framework message appears only when the installed release number is
-						// below this threshold.
-						if (System.Convert.ToInt32(val) < 378675)
+						// The framework message appears when the release number is missing or below
+						// 461808, the first release of .NET Framework 4.7.2 (the NetFx472Redist package).
+						if (!(val is int release) || release < 461808)
 						{
 							message = "A new version of the .NET Framework will be downloaded and installed. This could take several minutes.";
 						}
@@ -695,7 +690,6 @@ namespace SetupUI
 		private bool _privacyTermsAccepted;
 		private string _applyAction;
 		private bool _isAdvancedOptionsShowing;
-		private bool _isRestartRequired;
 		private string _installationMessage;
 	}
 }

@@ -349,8 +349,8 @@ namespace SetupUI
 			if (!Environment.Is64BitOperatingSystem)
 			{
 				State = InstallState.PreconditionCheckFailed;
-				Log(LogLevel.Error, "Cannot continue: Tonewright 10 requires a 64-bit operating system.");
-				Message = String.Format("Tonewright 10 requires a 64-bit operating system.");
+				Log(LogLevel.Error, "Cannot continue: IxleLia 10 requires a 64-bit operating system.");
+				Message = String.Format("IxleLia 10 requires a 64-bit operating system.");
 				return;
 			}
 
@@ -579,7 +579,7 @@ namespace SetupUI
 		        // is left unchanged.
 		        if ((e.UIHint & 0x000F) == (int) args.Buttons)
 		        {
-		            e.Result = args.Result;
+		            e.Result = (Microsoft.Tools.WindowsInstallerXml.Bootstrapper.Result)args.Result;
 		        }
             }
 		}
@@ -646,14 +646,15 @@ namespace SetupUI
 
         /// <summary>
         /// The progress handlers call this under the lock. With one phase the two stages are
-        /// summed. Otherwise caching is weighted 20% and executing 80%, e.g. cache 100 and execute
-        /// 50 gives 20 + 40 = 60.
+        /// summed, capped at 100 for an engine that never reported the phase count. Otherwise
+        /// caching is weighted 20% and executing 80%, e.g. cache 100 and execute 50 gives
+        /// 20 + 40 = 60.
         /// </summary>
         void UpdateProgress()
         {
             if (_phaseCount == 1)
             {
-                Progress = _cacheProgress + _executeProgress;
+                Progress = Math.Min(_cacheProgress + _executeProgress, 100);
             }
             else
             {
@@ -745,8 +746,9 @@ namespace SetupUI
 			Log(LogLevel.Verbose, string.Format("DetectComplete : Code {0}", (int)Command.Action));
 
 			// A command-line uninstall is planned straight away, before the detection status is
-			// checked. Otherwise a successful detection just ends, leaving the state set by the
-			// earlier detect handlers until the UI calls a Do* method.
+			// checked. Without the full UI nobody clicks Install or Repair, so a successful
+			// detection plans the command-line action; with it the state set by the earlier detect
+			// handlers stays until the UI calls a Do* method.
 			if (Command.Action == LaunchAction.Uninstall)
 			{
 				Log(LogLevel.Verbose, "Doing automatic uninstall");
@@ -759,6 +761,11 @@ namespace SetupUI
 			{
 				State = InstallState.Failed;
 				return;
+			}
+
+			if (Command.Display != Display.Full && (Command.Action == LaunchAction.Install || Command.Action == LaunchAction.Repair))
+			{
+				Plan(Command.Action);
 			}
 		}
 

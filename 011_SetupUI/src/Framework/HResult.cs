@@ -1,6 +1,9 @@
 /*
  * A status counts as success when it is non-negative, following the HRESULT convention.
  */
+/*
+ * A status counts as success when it is non-negative, following the HRESULT convention.
+ */
 namespace SetupUI.Framework
 {
 	public static class HResult
