@@ -9,6 +9,7 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.ExceptionServices;
+using System.Windows.Media;
 
 namespace Danceability.AudioEngine
 {
@@ -47,6 +48,37 @@ namespace Danceability.AudioEngine
     /// from it, and disposal resets it.
     /// </summary>
     private readonly NativeWaveRenderArgs _args;
+
+    public WaveRenderArgs()
+    {
+      _args = new NativeWaveRenderArgs();
+      VerticalScale = 1.0;
+      DpiScale = 1.0;
+    }
+
+    public WaveRenderArgs(WaveformStyle style) : this()
+    {
+      Style = style;
+    }
+
+    /// <summary>
+    /// Styling parameters and the cue curve colour live in the native block, so ShallowCopy
+    /// carries them.
+    /// </summary>
+    public void SetTweakParameter(ParameterInfo parameter)
+    {
+      _args.Get().TweakParameters[parameter.Name] = parameter;
+    }
+
+    public Color CueCurveColor
+    {
+      get
+      {
+        uint c = _args.Get().CueCurveColor;
+        return Color.FromArgb((byte)(c >> 24), (byte)(c >> 16), (byte)(c >> 8), (byte)c);
+      }
+      set { _args.Get().CueCurveColor = (uint)(value.A << 24 | value.R << 16 | value.G << 8 | value.B); }
+    }
 
     ~WaveRenderArgs()
     {
@@ -149,6 +181,11 @@ namespace Danceability.AudioEngine
     /// </summary>
     public readonly NativeCuePointDetectionData NativeData;
 
+    public CuePointDetectionData(NativeCuePointDetectionData nativeData)
+    {
+      NativeData = nativeData;
+    }
+
     ~CuePointDetectionData()
     {
       Dispose(false);
@@ -177,6 +214,11 @@ namespace Danceability.AudioEngine
   public class WaveformImageExporter : IDisposable
   {
     private readonly NativeExportedWaveform _exporter;
+
+    public WaveformImageExporter(NativeExportedWaveform exporter)
+    {
+      _exporter = exporter;
+    }
 
     ~WaveformImageExporter()
     {

@@ -1,0 +1,46 @@
+// Stand-in for Microsoft.Xaml.Behaviors.Wpf (Interaction): the attached Behaviors and Triggers
+// collections of an element. A collection is created on first read and attached to the element
+// at once, so behaviours added to it attach as they are added.
+using System.Windows;
+
+namespace Microsoft.Xaml.Behaviors
+{
+    public static class Interaction
+    {
+        // Registered under other names than Behaviors/Triggers so that markup goes through the
+        // getters below, which create the collection, instead of setting the property.
+        private static readonly DependencyProperty BehaviorsProperty =
+            DependencyProperty.RegisterAttached("ShadowBehaviors", typeof(BehaviorCollection), typeof(Interaction), new PropertyMetadata(null, OnCollectionChanged));
+
+        private static readonly DependencyProperty TriggersProperty =
+            DependencyProperty.RegisterAttached("ShadowTriggers", typeof(TriggerCollection), typeof(Interaction), new PropertyMetadata(null, OnCollectionChanged));
+
+        public static BehaviorCollection GetBehaviors(DependencyObject obj)
+        {
+            var behaviors = (BehaviorCollection)obj.GetValue(BehaviorsProperty);
+            if (behaviors == null)
+            {
+                behaviors = new BehaviorCollection();
+                obj.SetValue(BehaviorsProperty, behaviors);
+            }
+            return behaviors;
+        }
+
+        public static TriggerCollection GetTriggers(DependencyObject obj)
+        {
+            var triggers = (TriggerCollection)obj.GetValue(TriggersProperty);
+            if (triggers == null)
+            {
+                triggers = new TriggerCollection();
+                obj.SetValue(TriggersProperty, triggers);
+            }
+            return triggers;
+        }
+
+        private static void OnCollectionChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
+        {
+            (e.OldValue as IAttachedObject)?.Detach();
+            (e.NewValue as IAttachedObject)?.Attach(obj);
+        }
+    }
+}
