@@ -42,9 +42,9 @@ namespace LANRAVAN.Infrastructure.Helpers
                 if (x1[i] != y1[i]) return PartCompare(x1[i], y1[i]);
             }
             if (y1.Length > x1.Length)
-                return 1;
-            else if (x1.Length > y1.Length)
                 return -1;
+            else if (x1.Length > y1.Length)
+                return 1;
             else
                 return 0;
         }

@@ -4,7 +4,7 @@ namespace LANRAVAN.Infrastructure.Mathematics
     {
         public static bool IsPowerOfTwo(int x)
         {
-            return (x != 0) && ((x & (x - 1)) == 0);
+            return (x > 0) && ((x & (x - 1)) == 0);
         }
     }
 }

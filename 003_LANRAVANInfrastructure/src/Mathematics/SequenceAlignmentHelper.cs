@@ -41,6 +41,10 @@ namespace LANRAVAN.Infrastructure.Mathematics
             int numberOfColumns = w.Length + 1;
             var backtrack = new SequenceItemMatchType[numberOfRows, numberOfColumns];
             for (int j = 1; j < numberOfRows; j++)
+                backtrack[j, 0] = SequenceItemMatchType.Insertion;
+            for (int i = 1; i < numberOfColumns; i++)
+                backtrack[0, i] = SequenceItemMatchType.Deletion;
+            for (int j = 1; j < numberOfRows; j++)
                 for (int i = 1; i < numberOfColumns; i++)
                 {
                     if (scores[j, i] == scores[j - 1, i] - indelPenalty)
@@ -82,8 +86,9 @@ namespace LANRAVAN.Infrastructure.Mathematics
                 }
             }
 
-            var reversedVAligned = string.Join("", vAligned).Reverse();
-            var reversedWAligned = string.Join("", wAligned).Reverse();
+            // vAligned gathers w's items and wAligned v's, so v's alignment comes first from wAligned.
+            var reversedVAligned = string.Join("", Enumerable.Reverse(wAligned));
+            var reversedWAligned = string.Join("", Enumerable.Reverse(vAligned));
             return (reversedVAligned, reversedWAligned);
         }
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace LANRAVAN.Infrastructure.Ranges
 {
@@ -28,7 +29,7 @@ namespace LANRAVAN.Infrastructure.Ranges
                 {
                     new LongRange(Minimum, rangeToCut.Minimum),
                     new LongRange(rangeToCut.Maximum, Maximum),
-                };
+                }.Where(piece => piece.Size > 0).ToList();
             }
 
             if (Overlaps(rangeToCut, false, false))

@@ -61,9 +61,9 @@ namespace LANRAVAN.Infrastructure.Ranges
             {
                 return Result.Fail<Range<TEntity, TSize>>("No overlap");
             }
-            var result = Minimum.CompareTo(other.Minimum) < 0
-                ? Create(other.Minimum, Maximum)
-                : Create(Minimum, other.Maximum);
+            var result = Create(
+                Minimum.CompareTo(other.Minimum) < 0 ? other.Minimum : Minimum,
+                Maximum.CompareTo(other.Maximum) > 0 ? other.Maximum : Maximum);
 
             return Result.Ok(result);
         }

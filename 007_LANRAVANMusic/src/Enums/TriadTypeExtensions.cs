@@ -22,7 +22,7 @@ namespace LANRAVAN.Music.Enums
             }
         }
 
-        public static string Name(this TriadType triadType)
+        public static string AbbreviatedName(this TriadType triadType)
         {
             switch (triadType)
             {
@@ -34,7 +34,7 @@ namespace LANRAVAN.Music.Enums
             }
         }
 
-        public static string AbbreviatedName(this TriadType triadType)
+        public static string Name(this TriadType triadType)
         {
             switch (triadType)
             {

@@ -133,7 +133,7 @@ namespace LANRAVAN.Music.Scales
                         Degree.FromZeroBased(ScaleType.SemitoneIntervals.Length == loop + 1 // last interval loop === last index
                                                                                             // semitone offset is closer to currnet loop interval then to the next one
                                                   || semitoneOffset - ScaleType.SemitoneIntervals[loop]
-                                                  < ScaleType.SemitoneIntervals[loop + 1] - semitoneOffset
+                                                  <= ScaleType.SemitoneIntervals[loop + 1] - semitoneOffset
                             ? loop
                             : loop + 1));
                 }
@@ -251,7 +251,7 @@ namespace LANRAVAN.Music.Scales
             var octave = pitch / 12;
             if (pitch % 12 < (int) Key.Value)
             {
-                if (pitch - 12 > 0
+                if (pitch - 12 >= 0
                     || allowImpossible) return octave - 1;
                 return octave;
             }

@@ -1,0 +1,8 @@
+namespace LANRAVAN.Infrastructure.Helpers
+{
+    public enum FileOrFolder
+    {
+        File,
+        Folder
+    }
+}

@@ -1,0 +1,7 @@
+namespace LANRAVAN.Infrastructure
+{
+    public interface IHasId
+    {
+        string Id { get; }
+    }
+}

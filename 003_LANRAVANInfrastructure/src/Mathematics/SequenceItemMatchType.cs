@@ -1,0 +1,9 @@
+namespace LANRAVAN.Infrastructure.Mathematics
+{
+    public enum SequenceItemMatchType
+    {
+        Match,
+        Insertion,
+        Deletion
+    }
+}

@@ -1,0 +1,10 @@
+namespace LANRAVAN.Infrastructure.Ranges
+{
+    public enum RangeClipOutcomes
+    {
+        Removed,
+        Clipped,
+        Contains,
+        NotClipped
+    }
+}
