@@ -36,7 +36,7 @@ namespace LANRAVAN.Logging
             SentrySdk.Init(c =>
             {
                 c.Release = releaseVersion;
-                c.Dsn = new Dsn(sentryDSN);
+                c.Dsn = sentryDSN;
             });
 
             _additionalLogger = additionalLogger;

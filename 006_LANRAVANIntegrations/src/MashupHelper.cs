@@ -20,7 +20,7 @@ namespace LANRAVAN.Integrations
 		{
 			try
 			{
-				object mashupPath = new object();
+				object mashupPath = null;
 				RegistryKey subkey = Registry.LocalMachine.OpenSubKey(@"Software\IxleLia\Mashup 2");
 				if (subkey == null)
 					subkey = Registry.CurrentUser.OpenSubKey(@"Software\IxleLia\Mashup 2");

@@ -29,13 +29,13 @@ namespace LANRAVAN.Logging.Feedback
             get;
         }
 
-        public Feedback(string subject, string emailAddress, string feedback)
+        public Feedback(string subject, string emailAddress, string feedbackMessage)
         {
             // A null or empty subject or email becomes a single space; the message itself is kept
             // as given, even when null.
             Subject = string.IsNullOrEmpty(subject) ? " " : subject;
             EmailAddress = string.IsNullOrEmpty(emailAddress) ? " " : emailAddress;
-            FeedbackMessage = feedback;
+            FeedbackMessage = feedbackMessage;
             Data = new Dictionary<string, object>();
         }
     }

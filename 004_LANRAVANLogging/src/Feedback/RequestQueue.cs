@@ -219,6 +219,8 @@ namespace LANRAVAN.Logging.Feedback
                             // loaded once the service has been reached.
                             EnsureOfflineEntriesProcessed();
                         }
+                        else
+                            needsRetry = false; // Shutdown took the message for the offline store
                     }
                     catch (Exception)
                     {

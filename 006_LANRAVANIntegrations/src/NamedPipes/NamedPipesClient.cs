@@ -41,8 +41,8 @@ namespace LANRAVAN.Integrations.NamedPipes
 				if (RetryConnection)
 				{
 					PolicyResult policyResult = retryPolicy.ExecuteAndCapture(() => SendDataInternal(pipeClient, 100, arguments));
-					if (policyResult.Outcome == OutcomeType.Failure && policyResult.ExceptionType == ExceptionType.HandledException)
-						return Result.Fail(PipeNotOpenError);
+					if (policyResult.Outcome == OutcomeType.Failure)
+						return Result.Fail(policyResult.ExceptionType == ExceptionType.HandledByThisPolicy ? PipeNotOpenError : policyResult.FinalException.Message);
 				}
 				else
 				{

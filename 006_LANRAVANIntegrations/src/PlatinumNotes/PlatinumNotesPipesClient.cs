@@ -19,13 +19,12 @@ namespace LANRAVAN.Integrations.PlatinumNotes
 			try
 			{
 				_namedPipesClient.RetryConnection = retryOnFail;
+				return _namedPipesClient.TryToSendData(songFilePaths.ToArray());
 			}
 			catch (NamedPipesWriteException exception)
 			{
 				throw new OpenSongsInAppException(exception);
 			}
-
-			return _namedPipesClient.TryToSendData(songFilePaths.ToArray());
 		}
 	}
 }
