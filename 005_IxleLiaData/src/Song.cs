@@ -123,6 +123,11 @@ namespace IxleLia.Data
 
 		public virtual bool HasTooManyClippedPeaks => ClippedPeaksCount >= TooManyClippedPeaks;
 
+		/// <summary>
+		/// The clipped peaks that an audio clean-up can fix: none for file types it can't clean.
+		/// </summary>
+		public virtual int FixableClippedPeaksCount => IsCleanableFileType() ? ClippedPeaksCount : 0;
+
 		public virtual byte[] Artwork { get => _artwork; set => _artwork = value; }
 
 		public virtual bool IsAnalyzed { get; set; }

@@ -19,6 +19,7 @@ namespace IxleLia
     using System.Collections;
     using System.Collections.Generic;
     using System.Configuration;
+    using System.Diagnostics;
     using System.Globalization;
     using System.IO;
     using System.Linq;
@@ -136,7 +137,7 @@ namespace IxleLia
         private int _analysisErrorsInSession;
 
         /// <summary>
-        /// Prop to watch the sdf's
+        /// Prop to watch the database files
         /// </summary>
         private static FileSystemWatcher _watcher;
 
@@ -247,11 +248,12 @@ namespace IxleLia
             // The branding dictionary is merged before any window is created so branded resources
             // and strings resolve; it throws if the assembly has no branding resources.
             AddBrandingThemeDictionaryToApplicationResources();
-            EnableSupportTabIfKeyComboIsPressed();
 
             _container = new LanraVanContainerBuilder().BuildContainer();
             // Also exposes the container statically to code that cannot receive it by injection.
             ContainerProvider.Container = _container;
+            // Needs the container for the settings provider.
+            EnableSupportTabIfKeyComboIsPressed();
 
             // Settings are migrated before schedulers and initialisation tasks read them.
             EnsureSettingsAreUpgraded(_container);
@@ -344,8 +346,8 @@ namespace IxleLia
         }
 
         /// <summary>
-        /// Monitors *.sdf files directly in the data directory for the session; the watcher is kept
-        /// in a static field so it stays alive and can be disposed during shutdown.
+        /// Monitors the database files (*.db) directly in the data directory for the session; the
+        /// watcher is kept in a static field so it stays alive and can be disposed during shutdown.
         /// </summary>
         public static void RunWatcher()
         {
@@ -356,7 +358,7 @@ namespace IxleLia
                     | NotifyFilters.FileName
                     | NotifyFilters.DirectoryName
                     | NotifyFilters.LastAccess,
-                Filter = "*.sdf"
+                Filter = "*.db"
             };
 
             _watcher.Changed += OnChanged;
@@ -397,7 +399,7 @@ namespace IxleLia
             // Sentry tags each report with the build environment read from settings.
             SentrySdk.Init(new SentryOptions
             {
-                Dsn = "https://public_key@o0.ingest.sentry.io/0",
+                Dsn = Settings.Default.SentryDsn,
                 Environment = Settings.Default.BuildEnvironment
             });
         }
@@ -1025,6 +1027,98 @@ namespace IxleLia
         /// <param name="context">The <see cref="StreamingContext"/> that contains contextual information about the source or destination.</param>
         protected IxleLiaException(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) : base(info, context)
         {
+        }
+    }
+
+    /// <summary>
+    /// Static logging entry points; every public method prefixes the payload with a version string
+    /// before writing to the shared trace source.
+    /// </summary>
+    internal static class Tracing
+    {
+        /// <summary>
+        /// Events below Information, such as Verbose, are filtered out by this source's level.
+        /// </summary>
+        public static readonly TraceSource Source =
+            new TraceSource(nameof(IxleLia), SourceLevels.Information);
+
+        public static void TraceInformation(params object[] data)
+        {
+            data = PrependApplicationVersion(data);
+            Source.TraceData(TraceEventType.Information, 0, data);
+        }
+
+        public static void TraceHandledError(int errorId, params object[] data)
+        {
+            data = PrependApplicationVersion(data);
+            Source.TraceData(TraceEventType.Error, errorId, data);
+        }
+
+        /// <summary>
+        /// Without an error id the event id is 0; a ReflectionTypeLoadException passed first is
+        /// expanded with its Types and LoaderExceptions.
+        /// </summary>
+        public static void TraceHandledError(params object[] data)
+        {
+            data = AnnotateWithAdditionalDetails(data);
+            Source.TraceData(TraceEventType.Error, 0, data);
+        }
+
+        public static void TraceUnhandledError(int errorId, params object[] data)
+        {
+            data = PrependApplicationVersion(data);
+            Source.TraceData(TraceEventType.Critical, errorId, data);
+        }
+
+        private static object[] PrependApplicationVersion(object[] data)
+        {
+            var prependedData = new List<object>
+            {
+                $"Version: {ApplicationHelpers.GetApplicationVersion()?.ToString()}"
+            };
+            prependedData.AddRange(data);
+            data = prependedData.ToArray();
+
+            return data;
+        }
+
+        private static object[] AnnotateWithAdditionalDetails(object[] data)
+        {
+            var annotatedData = new List<object>(data);
+
+            // The version goes in before the exception is checked, so the check reads the original
+            // array, not the copy.
+            annotatedData.Insert(0, $"Version: {ApplicationHelpers.GetApplicationVersion()?.ToString()}");
+
+            // Types may hold nulls for classes that failed to load; they are appended as they are.
+            if (data.Length > 0 && data[0] is ReflectionTypeLoadException rte)
+            {
+                annotatedData.AddRange(rte.Types);
+                annotatedData.AddRange(rte.LoaderExceptions);
+            }
+
+            data = annotatedData.ToArray();
+
+            return data;
+        }
+
+        /// <summary>
+        /// Fixed event ids for TraceHandledError and TraceUnhandledError; changing a value changes
+        /// what existing log filters match.
+        /// </summary>
+        public static class EventCodes
+        {
+            public const int AnalysisError = 1;
+            public const int UnhandledException = 2;
+            public const int LicenseCheckFailure = 3;
+            public const int AudioPeaksCacheWriteError = 4;
+            public const int AudioFileReadTagsError = 5;
+            public const int FileTagCleanup = 6;
+            public const int AddFilesToQueue = 7;
+            public const int UnhandledTaskException = 8;
+            public const int Generic = 9;
+            public const int PreviousLicenseRetrieveAndCheck = 10;
+            public const int TraktorReadError = 11;
         }
     }
 }

@@ -5,6 +5,10 @@ namespace IxleLia
 {
     public enum KnownView
     {
+        /// <summary>
+        /// No view chosen yet (the default).
+        /// </summary>
+        None,
         Analysis,
         Browse,
         Personalize,

@@ -26,7 +26,7 @@ namespace IxleLia.AppAnalytics
 
 			_client = new HttpClient
 			{
-				BaseAddress = new Uri("https://ssl.google-analytics.com/collect"),
+				BaseAddress = new Uri(Properties.Settings.Default.AnalyticsUrl),
 				DefaultRequestHeaders = { { "User-Agent", $"AnalyticsReportingClient/1.0 ({GetWindowsVersion()})" } },
 				Timeout = TimeSpan.FromSeconds(8)
 			};

@@ -750,7 +750,7 @@ namespace IxleLia.Audio
                 magellanFilterPitchOnly.SetSegmentBeatCount(-1); // single segment
             }
 
-            job.EnergyFilter = (EnergyAnalysisFilter) Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("73125CE3-8774-4985-A225-FEE7FD2BC596")));
+            job.EnergyFilter = new EnergyAnalysisFilter();
             job.EnergyFilter.ThreadPriority = AnalysisThreadPriority;
             // A duration of -1 seconds is set until the real length is known.
             InitialiseEnergyAnalysisFilter(job.EnergyFilter, TimeSpan.FromSeconds(-1d), false);
@@ -1267,12 +1267,11 @@ namespace IxleLia.Audio
             }
             int lowerIndex = 0;
 
-            // Only the first beat is compared before the loop stops, so lowerIndex stays 0
-            // whenever beatTimes[1] <= time; lowerIndex never passes Length - 2, so lowerIndex + 1
-            // is always in range.
+            // lowerIndex is the last beat at or before the time; it never passes Length - 2, so
+            // lowerIndex + 1 is always in range, and times outside the grid use the outer pair.
             for (int i = 1; i < beatTimes.Length - 1; i++)
             {
-                if (beatTimes[i] <= time)
+                if (beatTimes[i] > time)
                 {
                     break;
                 }
@@ -1449,35 +1448,39 @@ namespace IxleLia.Audio
                 job.FilterGraph = null;
             }
 
-            if (job.DecoderPin != null)
+            if (job.DecoderPin != null && Marshal.IsComObject(job.DecoderPin))
             {
                 Marshal.FinalReleaseComObject(job.DecoderPin);
             }
-            if (job.MagellanFilter != null)
+            if (job.MagellanFilter != null && Marshal.IsComObject(job.MagellanFilter))
             {
                 Marshal.FinalReleaseComObject(job.MagellanFilter);
             }
-            if (job.MagellanFilterPitchOnly != null)
+            if (job.MagellanFilterPitchOnly != null && Marshal.IsComObject(job.MagellanFilterPitchOnly))
             {
                 Marshal.FinalReleaseComObject(job.MagellanFilterPitchOnly);
             }
-            if (job.SourceFilter != null)
+            if (job.SourceFilter != null && Marshal.IsComObject(job.SourceFilter))
             {
                 Marshal.FinalReleaseComObject(job.SourceFilter);
             }
-            if (job.NullRenderer != null)
+            if (job.NullRenderer != null && Marshal.IsComObject(job.NullRenderer))
             {
                 Marshal.FinalReleaseComObject(job.NullRenderer);
             }
-            if (job.EnergyFilter != null)
+            if (job.EnergyFilter != null && Marshal.IsComObject(job.EnergyFilter))
             {
                 Marshal.FinalReleaseComObject(job.EnergyFilter);
             }
-            if (job.WaveformAnalyzerFilter != null)
+            if (job.WaveformAnalyzerFilter != null && Marshal.IsComObject(job.WaveformAnalyzerFilter))
             {
                 Marshal.FinalReleaseComObject(job.WaveformAnalyzerFilter);
             }
-            if (filterGraph != null)
+            if (job.ClippedPeaksFilter != null && Marshal.IsComObject(job.ClippedPeaksFilter))
+            {
+                Marshal.FinalReleaseComObject(job.ClippedPeaksFilter);
+            }
+            if (filterGraph != null && Marshal.IsComObject(filterGraph))
             {
                 Marshal.FinalReleaseComObject(filterGraph);
             }

@@ -7,6 +7,7 @@ using IxleLia.Helpers;
 
 namespace IxleLia.Audio {
 	using System;
+	using System.Runtime.InteropServices;
 	using DirectShowLib;
 	using IxleLia.Audio;
 
@@ -51,6 +52,72 @@ namespace IxleLia.Audio {
 				// Tidyup is posted to the window's dispatcher, so it runs on that thread and not
 				// on the cancelling one.
 				_hwndSource.Dispatcher.BeginInvoke((Action) Tidyup);
+			}
+
+			/// <summary>
+			/// Source, sample grabber and null renderer, run with no clock so the file is read as
+			/// fast as it decodes. Graph events reach ProcessWindowMessage through a message-only
+			/// window. A graph that cannot be built is torn down before the error is passed on.
+			/// </summary>
+			public void BuildAndRunFilterGraph() {
+				try {
+					_filterGraph = new FilterGraph();
+					var graphBuilder = (IGraphBuilder)_filterGraph;
+
+					_sampleGrabber = new AudioPeakSampleGrabber(Result);
+					DsError.ThrowExceptionForHR(graphBuilder.AddFilter(_sampleGrabber.Filter, "Audio Peak Sample Grabber"));
+
+					_sourceReader = DShowHelpers.ConnectSourceReaderToPin(_fileName, graphBuilder, _sampleGrabber.InputPin);
+
+					var nullRenderer = (IBaseFilter)new NullRenderer();
+					DsError.ThrowExceptionForHR(graphBuilder.AddFilter(nullRenderer, "Null Renderer"));
+					DsError.ThrowExceptionForHR(graphBuilder.Connect(_sampleGrabber.OutputPin, nullRenderer.GetPin(0)));
+
+					DsError.ThrowExceptionForHR(((IMediaFilter)_filterGraph).SetSyncSource(null));
+
+					_sampleGrabber.Initialise(((IMediaSeeking)_filterGraph).GetDuration());
+
+					_hwndSource = HwndSourceHelpers.CreateMessageOnlyHwndSource();
+					_hwndSource.AddHook(CreateHwndSourceHook());
+					DsError.ThrowExceptionForHR(((IMediaEventEx)_filterGraph).SetNotifyWindow(_hwndSource.Handle, WMGraphNotify, IntPtr.Zero));
+
+					Result.CancellationToken.Token.Register(HandleCancellation);
+
+					DsError.ThrowExceptionForHR(((IMediaControl)_filterGraph).Run());
+				} catch {
+					Tidyup();
+					throw;
+				}
+			}
+
+			/// <summary>
+			/// Stops the graph, closes the grabber (which ends the result's peak stream) and releases
+			/// the graph and the window. Runs once; later calls find no graph.
+			/// </summary>
+			private void Tidyup() {
+				if (_filterGraph == null)
+					return;
+
+				if (_sampleGrabber != null) {
+					_sampleGrabber.Deactivate();
+				}
+				((IMediaControl)_filterGraph).Stop();
+				if (_sampleGrabber != null) {
+					_sampleGrabber.Close();
+					_sampleGrabber = null;
+				}
+
+				if (_sourceReader != null && Marshal.IsComObject(_sourceReader))
+					Marshal.ReleaseComObject(_sourceReader);
+				_sourceReader = null;
+				if (Marshal.IsComObject(_filterGraph))
+					Marshal.ReleaseComObject(_filterGraph);
+				_filterGraph = null;
+
+				if (_hwndSource != null) {
+					_hwndSource.Dispose();
+					_hwndSource = null;
+				}
 			}
 
 			private HwndSourceHook CreateHwndSourceHook() {

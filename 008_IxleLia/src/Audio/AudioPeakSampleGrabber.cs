@@ -79,7 +79,8 @@ namespace IxleLia.Audio {
 					_bufferProcessor(bufPtr, bufEnd);
 				}
 			} finally {
-				Marshal.ReleaseComObject(pSample);
+				if (Marshal.IsComObject(pSample))
+					Marshal.ReleaseComObject(pSample);
 			}
 
 			return S_OK;
@@ -238,7 +239,8 @@ namespace IxleLia.Audio {
 			// The callback is cleared before the final release, so no further samples arrive on a
 			// released grabber.
 			_sampleGrabber.SetCallback(null, CallbackSampleCB);
-			Marshal.FinalReleaseComObject(_sampleGrabber);
+			if (Marshal.IsComObject(_sampleGrabber))
+				Marshal.FinalReleaseComObject(_sampleGrabber);
 			_sampleGrabber = null;
 		}
 

@@ -115,6 +115,54 @@ namespace IxleLia.Audio {
 			OpenInternal(uri.LocalPath);
 		}
 
+		/// <summary>
+		/// Builds a graph from the file's source to the default audio renderer. Graph events
+		/// reach HwndSourceHook through a message-only window when event handling is on. A file
+		/// that cannot be played leaves the player closed and raises MediaFailed.
+		/// </summary>
+		private void OpenInternal(string fileName) {
+			try {
+				_filterGraph = _disposer.Add((IFilterGraph)new FilterGraph());
+
+				var renderer = _filterGraph.AddFilterByName(FilterCategory.AudioRendererCategory, DEFAULT_AUDIO_RENDERER_NAME);
+				if (renderer == null)
+					throw new IxleLiaException("The audio output device could not be found.");
+				_disposer.Add(renderer);
+
+				_disposer.Add(DShowHelpers.ConnectSourceReaderToPin(fileName, GraphBuilder, renderer.GetInputPin()));
+
+				if (_handleEvents) {
+					_hwnd = HwndSourceHelpers.CreateMessageOnlyHwndSource();
+					_hwnd.AddHook(HwndSourceHook);
+					DsError.ThrowExceptionForHR(((IMediaEventEx)_filterGraph).SetNotifyWindow(_hwnd.Handle, WMGraphNotify, IntPtr.Zero));
+				}
+
+				SetVolumeCore();
+				OnMediaOpened();
+			} catch (Exception ex) {
+				Close();
+				OnMediaFailed(new MediaFailedEventArgs(ex));
+			}
+		}
+
+		/// <summary>
+		/// Stops the graph and releases it with its filters and window; the volume is kept for the
+		/// next file.
+		/// </summary>
+		public void Close() {
+			VerifyAccess();
+			StopGraph();
+
+			if (_hwnd != null) {
+				_hwnd.RemoveHook(HwndSourceHook);
+				_hwnd.Dispose();
+				_hwnd = null;
+			}
+
+			_disposer.Dispose();
+			_filterGraph = null;
+		}
+
 		public void Play() {
 			VerifyAccess();
 			if (!IsFileLoaded)

@@ -24,7 +24,6 @@ using IxleLia.Domain;
 using IxleLia.Framework;
 using IxleLia.Framework.Extensions;
 using IxleLia.Messages;
-using IxleLia.Services.Exceptions;
 using Sentry;
 
 namespace IxleLia.Audio
@@ -754,8 +753,20 @@ namespace IxleLia.Audio
 
         void StartLoadingAudioPeaks(string audioFile)
         {
+            _currentAudioPeakResult = _audioPeakReader.ReadPeaks(audioFile, NumberOfPeaksDisplayedInWaveForm);
+            AudioPeaks = _currentAudioPeakResult.Peaks;
+            PeakLength = _currentAudioPeakResult.PeakLength;
 
-
+            // The peak length is known once the reader has the file's format, and the actual
+            // duration once the last block is read.
+            var result = _currentAudioPeakResult;
+            _audioPeakResultCompletedSubscription = result.Completed
+                .ObserveOnDispatcher()
+                .Subscribe(_ => { }, exception => { /* A failed read leaves the peaks read so far. */ }, () =>
+                {
+                    PeakLength = result.PeakLength;
+                    ApplyAccurateDuration();
+                });
         }
 
         /// <summary>

@@ -57,7 +57,8 @@ namespace IxleLia.Audio
             IPin audioOutputPin = sourceFilter.GetAudioOutputPinOrJustOutputPin();
             if (audioOutputPin == null)
             {
-                Marshal.FinalReleaseComObject(sourceFilter);
+                if (Marshal.IsComObject(sourceFilter))
+                    Marshal.FinalReleaseComObject(sourceFilter);
                 return false;
             }
 
@@ -66,7 +67,8 @@ namespace IxleLia.Audio
             if (graphBuilder.Connect(audioOutputPin, targetPin) < 0)
             {
                 RemoveFilterChainEndingBeforePin(graphBuilder, sourceFilter, targetPin);
-                Marshal.FinalReleaseComObject(sourceFilter);
+                if (Marshal.IsComObject(sourceFilter))
+                    Marshal.FinalReleaseComObject(sourceFilter);
                 return false;
             }
             filter = (IFileSourceFilter)sourceFilter;
@@ -103,7 +105,8 @@ namespace IxleLia.Audio
             if (graphBuilder.Connect(((IBaseFilter)filter).GetPin(sourceFilterOutputPinNumber), targetPin) < 0)
             {
                 RemoveFilterChainEndingBeforePin(graphBuilder, (IBaseFilter)filter, targetPin);
-                Marshal.FinalReleaseComObject(filter);
+                if (Marshal.IsComObject(filter))
+                    Marshal.FinalReleaseComObject(filter);
                 return false;
             }
 
@@ -169,7 +172,8 @@ namespace IxleLia.Audio
             wavParserFilter = (IBaseFilter)TryCreateFilter<WaveParserFilter>();
             if (wavParserFilter == null)
             {
-                Marshal.FinalReleaseComObject(filter);
+                if (Marshal.IsComObject(filter))
+                    Marshal.FinalReleaseComObject(filter);
                 return false;
             }
 
@@ -181,16 +185,20 @@ namespace IxleLia.Audio
             if (graphBuilder.ConnectDirect(((IBaseFilter)filter).GetOutputPin(), wavParserFilter.GetPin(0), null) < 0)
             {
                 RemoveFilterChainEndingBeforePin(graphBuilder, wavParserFilter, wavParserFilter.GetPin(0));
-                Marshal.FinalReleaseComObject(wavParserFilter);
-                Marshal.FinalReleaseComObject(filter);
+                if (Marshal.IsComObject(wavParserFilter))
+                    Marshal.FinalReleaseComObject(wavParserFilter);
+                if (Marshal.IsComObject(filter))
+                    Marshal.FinalReleaseComObject(filter);
                 return false;
             }
 
             if (graphBuilder.Connect(wavParserFilter.GetOutputPin(), targetPin) < 0)
             {
                 RemoveFilterChainEndingBeforePin(graphBuilder, wavParserFilter, wavParserFilter.GetPin(0));
-                Marshal.FinalReleaseComObject(wavParserFilter);
-                Marshal.FinalReleaseComObject(filter);
+                if (Marshal.IsComObject(wavParserFilter))
+                    Marshal.FinalReleaseComObject(wavParserFilter);
+                if (Marshal.IsComObject(filter))
+                    Marshal.FinalReleaseComObject(filter);
                 return false;
             }
 

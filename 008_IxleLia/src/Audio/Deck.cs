@@ -718,6 +718,8 @@ namespace IxleLia.Audio
 
         private void UpdateEngineVolume()
         {
+            // Gain is in decibels on top of the volume; the default of 0 leaves the volume as set.
+            CoreDeck.Volume = _volume * Math.Pow(10, _gain / 20);
         }
 
 

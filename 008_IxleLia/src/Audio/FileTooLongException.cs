@@ -5,7 +5,7 @@ namespace IxleLia.Audio
     [Serializable]
     public class FileTooLongException : IxleLiaException
     {
-        public FileTooLongException() : base("File is too long - only files up to 15 minutes long can be analyzed.") { }
+        public FileTooLongException() : base("File is too long - only files up to 17 minutes long can be analyzed.") { }
     }
     
 }

@@ -171,8 +171,8 @@ namespace IxleLia.Audio
         /// </summary>
         public bool IsFileLoaded
         {
-            // A file counts as loaded only while the deck's file name is non-empty; Close opens an
-            // empty name to clear it.
+            // A file counts as loaded only while the deck's file name is non-empty; Close unloads
+            // the deck to clear it.
             get { return Core.PreparationDeck.FileName.Length > 0; }
         }
 
@@ -446,8 +446,8 @@ namespace IxleLia.Audio
             _loadingProgressTimer.Stop();
             _loadingProgress = 0;
 
-            // Opening an empty name unloads the engine, which makes IsFileLoaded false.
-            PreparationDeck.Instance.Open(String.Empty, null, 0, 0);
+            // Unloading clears the engine's file name, which makes IsFileLoaded false.
+            PreparationDeck.Instance.Unload();
 
             _isOpen = false;
             _endOfFileSent = false;

@@ -51,12 +51,12 @@ namespace IxleLia.Audio
                 return inclusionsValue;
             }
 
-            if (Position == TagInclusionsPosition.Prepend)
+            if (Position == TagInclusionsPosition.Before)
             {
                 return inclusionsValue + Separator + originalValue;
             }
 
-            // Any position other than Overwrite or Prepend appends.
+            // Any position other than Overwrite or Before appends.
             return originalValue + Separator + inclusionsValue;
         }
     }

@@ -4,6 +4,7 @@
  * links each service property to its counterpart here through ConnectPropertyNotifications. The
  * service owns all of the state; this class keeps none of its own.
  */
+using IxleLia.CLR;
 using IxleLia.Framework.UI;
 using System.Collections.ObjectModel;
 using System.Windows.Input;

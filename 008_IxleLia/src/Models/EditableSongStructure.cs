@@ -8,7 +8,6 @@ using IxleLia.Domain;
 using IxleLia.Extensions;
 using IxleLia.Framework;
 using IxleLia.Framework.Extensions;
-using IxleLia.Framework.Properties;
 using IxleLia.Framework.UI;
 using IxleLia.Framework.UI.UndoRedo;
 using IxleLia.Infrastructure;
@@ -126,7 +125,10 @@ namespace IxleLia.Models
             {
                 EndBeat = (int)Math.Round(beatGrid.GetNormalizedBeatPosition(s.EndTime.TotalSeconds)),
                 StartBeat = (int)Math.Round(beatGrid.GetNormalizedBeatPosition(s.StartTime.TotalSeconds)),
-                Key = s.KeyResult
+                Key = s.KeyResult,
+                IsSingleNote = s.IsSingleNote,
+                KeyConfidence = s.KeyConfidence,
+                Volume = s.Volume
             }));
 
             return structure;

@@ -10,11 +10,9 @@ using System;
 using System.Runtime.Serialization.Json;
 using System.ServiceModel;
 using System.Threading.Tasks;
-using IxleLia.Audio.Fingerprinting;
 using IxleLia.Data;
 using IxleLia.Online;
 using IxleLia.Services;
-using IxleLia.Services.RemoteCaching;
 using Danceability.AudioEngine;
 
 namespace IxleLia.Online
@@ -41,17 +39,13 @@ namespace IxleLia.Online
 	{
 		readonly Func<Owned<IAnalysisServiceClient>> _serviceProxyFactory;
 		readonly ISettingsProvider _settingsProvider;
-		readonly SoundFingerprintsService _soundFingerprintsService;
-		readonly FingerprintHasher _fingerprintHasher;
 
 		public KeyDetectionService(
 			Func<Owned<IAnalysisServiceClient>> serviceProxyFactory,
-			ISettingsProvider settingsProvider, SoundFingerprintsService soundFingerprintsService, FingerprintHasher fingerprintHasher)
+			ISettingsProvider settingsProvider)
 		{
 			_serviceProxyFactory = serviceProxyFactory;
 			_settingsProvider = settingsProvider;
-			_soundFingerprintsService = soundFingerprintsService;
-			_fingerprintHasher = fingerprintHasher;
 		}
 
 		public Task<SongAnalysisResult> DetectKey(DetectKeyParams detectKeyParams)

@@ -52,7 +52,7 @@ namespace IxleLia.Services
             foreach (var filesGroup in groupedByLibrary)
             {
                 var distinctFilePaths = filesGroup.Select(f => f.FullPath).Distinct();
-                AddFiles(distinctFilePaths, filesGroup.Key.GetValueOrDefault(LibraryTypes.Editor), null);
+                AddFiles(distinctFilePaths, filesGroup.Key.GetValueOrDefault(LibraryTypes.IxleLia), null);
             }
         }
 
@@ -129,12 +129,12 @@ namespace IxleLia.Services
             Task.Factory.StartNew(
                 () =>
                 {
-                    var files = CreateQueuedFilesForSongs(songIds);
+                    var files = CreateQueuedFilesForSongs(songIds).ToList();
                     _messenger.Publish((new AnFilesReanlysisCommand()
                     {
                         Count=files.Count(),
                     }));
-                    AddOrReplaceQueuedFiles(CreateQueuedFilesForSongs(songIds), reanalyseAudio, true, false);
+                    AddOrReplaceQueuedFiles(files, reanalyseAudio, true, false);
                 }, Schedulers.AddFiles);
         }
 
@@ -221,7 +221,7 @@ namespace IxleLia.Services
             var missingFiles = new List<MissingFile>();
 
             var filesToReanalyseList = filesToReanalyse.ToList();
-            var librarySongCount = _collectionManager.GetSongsCount(LibraryTypes.Editor);
+            var librarySongCount = _collectionManager.GetSongsCount(LibraryTypes.IxleLia);
             bool preloadSongs = false;
 
             // For really large imports, load all songs first
@@ -340,6 +340,7 @@ namespace IxleLia.Services
                         }
 
                         var analyze = reanalyseAudio;
+                        var retagFile = retag;
                         // Tag-only requests still force full analysis when the song has no overall
                         // energy, because retagging needs those results.
                         if (!analyze && retag && FileNeedsAnalysis(file))
@@ -348,14 +349,13 @@ namespace IxleLia.Services
                         }
 
                         // New additions skip both analysis and retagging for songs already
-                        // analysed or files currently being processed; this also sets retag to
-                        // false for every later file in the same call.
+                        // analysed or files currently being processed.
                         if (skipAnalysisIfInDatabase)
                         {
                             if (!FileNeedsAnalysis(file) || file.IsProcessing)
                             {
                                 analyze = false;
-                                retag = false;
+                                retagFile = false;
                             }
                         }
 
@@ -364,7 +364,7 @@ namespace IxleLia.Services
                         // Mark the file as pending action, starting it if necessary
                         lock (file.ProcessingLock)
                         {
-                            if (retag)
+                            if (retagFile)
                             {
                                 file.PendingRetag = true;
                                 file.PendingDeleteExportedCuePoints = false;
@@ -490,7 +490,7 @@ namespace IxleLia.Services
             if (!m.FileNamesAndCollections.EmptyIfNull().Any())
                 return;
 
-            AddFilesInternal(m.FileNamesAndCollections,LibraryTypes.Editor);
+            AddFilesInternal(m.FileNamesAndCollections,LibraryTypes.IxleLia);
         }
         public Task AddFiles(IEnumerable<string> fileNames, LibraryTypes libraryType,Guid? collectionId=null)
         {

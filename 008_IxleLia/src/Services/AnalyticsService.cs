@@ -172,17 +172,17 @@ namespace IxleLia.Services
             {
                 // LastPage holds the page that was viewed most recently, which may be null if no
                 // page view has arrived yet.
-                _analyticsClient.LogEvent("Command", m.CommandName, m.FurtherInfo, pageHint: LastPage);
+                _analyticsClient.LogEvent("Command", m.CommandName, m.FurtherInfo, pageName: LastPage);
             });
 
             Messenger.Messages<AnSegmentEnergyLevelChanged>().Subscribe(m =>
             {
-                _analyticsClient.LogEvent("Editor", "Energy Level Changed", string.Format("{0}->{1}", m.From, m.To), pageHint: LastPage);
+                _analyticsClient.LogEvent("Editor", "Energy Level Changed", string.Format("{0}->{1}", m.From, m.To), pageName: LastPage);
             });
 
             Messenger.Messages<AnSegmentKeyChanged>().Subscribe(m =>
             {
-                _analyticsClient.LogEvent("Editor", "Key Changed", string.Format("{0}->{1}", m.From, m.To), pageHint: LastPage);
+                _analyticsClient.LogEvent("Editor", "Key Changed", string.Format("{0}->{1}", m.From, m.To), pageName: LastPage);
             });
 
         }

@@ -1,7 +1,5 @@
 using IxleLia.Audio;
 using IxleLia.Data;
-using IxleLia.DataAccess.NHibernateIntegration;
-using IxleLia.DataAccess.Repositories;
 using IxleLia.Domain;
 using IxleLia.Framework;
 using IxleLia.Messages;
@@ -51,9 +49,9 @@ namespace IxleLia.Services
 
         private void HandleFileUpdateBeginning(object sender, FileUpdateEventArgs e)
         {
-            // The comparison is against the name without its extension, so e.File must be in the
-            // same form for this to match.
-            if (e.File != CurrentFileName) return;
+            // CurrentFileName holds the name without its extension, so the updated file's path is
+            // brought to the same form.
+            if (Path.GetFileNameWithoutExtension(e.File) != CurrentFileName) return;
 
             //We need to release the file so it doesn't get in the way of tagging
             Engine.Dispatcher.Invoke(new Action(() => Engine.TryReleaseMediaFile()));
@@ -111,6 +109,14 @@ namespace IxleLia.Services
             _messenger.Messages<ApplicationShuttingDownMessage>()
                 .ObserveOnDispatcher()
                 .Subscribe(HandleShutdown);
+
+            _messenger.Messages<DisplaySongInAudioPlayerMessage>()
+                .ObserveOnDispatcher()
+                .Subscribe(HandleSongChanged);
+
+            _messenger.Messages<TogglePlayMessage>()
+                .ObserveOnDispatcher()
+                .Subscribe(message => Engine.TogglePlayState());
         }
 
         private void HandleSongChanged(DisplaySongInAudioPlayerMessage message)
@@ -223,7 +229,6 @@ namespace IxleLia.Services
                 CurrentFileName = Path.GetFileNameWithoutExtension(song.File);
                 Engine.AudioFileName = CurrentFileName;
 
-                Engine.AudioFile = song.File;
                 Engine.Tempo = song.Tempo;
                 Engine.SongSegments = GetValidSongSegments(structure);
                 Engine.EnergySegments = GetValidEnergySegments(structure);
@@ -298,8 +303,8 @@ namespace IxleLia.Services
 
         private void HandleSongCreated(SongCreatingMessage message)
         {
-            // CurrentFileName holds only the name without its extension, so this match succeeds
-            // only if message.FilePath is in that same form.
+            // CurrentFileName holds only the name without its extension, so the created song's
+            // path is compared in that same form.
             var currentFilePath = CurrentFileName;
 
             if (message == null)
@@ -307,7 +312,7 @@ namespace IxleLia.Services
                 return;
             }
 
-            if (message.FilePath != currentFilePath)
+            if (Path.GetFileNameWithoutExtension(message.FilePath) != currentFilePath)
             {
                 return;
             }

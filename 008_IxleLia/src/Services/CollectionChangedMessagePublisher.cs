@@ -28,12 +28,9 @@ namespace IxleLia.Services
 
 		private void HandleDatabaseChanged(object sender, DatabaseChangedEventArgs e)
 		{
-            // The checks compare exact runtime types, so a subclass or proxy of
-            // SongCollectionMembership or Song matches neither branch and publishes nothing.
-            var type = e.Entity.GetType();
-            if (type == typeof(SongCollectionMembership))
+            // Type tests, not exact types, so NHibernate proxies of the entities match too.
+            if (e.Entity is SongCollectionMembership membership)
 			{
-                var membership = e.Entity as SongCollectionMembership;
                 _messenger.Publish(new CollectionChangedMessage
                 {
                     CollectionId = membership.Collection.Id,
@@ -41,23 +38,22 @@ namespace IxleLia.Services
                 });
             }
 
-            if (type == typeof(Song))
+            if (e.Entity is Song song)
             {
-                var song = e.Entity as Song;
                 // Every collection holding the song gets its own message, so a song in three
                 // collections yields three CollectionChangedMessages before any create, update or
                 // delete message.
-                foreach (var membership in song.CollectionMemberships)
+                foreach (var songMembership in song.CollectionMemberships)
                 {
                     _messenger.Publish(new CollectionChangedMessage
                     {
-                        CollectionId = membership.Collection.Id,
-                        SongId = membership.Song.ID
+                        CollectionId = songMembership.Collection.Id,
+                        SongId = songMembership.Song.ID
                     });
                 }
                 // Only one of these three blocks can match a given change; any other change type
                 // sends just the collection messages.
-                if (e.ChangeType == DatabaseChangeType.Added)
+                if (e.ChangeType == DatabaseChangeType.Insert)
                 {
                     var message = new SongCreatingMessage
                     {
@@ -67,7 +63,7 @@ namespace IxleLia.Services
                     };
                     _messenger.Publish(message);
                 }
-                if (e.ChangeType == DatabaseChangeType.Modified)
+                if (e.ChangeType == DatabaseChangeType.Update)
                 {
                     var message = new SongUpdatingMessage
                     {
@@ -76,7 +72,7 @@ namespace IxleLia.Services
                     };
                     _messenger.Publish(message);
                 }
-                if (e.ChangeType == DatabaseChangeType.Deleted)
+                if (e.ChangeType == DatabaseChangeType.Delete)
                 {
                     var message = new Messages.SongDeletingMessage
                     {

@@ -1,5 +1,4 @@
 using IxleLia.Audio.Tagging;
-using IxleLia.Audio.Tagging.TagLib;
 using IxleLia.Data;
 using IxleLia.Domain;
 using IxleLia.Extensions;
@@ -28,7 +27,6 @@ using NHibernate.Criterion;
 using NHibernate.Type;
 using NHibernate.SqlCommand;
 using Autofac;
-using IxleLia.Integrations;
 
 namespace IxleLia.Services
 {
@@ -207,7 +205,7 @@ namespace IxleLia.Services
                     var overallEnergy = structure.CalculateOverallEnergy();
                     UpdateSong(songId, s => { s.OverallEnergy = overallEnergy; });
                 }
-            }, Schedulers.DatabaseUpdate);
+            }, System.Threading.CancellationToken.None, TaskCreationOptions.None, Schedulers.DatabaseUpdate);
         }
 
         public void UpdateKeySegment(Guid songId, SongSegment keySegment)
@@ -240,7 +238,7 @@ namespace IxleLia.Services
                     var mainKey = structure.CalculateMainKey();
                     UpdateSong(songId, s => { s.MainKey = mainKey; });
                 }
-            }, Schedulers.DatabaseUpdate);
+            }, System.Threading.CancellationToken.None, TaskCreationOptions.None, Schedulers.DatabaseUpdate);
         }
 
         public int GetSongCount(Guid? collectionId)
@@ -318,7 +316,7 @@ namespace IxleLia.Services
                         _messenger.Publish(new SongsCreatedMessage(songs));
                     }
                 }
-            }, Schedulers.DatabaseUpdate);
+            }, System.Threading.CancellationToken.None, TaskCreationOptions.None, Schedulers.DatabaseUpdate);
         }
 
         /// <summary>
@@ -415,7 +413,7 @@ namespace IxleLia.Services
                 CacheEnergySegments(song, queuedFile);
 
                 queuedFile.RecordSong(song);
-            }, Schedulers.DatabaseUpdate);
+            }, System.Threading.CancellationToken.None, TaskCreationOptions.None, Schedulers.DatabaseUpdate);
         }
 
         /// <summary>
@@ -564,7 +562,7 @@ namespace IxleLia.Services
                 await Task.Factory.StartNew(() =>
                 {
                     processChunk(chunk);
-                }, Schedulers.DatabaseUpdate);
+                }, System.Threading.CancellationToken.None, TaskCreationOptions.None, Schedulers.DatabaseUpdate);
             }
         }
 
@@ -774,7 +772,7 @@ namespace IxleLia.Services
                 }
 
                 return new List<CollectionInfo>();
-            }, TaskScheduler.Default);
+            }, System.Threading.CancellationToken.None, TaskCreationOptions.None, TaskScheduler.Default);
         }
 
         public Task<List<Collection>> GetCollections(LibraryTypes? libraryType = null, bool eagerLoadSongs = false, bool includeLibraryRootCollection = false)
@@ -789,11 +787,11 @@ namespace IxleLia.Services
                         using (var tx = session.BeginTransaction())
                         {
                             IQueryable<Collection> query = session.Query<Collection>();
-                            // includeLibraryRootCollection short-circuits the filter and returns
-                            // every collection regardless of library type.
-                            query = query.Where(c => includeLibraryRootCollection || !c.IsLibrary ||
-                                                     libraryType == null ||
-                                                     c.LibraryType == libraryType);
+                            // Root collections only when asked for, and only those of the given
+                            // library type (any type when none is given).
+                            query = query.Where(c => (includeLibraryRootCollection || !c.IsLibrary) &&
+                                                     (libraryType == null ||
+                                                     c.LibraryType == libraryType));
                             if (eagerLoadSongs)
                             {
                                 // Eager fetching is required when songs are needed, because the
@@ -1136,7 +1134,7 @@ namespace IxleLia.Services
                         }
                     }
                 }
-            }, Schedulers.DatabaseUpdate);
+            }, System.Threading.CancellationToken.None, TaskCreationOptions.None, Schedulers.DatabaseUpdate);
         }
 
         public void AddToCollection(IEnumerable<QueuedFile> songs, Guid collectionId)
@@ -1177,7 +1175,7 @@ namespace IxleLia.Services
 
         public Task AddToCollectionAsync(QueuedFile song, Guid collectionId)
         {
-            return Task.Factory.StartNew(t =>
+            return Task.Factory.StartNew(() =>
             {
                 lock (BackgroundQueryManager.QueryMutex)
                 {
@@ -1191,7 +1189,7 @@ namespace IxleLia.Services
                         }
                     }
                 }
-            }, Schedulers.DatabaseUpdate);
+            }, System.Threading.CancellationToken.None, TaskCreationOptions.None, Schedulers.DatabaseUpdate);
         }
 
         /// <summary>
@@ -1291,9 +1289,9 @@ namespace IxleLia.Services
             {
                 if (!BackgroundQueryManager.ShuttingDown)
                 {
-                    // No transaction is opened and nothing flushes the session, so these deletes
-                    // depend on the session's flush behaviour on dispose.
+                    // The deletes reach the database when the transaction commits.
                     using (var session = SessionFactory.OpenSession())
+                    using (var tx = session.BeginTransaction())
                     {
                         List<SongCollectionMembership> membershipsToRemove;
                         if (songIds.Count() < 30)
@@ -1318,6 +1316,8 @@ namespace IxleLia.Services
                         {
                             session.Delete(songCollectionMembership);
                         }
+
+                        tx.Commit();
                     }
                 }
             }
@@ -1329,10 +1329,10 @@ namespace IxleLia.Services
             // not affect the queued work.
             var songIdsList = songIds.ToList();
             var collectionIdsList = collectionIds.ToList();
-            return Task.Factory.StartNew(t =>
+            return Task.Factory.StartNew(() =>
             {
                 RemoveFromCollections(songIdsList, collectionIdsList);
-            }, Schedulers.DatabaseUpdate);
+            }, System.Threading.CancellationToken.None, TaskCreationOptions.None, Schedulers.DatabaseUpdate);
         }
 
         public void EnsureSongInCollections(QueuedFile file)
@@ -1439,7 +1439,7 @@ namespace IxleLia.Services
             return Task.Factory.StartNew(() =>
             {
                 DoSongStructureUpdate(songId, songStructure);
-            }, Schedulers.DatabaseUpdate);
+            }, System.Threading.CancellationToken.None, TaskCreationOptions.None, Schedulers.DatabaseUpdate);
         }
 
         private void DoSongStructureUpdate(Guid songId, SongStructure songStructure)

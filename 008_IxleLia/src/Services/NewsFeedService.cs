@@ -6,9 +6,7 @@ using System.Windows.Threading;
 using IxleLia.Framework;
 using IxleLia.Framework.Extensions;
 using IxleLia.Framework.UI;
-using IxleLia.Imports.Services.Audio;
 using IxleLia.Infrastructure;
-using IxleLia.Infrastructure.Core;
 using IxleLia.Online;
 using Settings = IxleLia.Properties.Settings;
 

@@ -12,8 +12,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Subjects;
+using System.Threading;
 using System.Threading.Tasks;
-using System.Windows;
+using IxleLia.UI;
 
 namespace IxleLia.Services
 {
@@ -76,9 +77,10 @@ namespace IxleLia.Services
             }
             try
             {
-                // Published on the UI dispatcher and blocking until it runs; the error and
-                // finished messages below are published on the calling thread.
-                Application.Current.Dispatcher.Invoke(() => _messenger.Publish(new LibrarySynchronizingMessage(LibraryType, _progressReporter)));
+                // Published on the UI thread and blocking until it runs; the error and finished
+                // messages below are published on the calling thread.
+                Task.Factory.StartNew(() => _messenger.Publish(new LibrarySynchronizingMessage(LibraryType, _progressReporter)),
+                    CancellationToken.None, TaskCreationOptions.None, Schedulers.UIThread).Wait();
 
                 var thirdPartyCollections = _thirdPartyLibraryService
                     .ReadThirdPartyCollections(

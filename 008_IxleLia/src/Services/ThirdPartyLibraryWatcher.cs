@@ -8,6 +8,7 @@ using System.Threading;
 using System.IO;
 using System.Reactive;
 using Autofac;
+using System.Windows.Threading;
 
 namespace IxleLia.Services
 {
@@ -28,8 +29,13 @@ namespace IxleLia.Services
             _watcherSemaphore = new SemaphoreSlim(1);
         }
 
+		/// <summary>
+		/// Start runs while the container is built, before the schedulers and the database are
+		/// ready, so the first sync waits until the UI thread is idle, i.e. start-up is done.
+		/// </summary>
 		public void Start()
         {
+            Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, new Action(() => Task.Run(ImportThirdPartyCollections)));
         }
 
         async Task ImportThirdPartyCollections()
@@ -65,9 +71,9 @@ namespace IxleLia.Services
             // A path that is an existing directory is watched whole; a file path is watched
             // through its parent directory.
             var directoryPath = Directory.Exists(path) ? path : Path.GetDirectoryName(path);
-            // A file is matched by its own path as filter; a directory matches every file with
+            // A file is matched by its own name as filter; a directory matches every file with
             // "*.*".
-            var fileFilter = File.Exists(path) ? path : "*.*";
+            var fileFilter = File.Exists(path) ? Path.GetFileName(path) : "*.*";
 
             var fswWatcher = CreateFSObserverable(directoryPath, fileFilter, TimeSpan.FromSeconds(5));
             fswWatcher.Subscribe(o =>

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Xml.Linq;
+using IxleLia.Data;
 using IxleLia.Domain;
 using IxleLia.Helpers;
 using IxleLia.Properties;
@@ -153,6 +154,92 @@ namespace IxleLia.Audio.ITunes
             // Encoding.Default is the machine's ANSI code page, so the same string can give a
             // different GUID on another system.
             return new Guid(MD5.Create().ComputeHash(Encoding.Default.GetBytes(inputString)));
+        }
+
+        /// <summary>
+        /// The playlists of the library file, by their persistent id, then the root collection
+        /// holding the tracks that are in no playlist. The library itself and iTunes' own lists
+        /// (Music, Movies, Podcasts ...) are left out.
+        /// </summary>
+        protected override IEnumerable<ThirdPartyCollection> ReadCollections(Action<int> chunkRead = null)
+        {
+            XElement library;
+            using (var reader = new StreamReader(_itunesXmlPath))
+            using (var sanitizer = new XmlSanitizingStream(reader.BaseStream))
+            {
+                library = XDocument.Load(sanitizer).Descendants("plist").Elements("dict").First();
+            }
+
+            var libraryValues = ReadDict(library);
+
+            var tracksById = new Dictionary<string, Track>();
+            var tracksRead = 0;
+            if (libraryValues.TryGetValue("Tracks", out var tracks))
+            {
+                foreach (var track in tracks.Elements("dict").Select(ReadDict))
+                {
+                    if (track.TryGetValue("Track ID", out var trackId) && track.TryGetValue("Location", out var location))
+                        tracksById[trackId.Value] = new Track { FilePath = ToFilePath(location.Value) };
+
+                    if (++tracksRead % 100 == 0)
+                        chunkRead?.Invoke(100);
+                }
+            }
+
+            var collections = new List<ThirdPartyCollection>();
+            if (libraryValues.TryGetValue("Playlists", out var playlists))
+            {
+                foreach (var playlist in playlists.Elements("dict").Select(ReadDict))
+                {
+                    if (playlist.ContainsKey("Master") || playlist.ContainsKey("Distinguished Kind") || !playlist.TryGetValue("Name", out var name) || name.Value == "Library")
+                        continue;
+
+                    var id = playlist.TryGetValue("Playlist Persistent ID", out var persistentId) ? persistentId.Value : playlist["Playlist ID"].Value;
+                    var items = playlist.TryGetValue("Playlist Items", out var playlistItems) ? playlistItems.Elements("dict").Select(ReadDict) : Enumerable.Empty<Dictionary<string, XElement>>();
+
+                    collections.Add(new ThirdPartyCollection
+                    {
+                        Id = ConvertStringToGuid(id),
+                        Name = name.Value,
+                        Tracks = items.Where(i => i.ContainsKey("Track ID") && tracksById.ContainsKey(i["Track ID"].Value))
+                            .Select(i => tracksById[i["Track ID"].Value]).Distinct().ToList()
+                    });
+                }
+            }
+
+            var tracksInPlaylists = collections.SelectMany(c => c.Tracks).ToHashSet();
+            collections.Add(new ThirdPartyCollection
+            {
+                IsRootCollection = true,
+                Id = _collectionManager.GetLibraryRootCollectionId(LibraryTypes.ITunes),
+                Tracks = tracksById.Values.Where(t => !tracksInPlaylists.Contains(t)).ToList(),
+                Name = "Root"
+            });
+
+            return collections;
+        }
+
+        /// <summary>
+        /// A plist dict: each key element followed by its value element.
+        /// </summary>
+        private static Dictionary<string, XElement> ReadDict(XElement dict)
+        {
+            var values = new Dictionary<string, XElement>();
+            foreach (var key in dict.Elements("key"))
+            {
+                if (key.NextNode is XElement value)
+                    values[key.Value] = value;
+            }
+
+            return values;
+        }
+
+        /// <summary>
+        /// file://localhost/C:/Music/a%20b.mp3 gives C:\Music\a b.mp3.
+        /// </summary>
+        private static string ToFilePath(string location)
+        {
+            return Uri.UnescapeDataString(location.Replace("file://localhost/", "").Replace("/", @"\"));
         }
 
         readonly string _itunesXmlPath;

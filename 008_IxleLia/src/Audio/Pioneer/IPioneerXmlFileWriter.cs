@@ -1,3 +1,8 @@
+/*
+ * Applies changes to the XML collection file by song path, either as single song attributes or as
+ * whole cue point sets. PendingActionCount, announced through PendingActionCountChanged, and
+ * IsUpdating expose outstanding work. UpdateNow requests a write and Shutdown ends the writer.
+ */
 namespace IxleLia.Audio.Pioneer
 {
     using System;
@@ -8,6 +13,27 @@ namespace IxleLia.Audio.Pioneer
     using IxleLia.Services;
     using System.Xml;
     using System.Xml.Linq;
+
+    /// <summary>
+    /// Writes a Pioneer "Rekordbox.xml" collection file
+    /// </summary>
+    public interface IPioneerXmlFileWriter
+    {
+        void SetSongAttribute(string songPath, string attributeName, string attributeValue);
+
+        void SetCuePoints(string songPath, IList<SongEnergySegment> energySegments, bool overwriteExistingCuePoints, bool deleteExistingCuePoints, bool hotCues, bool memoryCues);
+
+        void Shutdown();
+
+        void UpdateNow();
+
+        int PendingActionCount { get; }
+
+        bool IsUpdating { get; }
+
+        event EventHandler<EventArgs> PendingActionCountChanged;
+
+    }
 
     internal class PioneerXmlFileCache
     {
@@ -549,7 +575,7 @@ namespace IxleLia.Audio.Pioneer
             var djPlaylists = new XElement("DJ_PLAYLISTS");
             djPlaylists.SetAttributeValue("Version", "1.0.0");
             djPlaylists.SetAttributeValue("CreatedByApp", "IxleLia 10");
-            djPlaylists.SetAttributeValue("CreatedByVersion", Framework.ApplicationHelpers.GetApplicationVersion().ToString());
+            djPlaylists.SetAttributeValue("CreatedByVersion", ApplicationHelpers.GetApplicationVersion().ToString());
             djPlaylists.SetAttributeValue("CreationPlatform", "Windows");
             // Removes the colon from the offset, for example 2024-01-02 03:04:05+01:00 becomes
             // 2024-01-02 03:04:05+0100. This expects the offset to start at index 19.

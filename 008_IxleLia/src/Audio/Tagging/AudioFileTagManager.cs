@@ -6,7 +6,6 @@ using IxleLia.Data;
 using IxleLia.Domain;
 using IxleLia.Framework;
 using IxleLia.Framework.Extensions;
-using IxleLia.Logging;
 using IxleLia.Messages;
 using IxleLia.Services;
 using IxleLia.Audio.Pioneer;
@@ -225,7 +224,7 @@ namespace IxleLia.Audio.Tagging
 
 		private static void TraceException(string fileName, Exception ex)
 		{
-			Tracing.TraceHandledError(TraceSeverity.Error, fileName, ex);
+			Tracing.TraceHandledError(Tracing.EventCodes.AudioFileReadTagsError, fileName, ex);
 		}
 
 		private AudioFileTags ReadTagsCore(TagLib.File file)
@@ -277,7 +276,7 @@ namespace IxleLia.Audio.Tagging
 				// Only update cue points if the file has a non-zero tempo.
 				// Technically, song.Tempo should never be null/empty.  But, in
 				// cases of error, we should be able to safely fall through this check
-				if (keyAndTempoInfo.Tempo != 0.0)
+				if (keyAndTempoInfo.Tempo.GetValueOrDefault() != 0.0)
                     UpdateCuePoints(songStructure, file.FullPath, overwriteExistingCuePoints, false);
             }
         }
@@ -407,7 +406,7 @@ namespace IxleLia.Audio.Tagging
             // or else we're making sure that key/tempo information is the first entry in the field,
             // then go ahead and do this.  If we are appending, then the code below this block will
             // add the key/tempo to the end.
-            if (!tagToInsert.IsNullOrWhiteSpace() && (_settingsProvider.TagFormat == TagFormat.BeforeComments))
+            if (!tagToInsert.IsNullOrWhiteSpace() && (_settingsProvider.TagFormat == TagFormat.BeforeArtist))
             {
                 if (cleanedArtist.IsNullOrEmpty())
                 {

@@ -244,15 +244,17 @@ namespace IxleLia.Audio.Tagging
             File.Save();
         }
 
+        // TagLib gives an MPEG file empty ID3v1 and ID3v2 tags in memory when it opens it, so
+        // what counts is whether the file on disk holds them.
         public bool HasID3V1Tag()
         {
-            return File.GetTag( TagTypes.Id3v1 ) != null;
+            return (File.TagTypesOnDisk & TagTypes.Id3v1) == TagTypes.Id3v1;
         }
 
 
         public virtual bool HasID3V2Tag()
         {
-            return File.GetTag( TagTypes.Id3v2 ) != null;
+            return (File.TagTypesOnDisk & TagTypes.Id3v2) == TagTypes.Id3v2;
         }
 
 

@@ -6,6 +6,7 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Xml.Linq;
+using IxleLia.Audio.Pioneer;
 using IxleLia.Domain;
 
 namespace IxleLia.Audio.Traktor

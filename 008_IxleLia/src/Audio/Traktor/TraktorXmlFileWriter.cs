@@ -8,6 +8,7 @@ using System.Timers;
 using System.Xml;
 using System.Xml.Linq;
 using MahApps.Metro.IconPacks;
+using IxleLia.Audio.Pioneer;
 using IxleLia.Data;
 using IxleLia.Domain;
 using IxleLia.Framework.Extensions;
@@ -224,7 +225,7 @@ namespace IxleLia.Audio.Traktor
 					"Please consult the Traktor integration help page (Tutorials / Traktor) and verify that the integration is configured correctly. " + Environment.NewLine +
 					Environment.NewLine + "IxleLia can Keep Trying, or you can choose to Pause Updating. If you Pause Updating, " +
 					"these and any further changes will not be written to Traktor and updating Traktor will stop until you restart IxleLia.", "Keep Trying",
-					"Pause Updating" ), Schedulers.UIThread ).ContinueWith( result =>
+					"Pause Updating" ), System.Threading.CancellationToken.None, TaskCreationOptions.None, Schedulers.UIThread ).ContinueWith( result =>
 			{
 				if( result.Result == true )
 				{
@@ -429,7 +430,7 @@ namespace IxleLia.Audio.Traktor
 			}
 			catch( Exception ex )
 			{
-				Tracing.TraceUnhandledError( ex );
+				Tracing.TraceUnhandledError( 0, ex );
 			}
 		}
 

@@ -872,7 +872,7 @@ namespace IxleLia.Features.TagEditing
 
         private static void TraceException(string fileName, Exception ex)
         {
-            Tracing.TraceHandledError(IxleLia.Services.AcousticBrainz.ClassificationType.Energy,
+            Tracing.TraceHandledError(Tracing.EventCodes.AudioFileReadTagsError,
                 fileName,
                 ex);
         }

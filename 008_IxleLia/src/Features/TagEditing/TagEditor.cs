@@ -8,7 +8,6 @@ using System.Threading;
 using IxleLia.Audio;
 using IxleLia.Audio.Tagging;
 using IxleLia.Data;
-using IxleLia.Features.Logging;
 using IxleLia.Framework;
 using IxleLia.Framework.Collections;
 using IxleLia.Framework.Extensions;
@@ -358,8 +357,8 @@ namespace IxleLia.Features.TagEditing
         }
 
         /// <summary>
-        /// For each track, the file is written first, then the database, then the artwork cache is
-        /// cleared. HasPictureChanged is read before saving, because saving the model may reset it.
+        /// For each track, the file is written first, then (if that worked) the database, then the
+        /// artwork cache is cleared. HasPictureChanged is read before saving, because saving the model may reset it.
         /// </summary>
         private void SaveChanges(IList<EditableTrackTagsModel> changedTracks)
         {
@@ -367,10 +366,16 @@ namespace IxleLia.Features.TagEditing
             {
                 var updateArtwork = track.HasPictureChanged;
 
-                _fileUpdateManager.DoFileUpdate(
+                var result = _fileUpdateManager.DoFileUpdate(
                     () => SaveChangesToTrack(track),
                     track.FileName,
                     true);
+
+                // The library follows the file only once the file has been written.
+                if (result.Status != FileUpdateStatus.Completed)
+                {
+                    continue;
+                }
 
                 SaveTagChangesToDatabase(track, updateArtwork);
 
@@ -470,7 +475,7 @@ namespace IxleLia.Features.TagEditing
                         var value = tagAccessor.Getter(track);
                         if (!value.IsNullOrEmpty())
                         {
-                            value = value.Trim();
+                            value = System.Text.RegularExpressions.Regex.Replace(value.Trim(), " {2,}", " ");
                             tagAccessor.Setter(track, value);
                         }
                     }
@@ -538,7 +543,7 @@ namespace IxleLia.Features.TagEditing
                         AudioFileHelpers.RenameAudioFile(trackWithName.Track.FileName, newFileName);
                         trackWithName.Track.FileName = newFileName;
                         SaveFileNameChangeDatabase(trackWithName.Track, newFileName);
-                    }, newFileName, true);
+                    }, trackWithName.Track.FileName, true);
                 }
             });
         }

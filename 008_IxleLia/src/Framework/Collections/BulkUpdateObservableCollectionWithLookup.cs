@@ -74,6 +74,10 @@ namespace IxleLia.Framework.Collections
         /// </summary>
         public void ClearAndAddRange(IEnumerable<T> items)
         {
+            foreach (var item in Items)
+            {
+                ProcessRemovedItem(item);
+            }
             Items.Clear();
             _dictionary.Clear();
             AddRange(items);

@@ -48,6 +48,7 @@ namespace IxleLia.Framework.Collections
 
         protected override void SetItem(int index, T item)
         {
+            ProcessRemovedItem(Items[index]);
             ProcessAddedItem(item);
             base.SetItem(index, item);
         }

@@ -10,7 +10,7 @@ namespace IxleLia.Framework.Extensions
 {
     public static class DispatcherExtensions
     {
-        public static Action Debounce(Action action, TimeSpan interval)
+        public static Action Debounce(this Action action, TimeSpan interval)
         {
             DispatcherTimer timer = new DispatcherTimer() { Interval = interval };
             timer.Tick += (x,y)=>

@@ -13,7 +13,7 @@ namespace IxleLia.Framework.Extensions
         /// A value whose ToString is not a single member name, such as a flag combination or an
         /// undefined number, finds no member and First throws.
         /// </summary>
-        public static string GetDescription(object value)
+        public static string GetDescription(this Enum value)
         {
             var type = value.GetType();
             if(!type.IsEnum)

@@ -92,14 +92,14 @@ namespace IxleLia.Framework.Extensions
         public static IEnumerable<T> OrderByPriority<T, TSortKey>(
             this IEnumerable<T> items,
             Func<T, TSortKey> sortKeySelector,
-            IList<TSortKey> priorities
+            params TSortKey[] priorities
         )
         {
             // Ranks each item by its key's position in priorities: with [High, Low], High sorts
             // first, Low next, and Medium gets Int32.MaxValue and goes last. OrderBy is stable, so
             // unmatched items keep their relative order.
             return items.OrderBy(item => {
-                var priority = priorities.IndexOf(sortKeySelector(item));
+                var priority = Array.IndexOf(priorities, sortKeySelector(item));
 
                 // If priority wasn't found, it is given the lowest priority
                 return (priority >= 0)
@@ -144,6 +144,29 @@ namespace IxleLia.Framework.Extensions
                 : 0;
 		}
 
+        /// <summary>
+        /// Splits the sequence into consecutive lists of at most size items; only the last may be
+        /// shorter. The source is read lazily, one slice at a time.
+        /// </summary>
+        public static IEnumerable<IList<T>> Slice<T>(this IEnumerable<T> items, int size)
+        {
+            var slice = new List<T>(size);
+            foreach (var item in items)
+            {
+                slice.Add(item);
+                if (slice.Count == size)
+                {
+                    yield return slice;
+                    slice = new List<T>(size);
+                }
+            }
+
+            if (slice.Count > 0)
+            {
+                yield return slice;
+            }
+        }
+
 		/// <summary>
 		/// Each chunk is awaited on the given scheduler before the next starts, so at most one
 		/// chunk runs at a time.
@@ -156,6 +179,8 @@ namespace IxleLia.Framework.Extensions
                 await Task.Factory.StartNew(() => {
                     processChunk(chunk);
                     }, 
+                    CancellationToken.None,
+                    TaskCreationOptions.None,
                     scheduler
                 );
             }

@@ -57,14 +57,16 @@ namespace IxleLia.Framework.UI
         }
 
         /// <summary>
-        /// Dropping the read delegate lets a new provider register later; with the count and add
-        /// delegates gone, Count returns zero and AddRange does nothing.
+        /// Dropping the read delegate lets a new provider register later; with the other delegates
+        /// gone, Count returns zero and AddRange, Clear and RemoveRange do nothing.
         /// </summary>
         void IItemSelectionTarget.UnregisterSelectionProvider()
         {
             this._selectionProvider = null;
             this._countProvider = null;
             this._addToSelection = null;
+            this._clearSelection = null;
+            this._removeFromSelection = null;
         }
 
         public int Count

@@ -1,5 +1,4 @@
 using System.ComponentModel.Composition;
-using Autofac.Extras.AttributeMetadata;
 using Autofac.Features.Metadata;
 using IxleLia.Audio.ITunes;
 using IxleLia.Data;

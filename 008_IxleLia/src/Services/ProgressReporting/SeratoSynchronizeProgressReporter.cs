@@ -4,7 +4,6 @@ using IxleLia.Data;
 using IxleLia.Framework.Extensions;
 using IxleLia.Framework.ProgressReporting;
 using System.ComponentModel.Composition;
-using Autofac.Extras.AttributeMetadata;
 using Autofac.Features.Metadata;
 
 namespace IxleLia.Services.ProgressReporting

@@ -5,7 +5,6 @@ using IxleLia.Framework.ProgressReporting;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Autofac.Extras.AttributeMetadata;
 using Autofac.Features.Metadata;
 
 namespace IxleLia.Services.ProgressReporting

@@ -227,7 +227,7 @@ namespace IxleLia.UI.Controls
 
         private void ThemeService_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == nameof(ThemeService.CurrentTheme))
+            if (e.PropertyName == nameof(IxleLia.Services.ApplicationThemeService.CurrentTheme))
             {
                 this.WaveformRenderer.UpdateBitmap(forceRefresh: true, waitForCompletion: true, resetVerticalZoom: true);
             }

@@ -2,10 +2,8 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
 using IxleLia.Audio;
-using IxleLia.Common;
 using IxleLia.Models;
 using IxleLia.UI.ViewModels;
-using IxleLia.Wpf;
 using System;
 
 namespace IxleLia.UI.Controls

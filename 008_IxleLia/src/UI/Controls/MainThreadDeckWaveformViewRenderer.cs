@@ -1,6 +1,5 @@
 using Danceability.AudioEngine;
 using IxleLia.Audio;
-using IxleLia.Common;
 using IxleLia.Data;
 using IxleLia.Framework;
 using System;
@@ -35,7 +34,7 @@ namespace IxleLia.UI.Controls
                     BeginBitmapUpdate(true, false, false);
             };
             // Set after _tiledRenderer exists, because HandleDeckChanged assigns the deck to it.
-            Deck = PreparationDeck.Instance;
+            Deck = IxleLia.Audio.PreparationDeck.Instance;
 		}
 		#endregion
 
@@ -386,7 +385,7 @@ namespace IxleLia.UI.Controls
 		/// </summary>
 		private void BeginBitmapUpdate(bool flushCache, bool invalidateCurrentBitmap, bool waitForUpdate)
 		{
-			if (Deck == null || Deck.DeckState == DeckState.NoMedia)
+			if (Deck == null || Deck.DeckState == DeckState.Empty)
 				// Player not yet initialized or no waveform data available at all, no rendering possible
 				return;
 
@@ -467,7 +466,7 @@ namespace IxleLia.UI.Controls
 			}
 
 
-			WaveRenderArgs renderArgs = new WaveRenderArgs(WaveformStyle.DetailedWaveform)
+			WaveRenderArgs renderArgs = new WaveRenderArgs(Danceability.AudioEngine.WaveformStyle.DetailedWaveform)
 			{
 				// Pass parameters to renderer
 				TimeStart = startTime,

@@ -195,10 +195,10 @@ internal class RemoveMetadataAdditionsFromFilesRequestHandler : GlobalMessageHan
 
         var updateResult = _fileUpdateManager.DoFileUpdate(() =>
                                                            {
-                                                               _tagManager.WriteTags(song.File, tags);
+                                                               _tagManager.WriteTags(song.File, tags, null);
                                                                _messenger.Publish(new SongRetaggedMessage { FileName = song.File });
                                                            },
-            song.File);
+            song.File, false);
 
         // PrepareForRethrow is called before rethrowing the update's captured exception, so the
         // original trace survives.
@@ -226,7 +226,7 @@ internal class RemoveMetadataAdditionsFromFilesRequestHandler : GlobalMessageHan
                                                            {
                                                                _tagManager.RenameFile(originalFileName, newFileName);
                                                            },
-            originalFileName);
+            originalFileName, false);
 
         if (updateResult.Status == FileUpdateStatus.Error)
         {

@@ -81,12 +81,13 @@ internal class ScanForMovedOrDeletedFilesCommandHandler : GlobalMessageHandler
                                        SongId = s.ID
                                    }).ToList();
                 // Queue entries with FileNotFound errors are re-read for every batch. Entries
-                // without a Song get Guid.Empty and fall back to the queue's file name.
+                // without a Song get Guid.Empty and fall back to the queue's file name. The full
+                // path is kept, as for the songs above, so a song reported by both is listed once.
                 var queueErrors = _analysisQueueService.Files
                                                        .Where(s => s.ErrorType == AnalysisErrorType.FileNotFound)
                                                        .Select(f => new MissingFile()
                                                        {
-                                                           FileName = Path.GetFileName(f.FullPath),
+                                                           FileName = f.FullPath,
                                                            SongName = f.Song != null ? f.Song.SongName : f.FileName,
                                                            SongId = f.Song != null ? f.Song.ID : Guid.Empty
                                                        })

@@ -2,7 +2,6 @@ using System.ComponentModel.Composition;
 using IxleLia.UI.ViewModels;
 using IxleLia.Domain;
 using IxleLia.Data;
-using IxleLia.UI.Framework.Services;
 using IxleLia.Services;
 
 namespace IxleLia.UI.Helpers

@@ -276,4 +276,13 @@ namespace IxleLia.UI.ViewModels
 			}, Schedulers.UIThread);
 		}
 	}
+
+	public class ActivationCompleted
+	{
+
+	}
+	public class ActivationRequired
+	{
+
+	}
 }

@@ -3,7 +3,6 @@ using System.Reactive.Linq;
 using System.Windows.Input;
 using IxleLia.Data;
 using IxleLia.Framework.UI;
-using IxleLia.Framework.UI.Conditions;
 using IxleLia.Messages;
 using IxleLia.Services;
 

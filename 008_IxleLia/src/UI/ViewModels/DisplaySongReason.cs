@@ -7,6 +7,7 @@ namespace IxleLia.UI.ViewModels
     {
         DirectSelection,
         Seek,
-        PlayRequested
+        PlayRequested,
+        AutoInteraction
     }
 }

@@ -354,8 +354,8 @@ namespace IxleLia.UI.ViewModels
             get { return Commands.GetOrCreateCommand(() => BrowseForFileCommand, HandleBrowseForFileCommand); }
         }
 
-        private void HandleBrowseForFileCommand() => _dialogService.ShowChooseFileDialog(CommonConstants.AudioFileExtensionsFilterSpecification)
-            .WhenHasValue(newPath => FilePath = newPath);
+        private void HandleBrowseForFileCommand() => _dialogService.ShowChooseFilesDialog(CommonConstants.AudioFileExtensionsFilterSpecification, false)
+            .WhenHasValue(newPaths => FilePath = newPaths[0]);
 
         private void HandleShowFileInFolderCommand()
         {

@@ -38,7 +38,7 @@ namespace IxleLia.UI.ViewModels
         private string _highlightedText;
         private string _busyStatus;
         private CollectionType _selectedCollectionType;
-        private LibraryTypes _selectedLibraryType = LibraryTypes.iTunes;
+        private LibraryTypes _selectedLibraryType = LibraryTypes.ITunes;
         private DataGridCellInfo _selectedCell;
         private double _artistColumnWidth;
         private double _titleColumnWidth;
@@ -74,6 +74,7 @@ namespace IxleLia.UI.ViewModels
             // The child view models receive this instance and act through its public Do methods.
             GlobalReplaceViewModel = new EditTagsGlobalReplaceViewModel(this);
             RemoveSpacesViewModel = new EditTagsRemoveExtraSpacesViewModel(this);
+            RenameFilesViewModel = new EditTagsRenameFilesViewModel(this);
             EditTagsFixAudioIssuesViewModel = new EditTagsFixAudioIssuesViewModel(this, _settingsProvider);
             // The editor's change notifications are forwarded under this class's property names.
             // ChangesText is derived from ChangesSongCount, so it is raised on the same source
@@ -81,6 +82,9 @@ namespace IxleLia.UI.ViewModels
             ConnectPropertyNotifications(TagEditor, t => t.HasChanges, () => HasChanges);
             ConnectPropertyNotifications(TagEditor, t => t.ChangesSongCount, () => ChangesSongCount);
             ConnectPropertyNotifications(TagEditor, t => t.ChangesSongCount, () => ChangesText);
+            // The search box's text filters the rows the editor has loaded.
+            TagEditorTextSearch.ObservePropertyChanged(t => t.SearchText)
+                .Subscribe(u => TagEditor.UpdateSearchText(TagEditorTextSearch.SearchText));
             SetupColumnWidthSetterLookup();
             MonitorColumnWidths();
         }

@@ -6,8 +6,6 @@ using IxleLia.Framework.UI;
 using IxleLia.Projections;
 using IxleLia.Services;
 using Autofac;
-using IxleLia.UI.Framework.ViewModels;
-using IxleLia.UI.Framework.Services;
 
 namespace IxleLia.UI.ViewModels
 {

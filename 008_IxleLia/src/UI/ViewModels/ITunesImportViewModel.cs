@@ -202,7 +202,7 @@ namespace IxleLia.UI.ViewModels
                     // map to the same collection.
                     if (!existingPlaylists.Any(pl => pl.Name.ToLower().Trim() == selectedPlaylist.Name.ToLower().Trim()))
                     {
-                        var type = LibraryTypes.Songs;
+                        var type = LibraryTypes.IxleLia;
                         // The new collection id is written back onto the playlist so the
                         // file-to-collection mapping below can use it.
                         selectedPlaylist.Id = _collectionManager.AddCollectionIfDoesntExist(selectedPlaylist.Name, type, 0);

@@ -1,9 +1,7 @@
 using IxleLia.Domain;
 using IxleLia.Framework.Extensions;
 using IxleLia.Services;
-using IxleLia.UI.Framework.Services;
 using System.ComponentModel.Composition;
-using IxleLia.UI.Framework.ViewModels;
 
 namespace IxleLia.UI.ViewModels
 {

@@ -10,7 +10,6 @@ using System.ComponentModel;
 using IxleLia.Services;
 using IxleLia.Domain;
 using IxleLia.Framework;
-using IxleLia.KeyboardShortcuts;
 using IxleLia.Audio;
 using System.Windows;
 

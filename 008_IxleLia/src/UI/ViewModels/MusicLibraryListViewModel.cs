@@ -9,7 +9,6 @@ using IxleLia.Framework.Conditions;
 using IxleLia.Framework.UI;
 using IxleLia.Messages;
 using IxleLia.Services;
-using IxleLia.UI.Controls.DataGrid;
 using IxleLia.UI.ViewModels.MusicLibraries;
 
 namespace IxleLia.UI.ViewModels
@@ -134,6 +133,11 @@ namespace IxleLia.UI.ViewModels
 			_licensingService = licensingService;
 			_analysisLibrary = new MusicLibraries.AnalysisQueueLibraryViewModel(localMessenger, analysisQueueService);
 			Libraries = new List<MusicLibraries.MusicLibraryViewModel>{ixleLiaLibrary};
+			// The flat list holds the collections too, so it is rebuilt when a library reloads them.
+			foreach (var library in Libraries)
+			{
+				library.Collections.CollectionChanged += (sender, e) => UpdateListViewItems();
+			}
 			_hasLoadedForFirstTime = false;
 		}
 
@@ -145,7 +149,7 @@ namespace IxleLia.UI.ViewModels
 		private bool _needRefresh = true;
 
 		/// <summary>
-		/// Runs on every view load, so subscriptions are added again each time the view is loaded.
+		/// Runs on every view load; the subscriptions end when the view is unloaded.
 		/// </summary>
 		void SetupMessageHandlers()
 		{
@@ -153,13 +157,15 @@ namespace IxleLia.UI.ViewModels
 			// a message.
 			_handleLibraryChangedMessageThrottler.Run(HandleLibraryChangedMessage);
 			_localMessenger.Messages<SelectedCollectionChangedMessage>()
+				.TakeUntil(Unloaded)
 				.ObserveOnDispatcher()
 				.Subscribe(HandleSelectedCollectionChangedMessage);
-			_messenger.Messages<SwitchToAnalysisViewMessage>().
-				ObserveOnDispatcher()
+			_messenger.Messages<SwitchToAnalysisViewMessage>()
+				.TakeUntil(Unloaded)
+				.ObserveOnDispatcher()
 				.Subscribe(HandleSwitchToAnalysisViewMessage);
 
-			_messenger.Messages<LibraryChangedMessage>().ObserveOnDispatcher()
+			_messenger.Messages<LibraryChangedMessage>().TakeUntil(Unloaded).ObserveOnDispatcher()
 				.Subscribe((msg) => _handleLibraryChangedMessageThrottler.Run(HandleLibraryChangedMessage));
 		}
 
@@ -250,12 +256,11 @@ namespace IxleLia.UI.ViewModels
 		}
 
 		/// <summary>
-		/// Throws an InvalidCastException if the selected library is not editable; does nothing
-		/// when none is selected.
+		/// Does nothing when no library, or a library that is not editable, is selected.
 		/// </summary>
 		void HandleDeleteSelectedCollection()
 		{
-			((MusicLibraries.EditableMusicLibraryViewModel)SelectedMusicLibrary)?.HandleDeleteSelectedCollection();
+			(SelectedMusicLibrary as MusicLibraries.EditableMusicLibraryViewModel)?.HandleDeleteSelectedCollection();
 		}
 
 		protected override void OnViewLoaded()
@@ -269,8 +274,8 @@ namespace IxleLia.UI.ViewModels
 			}
 
 			// The one-second delay gives the view time to build before the IxleLia library is
-			// expanded and, when nothing else is selected, selected. The continuation runs on a
-			// thread-pool thread.
+			// expanded and, when nothing else is selected, selected. The continuation runs on the
+			// UI thread, which the bound properties need.
 			if (!_hasLoadedForFirstTime)
 			{
 				Task.Delay(TimeSpan.FromSeconds(1)).ContinueWith(task =>
@@ -283,7 +288,7 @@ namespace IxleLia.UI.ViewModels
 					}
 
 					_hasLoadedForFirstTime = true;
-				});
+				}, TaskScheduler.FromCurrentSynchronizationContext());
 			}
 		}
 

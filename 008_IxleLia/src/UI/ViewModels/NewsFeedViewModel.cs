@@ -12,7 +12,6 @@ using System.Web;
 using System.Windows.Navigation;
 using IxleLia.Domain;
 using IxleLia.Services;
-using LANRAVAN.Framework.Services;
 using LANRAVAN.Logging;
 
 namespace IxleLia.UI.ViewModels

@@ -15,7 +15,6 @@ using IxleLia.Data;
 using System.Windows;
 using System.Windows.Input;
 using IxleLia.Domain;
-using IxleLia.KeyboardShortcuts;
 using IxleLia.Services;
 using IxleLia.Audio;
 using IxleLia.Framework.Conditions;

@@ -4,7 +4,6 @@
  */
 using IxleLia.Framework;
 using System.Windows.Input;
-using IxleLia.Framework.Messaging;
 
 namespace IxleLia.UI.ViewModels
 {

@@ -78,7 +78,7 @@ namespace IxleLia.UI.ViewModels
 
         private int GetSongsCount()
         {
-            return _collectionManager.GetSongsRecentlyAddedCount(LibraryTypes.Songs);
+            return _collectionManager.GetSongsRecentlyAddedCount(LibraryTypes.IxleLia);
         }
 
         private void SetSongsCount(int value)

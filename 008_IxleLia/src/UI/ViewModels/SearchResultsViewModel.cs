@@ -18,10 +18,6 @@ using MahApps.Metro.IconPacks;
 using IxleLia.Audio.Traktor;
 using IxleLia.CuePointDev;
 using IxleLia.Data;
-using IxleLia.Data.Conditions;
-using IxleLia.Data.Queryables;
-using IxleLia.DataAccess;
-using IxleLia.DataAccess.Collections;
 using IxleLia.Domain;
 using IxleLia.Framework;
 using IxleLia.Framework.Collections;
@@ -30,12 +26,9 @@ using IxleLia.Framework.Extensions;
 using IxleLia.Framework.ProgressReporting;
 using IxleLia.Framework.UI;
 using IxleLia.Messages;
-using IxleLia.Power;
-using IxleLia.Power.ApplicationImporting;
 using IxleLia.Query;
 using IxleLia.Services;
 using IxleLia.UI.Helpers;
-using IxleLia.UI.Services;
 using IxleLia.UI.Views;
 
 using NHibernate;
@@ -899,7 +892,7 @@ namespace IxleLia.UI.ViewModels
         /// </summary>
         private void HandleShowAddFilesDialogCommand()
         {
-            _dialogService.ShowChooseFilesDialog(CommonConstants.AudioFileExtensionsFilterSpecification)
+            _dialogService.ShowChooseFilesDialog(CommonConstants.AudioFileExtensionsFilterSpecification, true)
                           .WhenHasValue(files => {
                               _addFilesService.AddFiles(files, _currentCollectionId);
                           });
@@ -1201,7 +1194,7 @@ namespace IxleLia.UI.ViewModels
 
         private void PlaySong(Song song, DisplaySongReason reason, string filePath = null)
         {
-            _localMessenger.Publish(new DisplaySongInAudioPlayerMessage()
+            _messenger.Publish(new DisplaySongInAudioPlayerMessage()
             {
                 SongID = song != null ? song.ID : default(Guid),
                 FilePath = filePath,
@@ -1310,10 +1303,10 @@ namespace IxleLia.UI.ViewModels
             else if (_currentCollectionId != null)
             {
                 var collection = _currentCollectionId.Value;
-                var task = Task.Factory.StartNew(t =>
+                var task = Task.Factory.StartNew(() =>
                 {
                     _collectionManager.RemoveFromCollection(songsToDelete, collection);
-                }, Schedulers.DatabaseUpdate);
+                }, System.Threading.CancellationToken.None, TaskCreationOptions.None, Schedulers.DatabaseUpdate);
 
 
                 _dialogService.ShowOperationProgress(task.ToOperationProgressSource("Deleting Songs"));
@@ -1954,7 +1947,7 @@ namespace IxleLia.UI.ViewModels
                     // A playlist filter joins on collection memberships, so only songs belonging
                     // to that collection are returned.
                     yield return q => q
-                    .JoinQueryOver(s => s.CollectionMemberships)
+                    .JoinQueryOver<SongCollectionMembership>(s => s.CollectionMemberships)
                     .Where(c => c.Collection.Id == collectionId);
                 }
             }

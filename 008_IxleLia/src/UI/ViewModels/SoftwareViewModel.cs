@@ -9,7 +9,6 @@ using System.Linq;
 using System.Windows.Input;
 using JetBrains.Annotations;
 using IxleLia.Domain;
-using IxleLia.Framework.Activation;
 using IxleLia.Framework.Conditions;
 using IxleLia.Framework.Extensions;
 using IxleLia.Messages;

@@ -1,5 +1,4 @@
 using IxleLia.Framework.Extensions;
-using IxleLia.Query.Rules;
 
 namespace IxleLia.UI.ViewModels
 {

@@ -6,11 +6,9 @@
  * page by integration section or by file name. Loading the view records Tutorial as the current
  * view and publishes that change.
  */
-using LANRAVAN.Contracts.Services;
 using IxleLia.Framework;
 using IxleLia.Framework.Extensions;
 using IxleLia.Messages;
-using IxleLia.UI.Util;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -142,7 +140,7 @@ namespace IxleLia.UI.ViewModels
                                });
         }
 
-        private IEnumerable<IWebPageSectionViewModel> AllSections => Sections.Concat(IntegrationSections);
+        public IEnumerable<IWebPageSectionViewModel> AllSections => Sections.Concat(IntegrationSections);
 
         public IEnumerable<TutorialSectionViewModel> Sections => _sections;
 

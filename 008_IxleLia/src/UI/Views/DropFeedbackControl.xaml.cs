@@ -8,7 +8,7 @@ namespace IxleLia.UI.Views
     /// <summary>
     /// Interaction logic for DropFeedbackControl.xaml
     /// </summary>
-    public partial class DropFeedbackControl
+    public partial class DropFeedbackControl : System.Windows.Controls.UserControl
     {
         /// <summary>
         /// UpdateState runs here so the texts are set before the current effect is first read.

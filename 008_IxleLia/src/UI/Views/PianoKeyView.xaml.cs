@@ -43,9 +43,9 @@ namespace IxleLia.UI.Views
             {Key.G, Audio.PianoKeys.FSharp3},
             {Key.B, Audio.PianoKeys.G3},
             {Key.H, Audio.PianoKeys.GSharp3},
-            {Key.N, Audio.PianoKeys.A4},
-            {Key.J, Audio.PianoKeys.ASharp4},
-            {Key.M, Audio.PianoKeys.B4},
+            {Key.N, Audio.PianoKeys.A3},
+            {Key.J, Audio.PianoKeys.ASharp3},
+            {Key.M, Audio.PianoKeys.B3},
             
             {Key.Q, Audio.PianoKeys.C4},
             {Key.D2, Audio.PianoKeys.CSharp4},
@@ -56,9 +56,9 @@ namespace IxleLia.UI.Views
             {Key.D5, Audio.PianoKeys.FSharp4},
             {Key.T, Audio.PianoKeys.G4},
             {Key.D6, Audio.PianoKeys.GSharp4},
-            {Key.Y, Audio.PianoKeys.A5},
-            {Key.D7, Audio.PianoKeys.ASharp5},
-            {Key.U, Audio.PianoKeys.B5},
+            {Key.Y, Audio.PianoKeys.A4},
+            {Key.D7, Audio.PianoKeys.ASharp4},
+            {Key.U, Audio.PianoKeys.B4},
             
             {Key.I, Audio.PianoKeys.C5},
             {Key.D9, Audio.PianoKeys.CSharp5},
@@ -66,6 +66,25 @@ namespace IxleLia.UI.Views
             {Key.D0, Audio.PianoKeys.DSharp5},
             {Key.P, Audio.PianoKeys.E5},
         };
+
+        /// <summary>
+        /// Sharps as the piano keys and the MIDI mapping name their chord roots.
+        /// </summary>
+        static readonly Dictionary<string, string> FlatNames = new Dictionary<string, string>
+        {
+            {"C#", "Db"}, {"D#", "Eb"}, {"F#", "Gb"}, {"G#", "Ab"}, {"A#", "Bb"},
+        };
+
+        /// <summary>
+        /// The view model takes a key as "chromatic|chord root", e.g. "C#3|Db", as the piano keys
+        /// send it.
+        /// </summary>
+        static string ToCompositeKey(string chromatic)
+        {
+            var note = chromatic.Substring(0, chromatic.Length - 1);
+            string flat;
+            return chromatic + "|" + (FlatNames.TryGetValue(note, out flat) ? flat : note);
+        }
 
         public PianoKeyView()
         {
@@ -104,7 +123,7 @@ namespace IxleLia.UI.Views
                     if (viewModel != null)
                     {
                         var keySound = KeyMap[e.Key];
-                        viewModel.DepressKey(keySound);
+                        viewModel.DepressKey(ToCompositeKey(keySound));
                     }
                 }
             }
@@ -156,7 +175,7 @@ namespace IxleLia.UI.Views
                 if (viewModel != null)
                 {
                     var keySound = KeyMap[e.Key];
-                    viewModel.ReleaseKey(keySound);
+                    viewModel.ReleaseKey(ToCompositeKey(keySound));
                 }
             }
         }

@@ -3,7 +3,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using IxleLia.Domain;
 using IxleLia.Framework.UI.DragDrop;
-using IxleLia.UI.Shell;
 using System.Windows;
 using System.Windows.Controls;
 

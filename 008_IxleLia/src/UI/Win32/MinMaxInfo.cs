@@ -1,6 +1,5 @@
 using System.Runtime.InteropServices;
 using IxleLia.Framework.Extensions;
-using IxleLia.UI.Framework.Services;
 using System.Windows;
 using System.Windows.Interop;
 

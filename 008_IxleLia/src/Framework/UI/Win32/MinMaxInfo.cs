@@ -15,5 +15,14 @@ namespace IxleLia.Framework.UI.Win32
         public Point ptMaxPosition;
         public Point ptMinTrackSize;
         public Point ptMaxTrackSize;
+
+        /// <summary>
+        /// The native POINT: two 32-bit integers.
+        /// </summary>
+        public struct Point
+        {
+            public int X;
+            public int Y;
+        }
     }
 }

@@ -5,10 +5,8 @@
 using IxleLia.Framework;
 using IxleLia.Framework.Extensions;
 using IxleLia.Framework.UI;
-using IxleLia.Framework.Validation;
 using IxleLia.Messages;
 using IxleLia.Properties;
-using IxleLia.UI.Util;
 using NHibernate.Criterion;
 using IxleLia.Services;
 using JetBrains.Annotations;

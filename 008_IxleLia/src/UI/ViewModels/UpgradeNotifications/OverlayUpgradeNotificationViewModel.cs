@@ -4,7 +4,6 @@
  * upgrade and close commands, so they differ from the base only by type.
  */
 using IxleLia.Framework.Conditions;
-using IxleLia.Framework.Validation;
 using IxleLia.Properties;
 using IxleLia.Services;
 

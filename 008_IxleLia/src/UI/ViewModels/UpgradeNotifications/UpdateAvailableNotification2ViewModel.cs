@@ -5,7 +5,6 @@
  * pass the licensing service up.
  */
 using IxleLia.Framework.Conditions;
-using IxleLia.Framework.Validation;
 using IxleLia.Properties;
 using IxleLia.Services;
 using LANRAVAN.Integrations.WebBrowsers;

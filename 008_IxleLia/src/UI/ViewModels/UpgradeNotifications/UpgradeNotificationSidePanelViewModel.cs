@@ -3,7 +3,6 @@
  * its own type; it inherits the upgrade and close commands.
  */
 using IxleLia.Framework.Conditions;
-using IxleLia.Framework.Validation;
 using IxleLia.Properties;
 using IxleLia.Services;
 
