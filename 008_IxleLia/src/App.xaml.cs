@@ -932,14 +932,9 @@ namespace IxleLia
     {
         public static Version GetApplicationVersion()
         {
-            var entryAssembly = Assembly.GetEntryAssembly();
-
-            if (entryAssembly == null)
-            {
-                // GetEntryAssembly returns null when no managed entry assembly exists, and this
-                // method throws in that case instead of returning null.
-                throw new NullReferenceException("Could not determine entry assembly.");
-            }
+            // The program is the entry assembly; when another host runs its code (a test runner),
+            // there is no managed entry assembly, and the program's own version is used.
+            var entryAssembly = Assembly.GetEntryAssembly() ?? typeof(ApplicationHelpers).Assembly;
 
             return entryAssembly.GetName().Version;
         }

@@ -29,8 +29,10 @@ using IxleLia.Services.ProgressReporting;
 using IxleLia.UI.GlobalEventHandlers;
 using IxleLia.UI.ViewModels;
 using IxleLia.UI.ViewModels.MusicLibraries;
+using IxleLia.UI.ViewModels.Personalize;
 using IxleLia.UI.ViewModels.UpgradeNotifications;
 using LANRAVAN.Logging;
+using LANRAVAN.Logging.Feedback;
 using NHibernate;
 
 namespace IxleLia
@@ -81,11 +83,14 @@ namespace IxleLia
             builder.RegisterType<SettingsProvider>().As<ISettingsProvider>().SingleInstance();
             builder.RegisterType<StartupMigrationService>().As<IStartupMigrationService>();
             builder.RegisterModule<LoggingModule<UserSettings, AppSettings, IxleLiaApplicationInfo>>();
+            // One feedback service for the session, made at start so that reports kept from an
+            // earlier run are sent then.
+            builder.RegisterType<FeedbackService>().AsSelf().As<IFeedbackService>().SingleInstance().AutoActivate();
         }
 
         private static void RegisterServices(ContainerBuilder builder)
         {
-            builder.RegisterAssemblyTypes(typeof(LanraVanContainerBuilder).Assembly)
+            builder.RegisterTypes(LoadableTypes(typeof(LanraVanContainerBuilder).Assembly))
                 .AssignableTo<IService>()
                 .AsImplementedInterfaces()
                 .AsSelf()
@@ -116,10 +121,43 @@ namespace IxleLia
             builder.RegisterType<QueuedFilesService>().AsSelf().InstancePerLifetimeScope();
         }
 
+        /// <summary>
+        /// A runtime without WPF's UI assemblies (Mono) cannot load the window and control types,
+        /// nor the types with fields of them; no service is one of them, so they are left out.
+        /// </summary>
+        private static Type[] LoadableTypes(System.Reflection.Assembly assembly)
+        {
+            Type[] types;
+            try
+            {
+                types = assembly.GetTypes();
+            }
+            catch (System.Reflection.ReflectionTypeLoadException e)
+            {
+                types = e.Types;
+            }
+
+            return System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Where(types, IsLoadableService));
+        }
+
+        private static bool IsLoadableService(Type type)
+        {
+            try
+            {
+                return type != null && typeof(IService).IsAssignableFrom(type);
+            }
+            catch (TypeLoadException)
+            {
+                return false;
+            }
+        }
+
         private static void RegisterOnlineClients(ContainerBuilder builder)
         {
             // Server addresses come from the settings.
             builder.Register(c => new NewsfeedClient(Settings.Default.NewsServerUrl)).AsSelf();
+            // Made per check, for the address the licensing service gives (Func<EndpointAddress, ILicenseServiceClient>).
+            builder.RegisterType<LicenseServiceClient>().As<ILicenseServiceClient>();
             builder.Register(c => new AnalysisServiceClient(new EndpointAddress(Settings.Default.AnalysisServiceUrl))).As<IAnalysisServiceClient>();
         }
 
@@ -138,6 +176,7 @@ namespace IxleLia
             RegisterStartable<RemoveMetadataAdditionsFromFilesRequestHandler>(builder);
             RegisterStartable<ShowEditSongDetailsRequestHandler>(builder);
             RegisterStartable<ScanForMovedOrDeletedFilesCommandHandler>(builder);
+            RegisterStartable<UpgradeAvailabilityChangedHandler>(builder);
         }
 
         private static void RegisterStartable<T>(ContainerBuilder builder) where T : IStartable
@@ -149,6 +188,7 @@ namespace IxleLia
         {
             builder.RegisterType<MainWindowViewModel>().AsSelf();
             builder.RegisterType<ActivationViewModel>().AsSelf().SingleInstance();
+            builder.RegisterType<NetworkErrorNotificationPanelViewModel>().AsSelf();
             builder.RegisterType<EditTagsTabViewModel>().AsSelf();
             builder.RegisterType<EditTagsViewModelParts>().AsSelf();
             builder.RegisterType<EditTagsViewModel>().AsSelf().InstancePerLifetimeScope();
@@ -166,6 +206,8 @@ namespace IxleLia
             builder.RegisterType<TutorialViewModel>().AsSelf();
             builder.RegisterType<NewsFeedViewModel>().AsSelf();
             builder.RegisterType<SoftwareViewModel>().AsSelf();
+            builder.RegisterType<PersonalizeViewModel>().AsSelf();
+            builder.RegisterType<DJSoftwareSectionViewModel>().AsSelf();
             builder.RegisterType<PendingUpdatesWarningDialogViewModel>().AsSelf();
             builder.RegisterType<EditSongDetailsDialogViewModel>().AsSelf();
             builder.RegisterType<TagEditorTextSeachViewModel>().AsSelf();

@@ -32,8 +32,6 @@ namespace IxleLia.AppAnalytics
 			};
 
 
-			_screenResolution = GetScreenResolutionString();
-
 			// Unsent hits are saved under offlineEventsStoragePath on Dispose; Startup is called
 			// without offline replay here, so saved files are picked up only after the first
 			// successful send.
@@ -69,7 +67,7 @@ namespace IxleLia.AppAnalytics
 		private readonly string _applicationName;
 		private readonly string _applicationVersion;
 		private readonly HttpClient _client;
-		private readonly string _screenResolution;
+		private string _screenResolution;
 		private string _language;
 		private string _viewportSize;
 		private ConcurrentDictionary<int, string> _customDimensions = new ConcurrentDictionary<int, string>();
@@ -120,14 +118,13 @@ namespace IxleLia.AppAnalytics
 
 		public void LogSessionStart()
 		{				 
-			// The "t" here is the session-control property of the anonymous object, not the hit
-			// type.
-			Log(HitType.AppView, new { t = "start" });
+			// "sc" is the session-control parameter; "t" is already the hit type.
+			Log(HitType.AppView, new { sc = "start" });
 		}
 
 		public void LogSessionEnd(IDictionary<int, int> customMetrics = null )
 		{
-			Log(HitType.AppView, new { t = "end" }, customMetrics: customMetrics);
+			Log(HitType.AppView, new { sc = "end" }, customMetrics: customMetrics);
 		}
 
 		public void LogPageView(string pageName)
@@ -192,7 +189,8 @@ namespace IxleLia.AppAnalytics
 			AddParameter(pairs, "t", hitType.ToString().ToLowerInvariant());
 			AddParameter(pairs, "an", _applicationName);
 			AddParameter(pairs, "av", _applicationVersion);
-			AddParameter(pairs, "sr", _screenResolution);
+			// Read from the screen when the first hit is sent.
+			AddParameter(pairs, "sr", _screenResolution ?? (_screenResolution = GetScreenResolutionString()));
 			// Read once into a local so a concurrent setter cannot change the value between the
 			// check and the add.
 			var language = Language; if (!string.IsNullOrEmpty(language)) { AddParameter(pairs, "ul", language); }

@@ -204,6 +204,9 @@ namespace IxleLia.AppAnalytics
 
 		public void Post(TPayload payload)
 		{
+			// After Shutdown nothing more is taken (and nothing would be sent or saved).
+			if (_blockingCollection.IsAddingCompleted)
+				return;
 			_blockingCollection.Add(new Message() { Payload=payload, PostedTime = DateTimeOffset.UtcNow });
 		}
 

@@ -260,7 +260,7 @@ namespace IxleLia.Models
 
                 // Both ends move in one transaction, so a single undo restores the shared boundary
                 // and the segments never show a gap or an overlap.
-                using (_undoManager.BeginTransaction())
+                using (_undoManager.BeginTransaction(false))
                 {
                     _undoManager.ExecuteChangeProperty(() => leftSegment.EndBeat, beat);
                     _undoManager.ExecuteChangeProperty(() => rightSegment.StartBeat, beat);

@@ -39,13 +39,16 @@ namespace IxleLia.Online
 	{
 		readonly Func<Owned<IAnalysisServiceClient>> _serviceProxyFactory;
 		readonly ISettingsProvider _settingsProvider;
+		readonly ILicensingService _licensingService;
 
 		public KeyDetectionService(
 			Func<Owned<IAnalysisServiceClient>> serviceProxyFactory,
-			ISettingsProvider settingsProvider)
+			ISettingsProvider settingsProvider,
+			ILicensingService licensingService = null)
 		{
 			_serviceProxyFactory = serviceProxyFactory;
 			_settingsProvider = settingsProvider;
+			_licensingService = licensingService;
 		}
 
 		public Task<SongAnalysisResult> DetectKey(DetectKeyParams detectKeyParams)
@@ -107,6 +110,8 @@ namespace IxleLia.Online
 							// problem.
 							if (!t.Result.IsLicenseValid)
 							{
+								// The licence is withdrawn here too, so analysis stays disabled.
+								_licensingService?.InvalidateLicense("The VIP code you entered is no longer valid.");
 								throw new InvalidLicenseException("The VIP code you entered is no longer valid.");
 							}
 							return t.Result;

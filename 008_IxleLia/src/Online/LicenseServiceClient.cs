@@ -4,26 +4,28 @@ using System.ServiceModel.Description;
 using IxleLia.Analysis5.Contracts;
 using IxleLia.Framework;
 using IxleLia.Services;
+using LicenseCheckResult = IxleLia.Analysis5.Contracts.LicenseCheckResult;
 
 namespace IxleLia.Online
 {
 	/// <summary>
-	/// REST/JSON license check over HTTPS. It sets no OperationTimeout, so the WCF default applies.
+	/// REST/JSON license check, over HTTPS unless the configured address is plain http (the local
+	/// stand-in). It sets no OperationTimeout, so the WCF default applies.
 	/// </summary>
 	class LicenseServiceClient : ClientBase<ILicenseServiceAsync>, ILicenseServiceClient, IDisposable
 	{
-		public LicenseServiceClient(EndpointAddress endpointAddress) : base(CreateBinding(), endpointAddress)
+		public LicenseServiceClient(EndpointAddress endpointAddress) : base(CreateBinding(endpointAddress), endpointAddress)
 		{
 			ChannelFactory.Endpoint.Behaviors.Add(new WebHttpBehavior());
 		}
 
-		static System.ServiceModel.Channels.Binding CreateBinding()
+		static System.ServiceModel.Channels.Binding CreateBinding(EndpointAddress endpointAddress)
 		{
 			return new WebHttpBinding
 			{
 				Security =
 				{
-					Mode = WebHttpSecurityMode.Transport,
+					Mode = endpointAddress.Uri.Scheme == Uri.UriSchemeHttp ? WebHttpSecurityMode.None : WebHttpSecurityMode.Transport,
 					Transport = {ClientCredentialType = HttpClientCredentialType.None}
 				},
 				MaxReceivedMessageSize = 524288

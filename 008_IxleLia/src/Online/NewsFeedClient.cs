@@ -27,7 +27,7 @@ namespace IxleLia.Online
         {
             // Channels are joined with commas and inserted as given, so channels ["a","b"] with
             // theme "dark" give ServerUrl + "/news?theme=dark&channels=a,b".
-            return ServerUrl + "/news?theme=" + theme + "&channels=" + String.Join(",", channels);
+            return ServerUrl.TrimEnd('/') + "/news?theme=" + theme + "&channels=" + String.Join(",", channels);
         }
 
         public async Task<int> GetUnreadCount(IReadOnlyList<string> channels)
@@ -57,10 +57,10 @@ namespace IxleLia.Online
         private HttpClient GetClient()
         {
             // Relative request paths such as "api/news/unreadcount" resolve against this base, so
-            // a ServerUrl whose path lacks a trailing slash loses its last segment.
+            // it ends in a slash: otherwise the last segment of the ServerUrl's path would be lost.
             return new HttpClient
             {
-                BaseAddress = new Uri(ServerUrl),
+                BaseAddress = new Uri(ServerUrl.TrimEnd('/') + "/"),
             };
         }
     }

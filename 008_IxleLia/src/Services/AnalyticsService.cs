@@ -3,8 +3,11 @@ using IxleLia.Data;
 using IxleLia.Framework;
 using IxleLia.Messages;
 using IxleLia.UI.GlobalMessageHandlers;
+using LANRAVAN.Infrastructure.Settings;
 using System;
+using System.Collections.Concurrent;
 using System.ComponentModel;
+using System.Linq;
 using System.Globalization;
 using System.Threading;
 
@@ -12,11 +15,12 @@ namespace IxleLia.Services
 {
     class AnalyticsService : GlobalMessageHandler
     {
-        public AnalyticsService(Messenger messenger, ISettingsProvider settingsProvider)
+        public AnalyticsService(Messenger messenger, ISettingsProvider settingsProvider, ApplicationInfo applicationInfo)
             : base(messenger)
         {
             _messenger = messenger;
             _settingsProvider = settingsProvider;
+            _applicationInfo = applicationInfo;
 
             // The id is created once and written back to settings, so later sessions report under
             // the same id.
@@ -25,7 +29,7 @@ namespace IxleLia.Services
                 _settingsProvider.AnalyticsId = Guid.NewGuid().ToString();
             }
 
-            _analyticsClient = CreateClient(_settingsProvider.AnalyticsId);
+            _analyticsClient = CreateClient(_settingsProvider.AnalyticsId, _applicationInfo.ProductName, _applicationInfo.ApplicationVersion);
 
             // Reporting must be configured before the session start is logged so that the start
             // event follows the EliteMode setting.
@@ -40,9 +44,9 @@ namespace IxleLia.Services
         private LanravanMetricsClient CreateMetricsClient()
         {
             var metricsClient = new LanravanMetricsClient(_settingsProvider.OnlineServicesBaseUrl,
-                ApplicationHelpers.GetProductName(),
-                ApplicationHelpers.GetPlatform(),
-                ApplicationHelpers.GetApplicationVersion().ToString(),
+                _applicationInfo.ProductName,
+                _applicationInfo.Platform,
+                _applicationInfo.ApplicationVersion,
                 _settingsProvider.VIPCode,
                 ApplicationPaths.GetDataDirectoryPath("OfflineEvents/Metrics"));
             return metricsClient;
@@ -70,9 +74,9 @@ namespace IxleLia.Services
             }
         }
 
-        private static AnalyticsReportingClient CreateClient(string analyticsId)
+        private static AnalyticsReportingClient CreateClient(string analyticsId, string productName, string applicationVersion)
         {
-            var analyticsClient = new AnalyticsReportingClient(TrackingId, analyticsId, ApplicationHelpers.GetProductName(), ApplicationHelpers.GetApplicationVersion().ToString(), ApplicationPaths.GetDataDirectoryPath("OfflineEvents/Analytics"))
+            var analyticsClient = new AnalyticsReportingClient(TrackingId, analyticsId, productName, applicationVersion, ApplicationPaths.GetDataDirectoryPath("OfflineEvents/Analytics"))
             {
                 Language = CultureInfo.CurrentUICulture.Name
             };
@@ -93,7 +97,9 @@ namespace IxleLia.Services
             Messenger.Messages<ApplicationShuttingDownMessage>().Subscribe(m =>
             {
                 // The session end event is logged and the clients are disposed in this handler, so
-                // nothing should be logged to them after shutdown.
+                // nothing should be logged to them after shutdown. Usage counted since the last
+                // metrics report goes with it (kept offline if it cannot be sent now).
+                ReportMetrics();
                 _analyticsClient.LogEvent("Session", "Ended", null, null, null, null, null, true);
                 _analyticsClient.LogSessionEnd();
                 _analyticsClient.Dispose();
@@ -121,28 +127,34 @@ namespace IxleLia.Services
             Messenger.Messages<AnFilesAddedCommand>().Subscribe(m =>
             {
                 _analyticsClient.LogEvent("Files", "Tracks Added", null, m.Count);
+                CountMetric("Tracks Added", m.Count);
             });
             Messenger.Messages<AnFilesReanlysisCommand>().Subscribe(m =>
             {
                 _analyticsClient.LogEvent("Files", "Tracks Re-analyzed", null, m.Count);
+                CountMetric("Tracks Re-analyzed", m.Count);
             });
             Messenger.Messages<AnTagsUpdated>().Subscribe(m =>
             {
                 _analyticsClient.LogEvent("Files", "Update Tags", null, m.Count);
+                CountMetric("Update Tags", m.Count);
             });
             Messenger.Messages<AnSeratoCuePointExported>().Subscribe(m =>
             {
                 _analyticsClient.LogEvent("Files", "Export Cue Points to Serato", null, m.Count);
+                CountMetric("Export Cue Points to Serato", m.Count);
             });
             Messenger.Messages<AnTraktorCuePointExported>().Subscribe(m =>
             {
                 _analyticsClient.LogEvent("Files", "Export Cue Points to Traktor", null, m.Count);
+                CountMetric("Export Cue Points to Traktor", m.Count);
             });
             Messenger.Messages<AnFileRenamed>().Subscribe(m =>
             {
                 // The naming convention is part of the action text, so each convention is counted
                 // as a separate action.
                 _analyticsClient.LogEvent("Files", string.Format("Rename Files ({0})", m.FormatConventionString), null, m.Count);
+                CountMetric("Rename Files", m.Count);
             });
 
             Messenger.Messages<TrackOpenedInAudioPlayerMessage>().Subscribe(m =>
@@ -187,6 +199,41 @@ namespace IxleLia.Services
 
         }
 
+        /// <summary>
+        /// Adds to a usage count, and sends the counts when MetricsReportingInterval has passed
+        /// since the last report (so the first count of a session is sent at once).
+        /// </summary>
+        private void CountMetric(string metric, int count)
+        {
+            _metrics.AddOrUpdate(metric, count, (name, total) => total + count);
+
+            lock (_metricsGate)
+            {
+                if (DateTime.Now - _lastMetricsReport < MetricsReportingInterval)
+                {
+                    return;
+                }
+            }
+
+            ReportMetrics();
+        }
+
+        private void ReportMetrics()
+        {
+            lock (_metricsGate)
+            {
+                _lastMetricsReport = DateTime.Now;
+                var metrics = _metrics.Keys
+                    .Select(name => new MetricValue { Metric = name, Value = _metrics.TryRemove(name, out var total) ? total : 0 })
+                    .Where(m => m.Value != 0)
+                    .ToList();
+                if (metrics.Count > 0)
+                {
+                    _lanravanMetricsClient.LogMetrics(metrics);
+                }
+            }
+        }
+
         internal static void EmergencyExceptionLog(Exception ex)
         {
             //Emergency exception handling, we use this when all hope is lost (e.g., lack of environment files, crappy machine, etc.)
@@ -209,7 +256,7 @@ namespace IxleLia.Services
 
             // A separate short-lived client is used because the service instance may not exist
             // when this runs.
-            var analyticsClient = CreateClient(analyticsId);
+            var analyticsClient = CreateClient(analyticsId, ApplicationHelpers.GetProductName(), ApplicationHelpers.GetApplicationVersion().ToString());
             analyticsClient.LogException(ex, true);
         }
 
@@ -217,6 +264,9 @@ namespace IxleLia.Services
 
         private readonly Messenger _messenger;
         private readonly ISettingsProvider _settingsProvider;
+        private readonly ApplicationInfo _applicationInfo;
+        private readonly ConcurrentDictionary<string, int> _metrics = new ConcurrentDictionary<string, int>();
+        private readonly object _metricsGate = new object();
         private AnalyticsReportingClient _analyticsClient;
         private string _lastPage;
         private LanravanMetricsClient _lanravanMetricsClient;

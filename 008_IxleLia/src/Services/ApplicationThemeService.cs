@@ -108,8 +108,9 @@ namespace IxleLia.Services
         private ResourceDictionary GetOldTheme(Collection<ResourceDictionary> mergedDictionaries)
         {
             // Matching on the path without its prefix lets both full pack URIs and relative ones
-            // be found. Returns null when neither path matches.
-            var oldTheme = mergedDictionaries.Where(d => d.Source.OriginalString.Contains(GetUriWithoutPrefix(Theme.Light)) || d.Source.OriginalString.Contains(GetUriWithoutPrefix(Theme.Dark))).FirstOrDefault();
+            // be found; dictionaries without a Source (inline ones) are skipped. Returns null when
+            // neither path matches.
+            var oldTheme = mergedDictionaries.Where(d => d.Source != null && (d.Source.OriginalString.Contains(GetUriWithoutPrefix(Theme.Light)) || d.Source.OriginalString.Contains(GetUriWithoutPrefix(Theme.Dark)))).FirstOrDefault();
             return oldTheme;
         }
 

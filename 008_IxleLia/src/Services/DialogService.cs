@@ -14,6 +14,7 @@ using System.Threading;
 using IxleLia.UI;
 using MahApps.Metro.IconPacks;
 using System.Reflection;
+using LANRAVAN.Integrations.WebBrowsers;
 
 namespace IxleLia.Services
 {
@@ -286,11 +287,11 @@ namespace IxleLia.Services
         {
             try
             {
-                BrowserHelpers.TryLaunchInBrowser(uri);
+                BrowserHelper.LaunchInBrowser(uri);
             }
-            catch (IxleLiaException ex)
+            catch (OpenWebBrowserException ex)
             {
-                Tracing.TraceHandledError(TraceEvents.UnableToLaunchDefaultBrowser, ex);
+                Tracing.TraceHandledError(Tracing.EventCodes.Generic, ex);
                 ShowErrorMessage(ex.Message);
             }
         }
@@ -347,7 +348,7 @@ namespace IxleLia.Services
             {
                 ShowErrorMessage("An error occurred when adding files to the queue: " +
                                  t.Exception.InnerException.Message);
-                Tracing.TraceHandledError(TraceEvents.UnableToStartAnalysis, task.Exception.InnerException);
+                Tracing.TraceHandledError(Tracing.EventCodes.AddFilesToQueue, task.Exception.InnerException);
             }, CancellationToken.None, TaskContinuationOptions.OnlyOnFaulted, Schedulers.UIThread);
             // The modal progress window blocks until the task ends, so the error box appears after
             // the progress window or above it.

@@ -22,6 +22,7 @@ using IxleLia.Online;
 using IxleLia.Properties;
 using IxleLia.UI.GlobalEventHandlers;
 using System.Configuration;
+using LANRAVAN.Infrastructure.Settings;
 
 namespace IxleLia.Services {
   public class LicensingService : ILicensingService, INotifyPropertyChanged, IService {
@@ -30,6 +31,8 @@ namespace IxleLia.Services {
     private readonly INetworkStatusService _networkStatusService;
     private readonly SubscriptionService _subscriptionService;
     private readonly ApplicationUpdateService _applicationUpdateService;
+    private readonly ApplicationInfo _applicationInfo;
+    private readonly Func<EndpointAddress, ILicenseServiceClient> _licenseServiceClientFactory;
     private const string ActivationServiceUrl = @"Services/License";
     private ApplicationUpdateInfo _updateInfo;
     private ActivationStatus _activationStatus;
@@ -44,13 +47,17 @@ namespace IxleLia.Services {
       Messenger messenger,
       INetworkStatusService networkStatusService,
       SubscriptionService subscriptionService,
-      ApplicationUpdateService applicationUpdateService
+      ApplicationUpdateService applicationUpdateService,
+      ApplicationInfo applicationInfo,
+      Func<EndpointAddress, ILicenseServiceClient> licenseServiceClientFactory
       ) {
       _settingsProvider = settingsProvider;
       _messenger = messenger;
       _networkStatusService = networkStatusService;
       _subscriptionService = subscriptionService;
       _applicationUpdateService = applicationUpdateService;
+      _applicationInfo = applicationInfo;
+      _licenseServiceClientFactory = licenseServiceClientFactory;
 
       // Both backing fields are filled before any caller can read IsAnalysisEnabled. The starting
       // status reflects only whether a code is stored: a saved code gives NotValidated until a
@@ -91,6 +98,8 @@ namespace IxleLia.Services {
       private set {
         _activationStatus = value;
         _activationStatusChanged.OnNext(value);
+        // A status that could not be checked is neither licensed nor unlicensed.
+        _messenger.Publish(new LicenseStatusChanged { LicenseStatus = value.State == ActivationStatus.States.NotValidated ? (bool?)null : value.IsActive });
         OnPropertyChanged(nameof(ActivationStatus));
         OnPropertyChanged(nameof(IsAnalysisEnabled));
       }
@@ -195,7 +204,7 @@ namespace IxleLia.Services {
       }
 
       // The endpoint is the configured base URL followed by "/Services/License".
-      using (var client = new LicenseServiceClient(new EndpointAddress(Settings.Default.OnlineServicesBaseUrl + @"/" + ActivationServiceUrl))) {
+      using (var client = _licenseServiceClientFactory(new EndpointAddress(Settings.Default.OnlineServicesBaseUrl + @"/" + ActivationServiceUrl))) {
         try {
           client.Open();
           var request = PrepareLicenseCheckRequest(vipCode);
@@ -239,7 +248,7 @@ namespace IxleLia.Services {
       }
     }
 
-    private void SetMembershipDueStatus(LicenseCheckResult response) {
+    private void SetMembershipDueStatus(IxleLia.Analysis5.Contracts.LicenseCheckResult response) {
       _subscriptionService.SetDue(response.DaysUntilMembershipDue);
     }
 
@@ -263,9 +272,9 @@ namespace IxleLia.Services {
     private LicenseCheckRequest PrepareLicenseCheckRequest(string vipCode) {
       return new LicenseCheckRequest {
         VIPCode = vipCode,
-        ProductVersion = ApplicationHelpers.GetApplicationVersion().ToString(),
-        Platform = ApplicationHelpers.GetPlatform(),
-        ProductName = ApplicationHelpers.GetProductName(),
+        ProductVersion = _applicationInfo.ApplicationVersion,
+        Platform = _applicationInfo.Platform,
+        ProductName = _applicationInfo.ProductName,
         NetworkID = GetMacAddress()
       };
     }

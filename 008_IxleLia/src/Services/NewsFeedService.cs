@@ -73,9 +73,10 @@ namespace IxleLia.Services
                 RefreshUnreadCount();
                 _dispatcherTimer.IsEnabled = true;
             }
-            catch (Exception ex) when (ex is TaskCanceledException or HttpRequestException)
+            catch (Exception ex)
             {
-                // We can't currently connect... for now just ignore and check again next time.
+                // We can't currently connect, or the server's answer is unusable... for now just
+                // ignore and check again next time.
                 Tracing.TraceHandledError(ex);
             }
         }
@@ -98,9 +99,10 @@ namespace IxleLia.Services
             {
                 UnreadNewsItemsCount = await _client.GetUnreadCount(GetChannels());
             }
-            catch (Exception ex) when (ex is TaskCanceledException or HttpRequestException)
+            catch (Exception ex)
             {
-                // We can't currently connect... for now just ignore and check again next time.
+                // We can't currently connect, or the server's answer is unusable... for now just
+                // ignore and check again next time.
                 Tracing.TraceHandledError(ex);
             }
         }

@@ -82,7 +82,7 @@ namespace IxleLia.Services
 
         /// <summary>
         /// The more specific exceptions come first: an invalid licence is also a key detection
-        /// failure, and a missing file is also an IO error.
+        /// failure (as is no connection to the server), and a missing file is also an IO error.
         /// </summary>
         private static AnalysisErrorType GetErrorType(Exception exception)
         {
@@ -91,7 +91,6 @@ namespace IxleLia.Services
                 case InvalidLicenseException _:
                     return AnalysisErrorType.InvalidLicense;
                 case KeyDetectionException _:
-                case NoConnectionToAnalysisServerException _:
                 case CommunicationException _:
                     return AnalysisErrorType.ConnectionFailure;
                 case DamagedFileException _:

@@ -107,7 +107,7 @@ namespace IxleLia.Services
 
         public void ShowRandomUpgradeBanner()
         {
-            var availableBanners = _upgradeBanners.Where(b => _licensingService.UpgradeInfo.Availability == UpgradeAvailability.NoneAvailable || b.Placement != Placement.Bottom).ToList();
+            var availableBanners = _upgradeBanners.Where(b => _licensingService.UpdateInfo.Availability == UpdateAvailability.NoneAvailable || b.Placement != Placement.Bottom).ToList();
             if (availableBanners.Count <= 0)
                 return;
             var index = random.Next(0, availableBanners.Count);

@@ -65,7 +65,10 @@ namespace IxleLia.Tests.Analysis
             var client = new JsonAnalysisServiceClient("http://127.0.0.1:9/none");
             var service = new KeyDetectionService(() => new Owned<IAnalysisServiceClient>(client, client), new SettingsProvider());
 
-            Assert.Throws<DamagedFileException>(() => service.DetectKey(new DetectKeyParams(WriteClickTrack(), new AudioAnalysisResult(), null)));
+            DamagedFileException thrown = null;
+            try { service.DetectKey(new DetectKeyParams(WriteClickTrack(), new AudioAnalysisResult(), null)); }
+            catch (DamagedFileException e) { thrown = e; }
+            Assert.NotNull(thrown);
             Assert.Null(client.LastRequest);
         }
 

@@ -71,11 +71,18 @@ namespace IxleLia.Tests.Export
             };
         }
 
+        /// <summary>
+        /// The Traktor writer is built by hand: its dialog service (WPF) cannot load here, and it
+        /// is only asked for after six failed saves.
+        /// </summary>
         private void Export(Action<ITraktorUpdater, IPioneerUpdater> update)
         {
-            var traktorWriter = Container.Resolve<ITraktorXmlFileWriter>();
+            var reader = new TraktorCollectionXmlFileReader(_settings);
+            var xDocReader = new TraktorXDocReader();
+            var traktorWriter = new TraktorXmlFileWriter(reader, new TraktorCuePointElementBuilder(), new TraktorBeatGridService(xDocReader), xDocReader, null, _settings);
+            var traktor = new TraktorLibraryService(_settings, reader, CollectionManager, Container.Resolve<ISupportedFilesService>(), traktorWriter);
             var pioneerWriter = Container.Resolve<IPioneerXmlFileWriter>();
-            update(Container.Resolve<ITraktorUpdater>(), Container.Resolve<IPioneerUpdater>());
+            update(traktor, Container.Resolve<IPioneerUpdater>());
             Assert.True(traktorWriter.PendingActionCount > 0 && pioneerWriter.PendingActionCount > 0);
 
             traktorWriter.UpdateNow();

@@ -4,11 +4,14 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Autofac;
+using NHibernate;
 using IxleLia.Audio.ITunes;
+using IxleLia.Audio.Traktor;
 using IxleLia.Data;
 using IxleLia.Framework.UI;
 using IxleLia.Messages;
 using IxleLia.Services;
+using IxleLia.Services.ProgressReporting;
 using IxleLia.Tests.Library;
 using IxleLia.UI.ViewModels;
 using Xunit;
@@ -49,6 +52,21 @@ namespace IxleLia.Tests.Export
             return FilesInCollection(collection.Id);
         }
 
+        /// <summary>
+        /// Built by hand where the container's parts need WPF (the dialog service) or the tag
+        /// manager's presenter: the songs' tags are not read, they go in by path.
+        /// </summary>
+        private TraktorLibrarySynchronizer CreateTraktorSynchronizer()
+        {
+            var reader = new TraktorCollectionXmlFileReader(_settings);
+            var xDocReader = new TraktorXDocReader();
+            var writer = new TraktorXmlFileWriter(reader, new TraktorCuePointElementBuilder(), new TraktorBeatGridService(xDocReader), xDocReader, null, _settings);
+            var library = new TraktorLibraryService(_settings, reader, CollectionManager, Container.Resolve<ISupportedFilesService>(), writer);
+            var queue = new ImportThirdPartySongsQueueService(new FileAnalysisTaskProvider(null, null, CollectionManager, null, null));
+            return new TraktorLibrarySynchronizer(CollectionManager, Container.Resolve<ISongManager>(), Container.Resolve<Lazy<ISessionFactory>>(), Messenger,
+                queue, library, new TraktorSynchronizeProgressReporter(library));
+        }
+
         [Fact]
         public void A_Traktor_collection_changed_on_disk_is_synced_into_the_database()
         {
@@ -56,7 +74,7 @@ namespace IxleLia.Tests.Export
             File.WriteAllText(collectionFile, Nml(Playlist("Warm up", "u1", "a.mp3") + Playlist("_LOOPS", "u2"), "a.mp3", "b.mp3"));
             _settings.TraktorCustomFileLocation = collectionFile;
             var errors = new List<ErrorImportingThirdPartyLibraryMessage>();
-            var synchronizer = Container.Resolve<TraktorLibrarySynchronizer>();
+            var synchronizer = CreateTraktorSynchronizer();
 
             using (Messenger.Messages<ErrorImportingThirdPartyLibraryMessage>().Subscribe(errors.Add))
             {
@@ -90,7 +108,7 @@ namespace IxleLia.Tests.Export
                 ITunesPlaylist("Music", 11, "<key>Distinguished Kind</key><integer>4</integer>", 1, 2, 3) +
                 ITunesPlaylist("Warm up", 12, "", 1, 2) + ITunesPlaylist("Peak\u0001", 13, "", 2, 3) + "</array></dict></plist>");
 
-            var viewModel = new ITunesImportViewModel(Container.Resolve<ITunesLibraryService>(), CollectionManager, Messenger, Container.Resolve<IDialogService>());
+            var viewModel = new ITunesImportViewModel(Container.Resolve<ITunesLibraryService>(), CollectionManager, Messenger, null);
             var selected = new List<ITunesPlaylist>();
             ((IItemSelectionTarget)viewModel.PlaylistSelection).RegisterSelectionProvider(() => selected, () => selected.Count, selected.Clear,
                 items => selected.AddRange(items.Cast<ITunesPlaylist>()), null);

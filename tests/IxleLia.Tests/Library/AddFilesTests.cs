@@ -7,6 +7,7 @@ using IxleLia.Data;
 using IxleLia.Domain;
 using IxleLia.Framework.Collections;
 using IxleLia.Services;
+using Autofac;
 using Xunit;
 
 namespace IxleLia.Tests.Library

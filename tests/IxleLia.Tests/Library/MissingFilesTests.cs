@@ -11,6 +11,7 @@ using IxleLia.Services;
 using IxleLia.UI.GlobalEventHandlers;
 using IxleLia.UI.ViewModels;
 using MahApps.Metro.IconPacks;
+using Autofac;
 using Xunit;
 
 namespace IxleLia.Tests.Library

@@ -46,19 +46,28 @@ namespace IxleLia.Tests.Playback
             Assert.Equal(1.0, service.AnalysisProgress);
             Assert.StartsWith("Mean hit rate", service.AnalysisResultsText);
         }
+    }
+
+    public class CuePointDevParameterTests : IDisposable
+    {
+        private readonly string _file = Path.Combine(Path.GetTempPath(), "ixlelia-cuedev-" + Guid.NewGuid().ToString("N") + ".json");
 
         [Fact]
         public void Saved_parameters_are_read_back_by_the_next_session()
         {
-            var file = Path.Combine(Root, "parameters.json");
-            var service = new CuePointDevService(CollectionManager, file);
+            var service = new CuePointDevService(null, _file);
             service.AnalysisParameters.First().Value = 4.5;
             service.SaveToDB();
 
-            var next = new CuePointDevService(CollectionManager, file);
+            var next = new CuePointDevService(null, _file);
 
             Assert.Equal(4.5, next.AnalysisParameters.First().Value);
             Assert.Equal(service.AnalysisParameters.Skip(1).Select(p => p.Value), next.AnalysisParameters.Skip(1).Select(p => p.Value));
+        }
+
+        public void Dispose()
+        {
+            File.Delete(_file);
         }
     }
 }

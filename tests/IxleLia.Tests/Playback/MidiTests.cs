@@ -17,7 +17,7 @@ namespace IxleLia.Tests.Playback
             var messenger = new Messenger();
             var received = new List<MidiInputMessage>();
             messenger.Messages<MidiInputMessage>().Subscribe(received.Add);
-            var manager = new MidiControllerManager(messenger, new MidiLoggingService());
+            var manager = new MidiControllerManager(messenger, new RecordingMidiLog());
             manager.Start();
 
             var device = Midi.InputDevice.Plug("Test keyboard " + Guid.NewGuid());
@@ -46,6 +46,19 @@ namespace IxleLia.Tests.Playback
             Assert.False(device.IsOpen);
             Assert.False(device.Receive(new Midi.NoteOnMessage(device, Midi.Channel.Channel1, Midi.Pitch.C4, 100)));
             Assert.Equal(2, received.Count);
+        }
+
+        /// <summary>
+        /// The program's log writes to the trace with the version of the running program, which a
+        /// test host does not have.
+        /// </summary>
+        private class RecordingMidiLog : IMidiLoggingService
+        {
+            public List<string> Lines { get; } = new List<string>();
+
+            public void Log(string text) => Lines.Add(text);
+
+            public void Log(string text, params object[] param) => Lines.Add(string.Format(text, param));
         }
     }
 }

@@ -46,6 +46,19 @@ namespace IxleLia.Framework.Extensions
             return source;
         }
 
+        /// <summary>
+        /// Runs the action once the task has ended, however it ended, and then gives the task's
+        /// own result or failure.
+        /// </summary>
+        public static Task<T> Then<T>(this Task<T> task, Action<Task<T>> action)
+        {
+            return task.ContinueWith(t =>
+            {
+                action(t);
+                return t;
+            }, TaskContinuationOptions.ExecuteSynchronously).Unwrap();
+        }
+
         public static Task OnError(this Task task, Action<Task> errorHandler, TaskScheduler scheduler)
         {
             return task.ContinueWith(errorHandler, CancellationToken.None, TaskContinuationOptions.OnlyOnFaulted, scheduler);

@@ -220,16 +220,15 @@ namespace IxleLia.UI.Controls
 
         private void CuePointDevService_WaveformRendererChanged(object sender, EventArgs e)
         {
-            // Redraws at once without waiting and keeps the current vertical zoom. A theme change
-            // instead waits for the redraw and resets the vertical zoom.
-            WaveformRenderer.UpdateBitmap(forceRefresh: true, waitForCompletion: false, resetVerticalZoom: false);
+            // Redraws at once without waiting. A theme change instead waits for the redraw.
+            WaveformRenderer.UpdateBitmap(flushCache: true, invalidateCurrentBitmap: true, waitForUpdate: false);
         }
 
         private void ThemeService_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == nameof(IxleLia.Services.ApplicationThemeService.CurrentTheme))
             {
-                this.WaveformRenderer.UpdateBitmap(forceRefresh: true, waitForCompletion: true, resetVerticalZoom: true);
+                this.WaveformRenderer.UpdateBitmap(flushCache: true, invalidateCurrentBitmap: true, waitForUpdate: true);
             }
         }
 

@@ -225,9 +225,9 @@ namespace IxleLia.UI.ViewModels
 				BuyIxleLiaUrl = Properties.Settings.Default.BuyIxleLiaUrl;
 			}
 			
-			// The buy button is hidden only for Valid, or for Unknown with a message. Postpone is
-			// offered only when usage is still allowed.
-			IsBuyButtonVisible = !(status.State == ActivationStatus.States.Valid || (status.State == ActivationStatus.States.Unknown && !string.IsNullOrEmpty(status.Message)));
+			// The buy button is hidden only for Valid, or for a code that could not be checked
+			// (NotValidated with a message). Postpone is offered only when usage is still allowed.
+			IsBuyButtonVisible = !(status.State == ActivationStatus.States.Valid || (status.State == ActivationStatus.States.NotValidated && !string.IsNullOrEmpty(status.Message)));
 			IsPostponeButtonVisible = IsBuyButtonVisible && status.IsUsageAllowed;
 
 			if (status.State == ActivationStatus.States.Expired)

@@ -10,6 +10,7 @@ using IxleLia.Properties;
 using NHibernate.Criterion;
 using IxleLia.Services;
 using JetBrains.Annotations;
+using System.Windows.Input;
 
 namespace IxleLia.UI.ViewModels.Personalize
 {
@@ -25,6 +26,15 @@ namespace IxleLia.UI.ViewModels.Personalize
         public DJSoftwareSectionViewModel(ISettingsProvider settings, Messenger messenger) : base(settings, "Connect with DJ Software")
         {
             _messenger = messenger;
+        }
+
+        /// <summary>
+        /// Opens the tutorial page about the DJ program given as the parameter (a TutorialSections
+        /// value).
+        /// </summary>
+        public ICommand ShowTutorialCommand
+        {
+            get { return Commands.GetOrCreateCommand(() => ShowTutorialCommand, section => _messenger.Publish(new SwitchToTutorialViewMessage((TutorialSections)section))); }
         }
 
         public object ExpandedSection

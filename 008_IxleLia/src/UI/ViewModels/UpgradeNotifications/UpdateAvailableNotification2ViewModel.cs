@@ -42,7 +42,7 @@ namespace IxleLia.UI.ViewModels.UpgradeNotifications
         {
             string code = Settings.Default.VIPCode;
 
-			bool isEntitledTo10 = _licensingService.CheckValidForIxleLia10(code).Succeeded;
+			bool isEntitledTo10 = _licensingService.ActivationStatus.IsValidVipCode;
             BrowserHelper.LaunchInBrowser("https://vendor.example/" + (isEntitledTo10 ? "get10" : "lanravan10upgrade") + (string.IsNullOrEmpty(code) ? "" : "?vipcode=" + code + "&platform=win"));
 			// Close runs only after the launch call returns.
 			Close();
