@@ -319,7 +319,11 @@ namespace IxleLia.Services
                         return session.CreateSQLQuery(
                             @"SELECT DISTINCT Song.ID as SongId, [File] as FilePath
                             FROM Song"
-                        ).DynamicList().GroupBy(x => ((dynamic)x).FilePath).
+                        )
+                        // Typed so that the ids come back as Guids whichever way the database
+                        // stores them.
+                        .AddScalar("SongId", NHibernateUtil.Guid).AddScalar("FilePath", NHibernateUtil.String)
+                        .DynamicList().GroupBy(x => ((dynamic)x).FilePath).
                         Select(x => new SongDbSyncRepresentation()
                         {
                             SongId = ((dynamic)x.First()).SongId,

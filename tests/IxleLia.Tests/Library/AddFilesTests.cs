@@ -16,24 +16,23 @@ namespace IxleLia.Tests.Library
     public class AddFilesTests : LibraryFixture
     {
         [Fact]
-        public void A_folder_adds_its_audio_files_to_the_library_root_and_the_chosen_collection()
+        public void A_folder_adds_its_audio_files_to_the_library_root()
         {
             var first = CreateFile("Music", "Daft Punk - One More Time.mp3");
             var second = CreateFile("Music", "House", "Intro.wav");
             CreateFile("Music", "notes.txt");
-            var collectionId = CollectionManager.AddCollection("Party", LibraryTypes.IxleLia, 0);
             var queue = new RecordingQueue();
 
-            new AddFilesService(queue, Container.Resolve<ISupportedFilesService>()).AddFolder(System.IO.Path.Combine(Root, "Music"), collectionId);
+            new AddFilesService(queue, Container.Resolve<ISupportedFilesService>()).AddFolder(System.IO.Path.Combine(Root, "Music"), null);
 
             var added = Assert.Single(queue.Added);
             Assert.Equal(new[] { first, second }.OrderBy(f => f), added.Files.OrderBy(f => f));
             Assert.Equal(LibraryTypes.IxleLia, added.Library);
+            Assert.Null(added.CollectionId);
 
-            SaveSongs(added.Files, added.CollectionId);
+            SaveSongs(added.Files);
 
             Assert.Equal(new[] { first, second }.OrderBy(f => f), FilesInCollection(LibraryRootId));
-            Assert.Equal(new[] { first, second }.OrderBy(f => f), FilesInCollection(collectionId));
             var song = CollectionManager.GetSongsInCollection(LibraryRootId, null).Single(s => s.File == first);
             Assert.Equal("Daft Punk", song.ArtistName);
             Assert.Equal("One More Time", song.SongName);

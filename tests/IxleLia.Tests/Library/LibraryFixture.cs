@@ -114,6 +114,7 @@ namespace IxleLia.Tests.Library
 
         public void Dispose()
         {
+            WaitForDatabaseWrites();
             Container.Dispose();
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", _previousDataHome);
             try { Directory.Delete(Root, true); } catch (IOException) { }

@@ -103,7 +103,7 @@ namespace IxleLia.Tests.Startup
                     }
                     catch (Exception exception) when (!IsWindowsOnly(exception) && !WaitsForMissingImplementation(exception))
                     {
-                        faults.Add(service.ServiceType.FullName + ": " + Innermost(exception).Message);
+                        faults.Add(service.ServiceType.FullName + ": " + string.Join(" / ", Chain(exception).Select(e => e.GetType().Name)) + " :: " + Innermost(exception).Message + (Innermost(exception) is NotImplementedException ? Innermost(exception).StackTrace : ""));
                     }
                     catch (Exception)
                     {
