@@ -261,14 +261,15 @@ namespace IxleLia
 
             Core.WaveformDataCachePath = ApplicationPaths.GetAudioAnalysisCachePath();
             Core.SetAudioFileReaderSettings(true, true);
+            // The theme dictionary holds resources dialogs need (DialogWindow reads
+            // DefaultSectionBorderPadding when first used), and initialisation tasks may show one.
+            ThemeService.InitializeThemeFromSettings();
             // Any task returning false stops startup, and no main window is created.
             if (!DoInitialisationTasks(_container))
             {
                 Shutdown();
                 return;
             }
-
-            ThemeService.InitializeThemeFromSettings();
 
             var mainWindow = CreateMainWindow(_container);
             this.MainWindow = mainWindow;

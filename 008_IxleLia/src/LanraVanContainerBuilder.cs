@@ -123,7 +123,8 @@ namespace IxleLia
 
         /// <summary>
         /// A runtime without WPF's UI assemblies (Mono) cannot load the window and control types,
-        /// nor the types with fields of them; no service is one of them, so they are left out.
+        /// nor the types with fields of them (DialogService among the services), so they are left
+        /// out there; on Windows every service loads.
         /// </summary>
         private static Type[] LoadableTypes(System.Reflection.Assembly assembly)
         {

@@ -16,25 +16,25 @@ namespace LANRAVAN.Logging.Feedback
 
         public FeedbackClient(FeedbackServiceClient client, IAppSettings appSettings)
         {
-            // The send methods return tasks that this lambda does not await. The queue's consumer
-            // moves on as soon as each send has started, and the age offset is not used.
+            // Each send is waited for, so a report that could not be delivered stays in the queue:
+            // it is retried, and kept on disk at shutdown. The age offset is not used.
             _requestQueue = new RequestQueue<FeedbackWithType>(appSettings.OfflineRequestCachePath, (feedbackWithType, offsetFromRealTime) =>
             {
                 if (feedbackWithType.FeedbackType == FeedbackWithType.FeedbackTypes.Crash)
                 {
-                    client.SendCrashFeedback(feedbackWithType.Exception, feedbackWithType.Feedback);
+                    client.SendCrashFeedback(feedbackWithType.Exception, feedbackWithType.Feedback).Wait();
                     return;
                 }
 
                 if (feedbackWithType.FeedbackType == FeedbackWithType.FeedbackTypes.Exception)
                 {
-                    client.SendExceptionData(feedbackWithType.Exception, feedbackWithType.Feedback);
+                    client.SendExceptionData(feedbackWithType.Exception, feedbackWithType.Feedback).Wait();
                     return;
                 }
 
                 // Any type other than Crash or Exception, that is Feedback, is sent as plain
                 // feedback.
-                client.SendFeedback(feedbackWithType.Feedback);
+                client.SendFeedback(feedbackWithType.Feedback).Wait();
             });
             _requestQueue.Startup(true);
         }

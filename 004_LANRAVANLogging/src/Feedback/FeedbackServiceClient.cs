@@ -3,8 +3,9 @@
  * to the configured feedback URL. Plain feedback is labelled "Feedback", with any Data entries
  * added to the text. Exceptions, for both crash and handled cases, are labelled "Bug", with the
  * host process name and the exception's ToString added. Both kinds get the same user, OS, product
- * and machine fields from SetBasicData. Network errors are swallowed and the response status is
- * not acted on, so a send finishes normally whether or not the service accepted it.
+ * and machine fields from SetBasicData. A crash or exception report that cannot be delivered
+ * (network error) fails its task, so the queue keeps it; plain feedback swallows every error. The
+ * response status is not acted on.
  */
 using System;
 using System.Collections.Generic;
@@ -74,7 +75,9 @@ namespace LANRAVAN.Logging.Feedback
             }
             catch (Exception )
             {
-                //Don't use logger, will cause infinite loop
+                //Don't use logger, will cause infinite loop. The caller's queue retries the report
+                //and keeps it on disk at shutdown.
+                throw;
             }
         }
 

@@ -1,11 +1,17 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Net.Sockets;
+using System.Runtime.Serialization.Json;
 using System.ServiceModel;
 using Autofac;
 using Autofac.Builder;
+using Autofac.Core;
+using IxleLia.Analysis5.Contracts;
 using IxleLia.Data;
 using IxleLia.Framework;
 using IxleLia.Infrastructure;
@@ -16,6 +22,7 @@ using IxleLia.Services;
 using LANRAVAN.Infrastructure.Settings;
 using LANRAVAN.Logging.Feedback;
 using OnlineServices;
+using LicenseCheckResult = IxleLia.Analysis5.Contracts.LicenseCheckResult;
 using Xunit;
 
 namespace IxleLia.Tests.Online
@@ -60,11 +67,12 @@ namespace IxleLia.Tests.Online
         {
             using (var server = new OnlineServicesServer(BaseUrl, Path.Combine(_root, "received")))
             {
-                var licensing = CreateLicensingService(new NetworkStatus(true));
+                var licensing = CreateLicensingService(new NetworkStatus(true), address => new HttpLicenseServiceClient(address.Uri));
 
                 var status = licensing.CheckAndSetLicense(" VIP-123 ".Trim()).Result;
 
                 Assert.Equal(ActivationStatus.States.Invalid, status.State);
+                Assert.Equal(ActivationStatus.States.NoVipCodeProvided, licensing.ActivationStatus.State);
                 Assert.False(licensing.IsAnalysisEnabled);
                 // A refused code is not kept.
                 Assert.Equal("", Settings.Default.VIPCode);
@@ -78,17 +86,18 @@ namespace IxleLia.Tests.Online
         {
             Settings.Default.VIPCode = "VIP-STORED";
 
-            var offline = CreateLicensingService(new NetworkStatus(false));
-            Assert.Equal(ActivationStatus.States.NotValidated, offline.RecheckLicense().Result.State);
-            Assert.Equal(ActivationStatus.States.NoVipCodeProvided, offline.CheckAndSetLicense("VIP-NEW").Result.State);
-            Assert.False(offline.IsAnalysisEnabled);
+            var network = new NetworkStatus(false);
+            var licensing = CreateLicensingService(network);
+            Assert.Equal(ActivationStatus.States.NotValidated, licensing.RecheckLicense().Result.State);
+            Assert.Equal(ActivationStatus.States.NoVipCodeProvided, licensing.CheckAndSetLicense("VIP-NEW").Result.State);
+            Assert.False(licensing.IsAnalysisEnabled);
 
             // Network up, nothing listening: the stored code stays usable but unconfirmed.
-            var noServer = CreateLicensingService(new NetworkStatus(true));
-            var status = noServer.RecheckLicense().Result;
+            network.IsInternetConnectionUp = true;
+            var status = licensing.RecheckLicense().Result;
             Assert.Equal(ActivationStatus.States.NotValidated, status.State);
             Assert.True(status.IsUsageAllowed);
-            Assert.False(noServer.IsAnalysisEnabled);
+            Assert.False(licensing.IsAnalysisEnabled);
             Assert.Equal("VIP-STORED", Settings.Default.VIPCode);
         }
 
@@ -141,7 +150,7 @@ namespace IxleLia.Tests.Online
             // and the user.config in the folder named after the program's file version.
             var local = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
             Directory.CreateDirectory(Path.GetDirectoryName(ApplicationPaths.PreviousVersionExePath));
-            File.Copy(typeof(App).Assembly.Location, ApplicationPaths.PreviousVersionExePath);
+            File.Copy(typeof(LicensingService).Assembly.Location, ApplicationPaths.PreviousVersionExePath);
             var version = System.Diagnostics.FileVersionInfo.GetVersionInfo(ApplicationPaths.PreviousVersionExePath).FileVersion;
             File.WriteAllText(ApplicationPaths.PreviousVersionAppConfigPath,
                 "<configuration><configSections><sectionGroup name=\"userSettings\" type=\"System.Configuration.UserSettingsGroup, System\">" +
@@ -170,16 +179,19 @@ namespace IxleLia.Tests.Online
             }
         }
 
-        private LicensingService CreateLicensingService(INetworkStatusService network)
+        private LicensingService CreateLicensingService(INetworkStatusService network, Func<EndpointAddress, ILicenseServiceClient> clientFactory = null)
         {
-            return new LicensingService(
-                _container.Resolve<ISettingsProvider>(),
-                _container.Resolve<Messenger>(),
-                network,
-                new SubscriptionService(),
-                new ApplicationUpdateService(_info),
-                _info,
-                _container.Resolve<Func<EndpointAddress, ILicenseServiceClient>>());
+            var parameters = new List<Parameter>
+            {
+                new TypedParameter(typeof(INetworkStatusService), network),
+                new TypedParameter(typeof(ApplicationInfo), _info)
+            };
+            if (clientFactory != null)
+            {
+                parameters.Add(new TypedParameter(typeof(Func<EndpointAddress, ILicenseServiceClient>), clientFactory));
+            }
+
+            return _container.Resolve<LicensingService>(parameters);
         }
 
         /// <summary>
@@ -189,7 +201,7 @@ namespace IxleLia.Tests.Online
         {
             var user = new UserSettings(_container.Resolve<ISettingsProvider>());
             var app = new AppSettings();
-            return new FeedbackService(user, _info, new FeedbackClient(new FeedbackServiceClient(app, _info, user), app));
+            return new FeedbackService(user, _info, new FeedbackClient(new LANRAVAN.Logging.Feedback.FeedbackServiceClient(app, _info, user), app));
         }
 
         private static int FreeLoopbackPort()
@@ -208,6 +220,45 @@ namespace IxleLia.Tests.Online
             public override string ProductName => "IxleLia";
         }
 
+        /// <summary>
+        /// LicenseServiceClient's REST/JSON call made with HttpClient: Mono's WCF cannot write the
+        /// contract's namespaced types as JSON, so under Mono it never reaches the server.
+        /// </summary>
+        private class HttpLicenseServiceClient : ILicenseServiceClient
+        {
+            private readonly Uri _address;
+
+            public HttpLicenseServiceClient(Uri address)
+            {
+                _address = address;
+            }
+
+            public void Open()
+            {
+            }
+
+            public LicenseCheckResult CheckLicense(LicenseCheckRequest request)
+            {
+                var body = new MemoryStream();
+                new DataContractJsonSerializer(typeof(LicenseCheckRequest)).WriteObject(body, request);
+                using (var client = new HttpClient())
+                {
+                    var content = new ByteArrayContent(body.ToArray());
+                    content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
+                    var response = client.PostAsync(_address + "/CheckLicense", content).Result;
+                    return (LicenseCheckResult)new DataContractJsonSerializer(typeof(LicenseCheckResult)).ReadObject(response.Content.ReadAsStreamAsync().Result);
+                }
+            }
+
+            public IAsyncResult BeginCheckLicense(LicenseCheckRequest request, AsyncCallback callback, object state) => throw new NotSupportedException();
+
+            public LicenseCheckResult EndCheckLicense(IAsyncResult result) => throw new NotSupportedException();
+
+            public void Dispose()
+            {
+            }
+        }
+
         private class NetworkStatus : INetworkStatusService
         {
             public NetworkStatus(bool isUp)
@@ -217,7 +268,7 @@ namespace IxleLia.Tests.Online
 
             public event EventHandler<EventArgs> StatusChanged;
 
-            public bool IsInternetConnectionUp { get; }
+            public bool IsInternetConnectionUp { get; set; }
 
             public void Recheck()
             {

@@ -44,10 +44,20 @@ namespace IxleLia.Tests.Startup
             try { Directory.Delete(_root, true); } catch (IOException) { }
         }
 
+        /// <summary>
+        /// DialogService holds WPF windows, so Mono cannot load it and the scan leaves it out; no
+        /// IDialogService can be made there at all (its signatures name WPF types). The tasks get
+        /// none instead: a task that asks for a dialog fails the test.
+        /// </summary>
         [Fact]
         public void The_initialisation_tasks_run_in_order_and_leave_a_seeded_database()
         {
-            var tasks = _container.Resolve<IEnumerable<Meta<IInitialisationTask>>>()
+            var noDialogs = new Parameter[]
+            {
+                new TypedParameter(typeof(IDialogService), null),
+                new TypedParameter(typeof(Lazy<IDialogService>), new Lazy<IDialogService>(() => throw new NotSupportedException("No dialogs under Mono")))
+            };
+            var tasks = _container.Resolve<IEnumerable<Meta<IInitialisationTask>>>(noDialogs)
                 .OrderBy(task => task.Metadata["Order"])
                 .ToList();
 
@@ -80,8 +90,10 @@ namespace IxleLia.Tests.Startup
 
         /// <summary>
         /// A registration may fail here only because Mono cannot load a Windows-only piece (WPF
-        /// UI, user32), or because it needs an interface that nothing in the program implements
-        /// yet. An implemented but unregistered dependency fails the test.
+        /// UI, user32, its Dispatcher), or because it needs an interface that nothing in the
+        /// program implements yet. A type whose callers make it through a Func with arguments
+        /// (an error type, a song id, a server address) is not resolved bare. An implemented but
+        /// unregistered dependency fails the test.
         /// </summary>
         [Fact]
         public void Every_registration_resolves_or_waits_only_for_what_Mono_or_the_program_lacks()
@@ -91,6 +103,7 @@ namespace IxleLia.Tests.Startup
                 .SelectMany(r => r.Services)
                 .OfType<TypedService>()
                 .Where(s => !s.ServiceType.IsGenericTypeDefinition && s.ServiceType != typeof(ILifetimeScope) && s.ServiceType != typeof(IComponentContext))
+                .Where(s => !FactoryMadeTypes().Contains(s.ServiceType))
                 .Distinct();
 
             foreach (var service in services)
@@ -101,12 +114,12 @@ namespace IxleLia.Tests.Startup
                     {
                         scope.ResolveService(service);
                     }
-                    catch (Exception exception) when (!IsWindowsOnly(exception) && !WaitsForMissingImplementation(exception))
+                    catch (Exception exception)
                     {
-                        faults.Add(service.ServiceType.FullName + ": " + string.Join(" / ", Chain(exception).Select(e => e.GetType().Name)) + " :: " + Innermost(exception).Message + (Innermost(exception) is NotImplementedException ? Innermost(exception).StackTrace : ""));
-                    }
-                    catch (Exception)
-                    {
+                        if (!IsWindowsOnly(exception) && !WaitsForMissingImplementation(exception))
+                        {
+                            faults.Add(service.ServiceType.FullName + ": " + Innermost(exception).Message);
+                        }
                     }
                 }
             }
@@ -144,8 +157,49 @@ namespace IxleLia.Tests.Startup
             return Chain(exception).Any(e =>
                 e is DllNotFoundException
                 || e is EntryPointNotFoundException
-                || ((e is FileNotFoundException || e is TypeLoadException || e is TypeInitializationException)
-                    && Regex.IsMatch(e.ToString(), "Presentation|WindowsBase|user32|System.Windows.Forms")));
+                || (e is NotImplementedException && Regex.IsMatch(e.StackTrace ?? "", @"^\s*at [^(]*Dispatcher"))
+                || ((e is FileNotFoundException || e is TypeLoadException || e is TypeInitializationException || e is BadImageFormatException)
+                    && (Regex.IsMatch(e.ToString(), "Presentation|WindowsBase|user32|System.Windows.Forms") || NamesWindowsOnlyType(e.Message, 0))));
+        }
+
+        /// <summary>
+        /// Once Mono has failed to lay out a type it names only that type ("Invalid type X for
+        /// instance field ..."); laying X out again tells which assembly, possibly through X's own fields.
+        /// </summary>
+        private static bool NamesWindowsOnlyType(string message, int depth)
+        {
+            var match = Regex.Match(message, @"Invalid type ([^ \[]+)");
+            var type = match.Success && depth < 5
+                ? AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(match.Groups[1].Value.Replace('/', '+'), false)).FirstOrDefault(t => t != null)
+                : null;
+            try
+            {
+                type?.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+                return false;
+            }
+            catch (TypeLoadException e)
+            {
+                return Regex.IsMatch(e.Message, "Presentation|WindowsBase") || NamesWindowsOnlyType(e.Message, depth + 1);
+            }
+        }
+
+        /// <summary>The T of every Func&lt;..., T&gt; with arguments that a constructor in the program asks for.</summary>
+        private static HashSet<Type> FactoryMadeTypes()
+        {
+            return new HashSet<Type>(LoadableTypes(typeof(LanraVanContainerBuilder).Assembly)
+                .SelectMany(t =>
+                {
+                    try { return t.GetConstructors(); }
+                    catch (TypeLoadException) { return new System.Reflection.ConstructorInfo[0]; }
+                })
+                .SelectMany(c =>
+                {
+                    try { return c.GetParameters(); }
+                    catch (FileNotFoundException) { return new System.Reflection.ParameterInfo[0]; }
+                })
+                .Select(p => p.ParameterType)
+                .Where(t => t.IsGenericType && t.Name.StartsWith("Func`") && t.GetGenericArguments().Length > 1)
+                .Select(t => t.GetGenericArguments().Last()));
         }
 
         private static bool WaitsForMissingImplementation(Exception exception)
@@ -158,7 +212,20 @@ namespace IxleLia.Tests.Startup
 
             return missing.Count > 0 && missing.All(type =>
                 type != null && type.IsInterface
-                && !LoadableTypes(program).Any(t => !t.IsAbstract && !t.IsInterface && type.IsAssignableFrom(t)));
+                && !LoadableTypes(program).Any(t => !t.IsAbstract && !t.IsInterface && Implements(t, type)));
+        }
+
+        /// <summary>A class Mono cannot lay out (DialogService, with its window fields) implements nothing here.</summary>
+        private static bool Implements(Type type, Type contract)
+        {
+            try
+            {
+                return contract.IsAssignableFrom(type);
+            }
+            catch (TypeLoadException e) when (Regex.IsMatch(e.Message, "Presentation|WindowsBase") || NamesWindowsOnlyType(e.Message, 0))
+            {
+                return false;
+            }
         }
 
         private static IEnumerable<Type> LoadableTypes(System.Reflection.Assembly assembly)
