@@ -1,18 +1,24 @@
 // Stand-in for the vendor's online services, on one HTTP prefix such as http://127.0.0.1:8732/
-// (the program's OnlineServicesBaseUrl, and its FeedbackServiceUrl, AnalyticsUrl, NewsServerUrl
-// and UpdateCheckUrl under it):
+// (the program's OnlineServicesBaseUrl, and its AnalysisServiceUrl, FeedbackServiceUrl,
+// AnalyticsUrl, NewsServerUrl and UpdateCheckUrl under it):
 //   POST Services/License/CheckLicense  licence check: every VIP code is refused (IsValid false)
+//   POST Services/Analysis/AnalyzeSong, Services/Analysis/AnalyzeSong10   the analysis service
+//        (AnalysisService: a bare JSON SongAnalysisRequest, refused with IsLicenseValid false;
+//        a body that is not a request gets 400)
+//   GET  Services/Analysis/LatestAlgorithmVersions   the analysis algorithm versions
 //   POST api/feedback                   crash, error and user feedback reports
 //   POST collect                        analytics hits
 //   POST api/v1/appusage                usage metrics
 //   GET  api/news/unreadcount, api/news/channels/searchbyvipcode, news   the news feed (no news)
 //   GET  api/update                     update check: no update
-// Every request is stored in Received and, for POSTs, as a file under the store folder
-// (<store>/<path>/<time>-<n>.txt).
+// Analysis requests are counted in AnalysisRequestCount. Every other request is stored in
+// Received and, for POSTs, as a file under the store folder (<store>/<path>/<time>-<n>.txt).
+// An unknown path gets 404.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Net;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Json;
 using System.Text;
 using System.Threading;
@@ -23,6 +29,7 @@ namespace OnlineServices
     public sealed class OnlineServicesServer : IDisposable
     {
         private readonly HttpListener _listener = new HttpListener();
+        private readonly IAnalysisService _analysisService = new AnalysisService();
         private readonly string _storeFolder;
         private readonly Thread _thread;
         private int _count;
@@ -40,6 +47,11 @@ namespace OnlineServices
         /// Each request as it came: method, path (without the prefix's path) and body.
         /// </summary>
         public BlockingCollection<ReceivedRequest> Received { get; } = new BlockingCollection<ReceivedRequest>();
+
+        /// <summary>
+        /// The number of analysis requests answered.
+        /// </summary>
+        public int AnalysisRequestCount { get; private set; }
 
         private void Listen()
         {
@@ -74,13 +86,20 @@ namespace OnlineServices
         private void Handle(HttpListenerContext context)
         {
             var request = context.Request;
+            var path = request.Url.AbsolutePath.Trim('/');
+            var operation = path.Substring(path.LastIndexOf('/') + 1);
+            if (path.EndsWith("Services/Analysis/" + operation, StringComparison.OrdinalIgnoreCase))
+            {
+                HandleAnalysis(context, operation);
+                return;
+            }
+
             string body;
             using (var reader = new StreamReader(request.InputStream, Encoding.UTF8))
             {
                 body = reader.ReadToEnd();
             }
 
-            var path = request.Url.AbsolutePath.Trim('/');
             var received = new ReceivedRequest(request.HttpMethod, path, request.Url.Query, body);
             if (request.HttpMethod == "POST")
             {
@@ -115,6 +134,41 @@ namespace OnlineServices
             else if (request.HttpMethod == "GET" && path.EndsWith("api/update", StringComparison.OrdinalIgnoreCase))
             {
                 WriteText(context, "application/json", "{\"Availability\":\"NoneAvailable\"}");
+            }
+            else
+            {
+                context.Response.StatusCode = 404;
+            }
+        }
+
+        private void HandleAnalysis(HttpListenerContext context, string operation)
+        {
+            var request = context.Request;
+            if (request.HttpMethod == "POST" && (operation == "AnalyzeSong" || operation == "AnalyzeSong10"))
+            {
+                SongAnalysisRequest analysisRequest;
+                try
+                {
+                    analysisRequest = (SongAnalysisRequest)new DataContractJsonSerializer(typeof(SongAnalysisRequest)).ReadObject(request.InputStream);
+                }
+                catch (SerializationException)
+                {
+                    context.Response.StatusCode = 400;
+                    return;
+                }
+                if (analysisRequest == null)
+                {
+                    context.Response.StatusCode = 400;
+                    return;
+                }
+
+                var result = operation == "AnalyzeSong10" ? _analysisService.AnalyzeSong10(analysisRequest) : _analysisService.AnalyzeSong(analysisRequest);
+                AnalysisRequestCount++;
+                WriteJson(context, typeof(SongAnalysisResult), result);
+            }
+            else if (request.HttpMethod == "GET" && operation == "LatestAlgorithmVersions")
+            {
+                WriteJson(context, typeof(AlgorithmVersionsResult), _analysisService.GetLatestAlgorithmVersions());
             }
             else
             {

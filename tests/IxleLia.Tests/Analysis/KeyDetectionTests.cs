@@ -5,12 +5,12 @@ using System.Net;
 using System.Net.Sockets;
 using System.Runtime.Serialization.Json;
 using System.Threading.Tasks;
-using AnalysisServer;
 using Autofac.Features.OwnedInstances;
 using IxleLia.Analysis5.Contracts;
 using IxleLia.Audio;
 using IxleLia.Online;
 using IxleLia.Services;
+using OnlineServices;
 using Xunit;
 
 namespace IxleLia.Tests.Analysis
@@ -35,7 +35,7 @@ namespace IxleLia.Tests.Analysis
         public async Task A_request_the_server_refuses_ends_in_the_invalid_licence_error()
         {
             var port = FreePort();
-            using (var server = new AnalysisHttpServer($"http://127.0.0.1:{port}/Services/Analysis/", new AnalysisService()))
+            using (var server = new OnlineServicesServer($"http://127.0.0.1:{port}/", null))
             {
                 var client = new JsonAnalysisServiceClient($"http://127.0.0.1:{port}/Services/Analysis");
                 var settings = new SettingsProvider { VIPCode = "TEST-0000", EliteMode = false, LogOutgoingAnalysisRequests = false };

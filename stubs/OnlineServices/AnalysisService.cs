@@ -1,12 +1,12 @@
-// Stand-in for the remote analysis service (IAnalysisService of IxleLia.Analysis5.Contracts). The
-// real service decides keys, energy levels and cue points for licensed VIP codes only; this
-// stand-in has no licence store, so like the licence server's stand-in it refuses every VIP code:
-// each analysis request gets a result with IsLicenseValid false and the reason in Error, and no
-// analysis.
+// Stand-in for the remote analysis service (IAnalysisService of IxleLia.Analysis5.Contracts),
+// served by OnlineServicesServer under Services/Analysis/. The real service decides keys, energy
+// levels and cue points for licensed VIP codes only; this stand-in has no licence store, so like
+// the licence check it refuses every VIP code: each analysis request gets a result with
+// IsLicenseValid false and the reason in Error, and no analysis.
 using System;
 using IxleLia.Analysis5.Contracts;
 
-namespace AnalysisServer
+namespace OnlineServices
 {
     public class AnalysisService : IAnalysisService
     {
