@@ -211,6 +211,7 @@ namespace IxleLia
             builder.RegisterType<DJSoftwareSectionViewModel>().AsSelf();
             builder.RegisterType<PendingUpdatesWarningDialogViewModel>().AsSelf();
             builder.RegisterType<EditSongDetailsDialogViewModel>().AsSelf();
+            builder.RegisterType<PianoKeyViewModel>().AsSelf();
             builder.RegisterType<TagEditorTextSeachViewModel>().AsSelf();
             builder.RegisterType<CuePointDevViewModel>().AsSelf();
             builder.RegisterType<SongAudioViewModel>().AsSelf();

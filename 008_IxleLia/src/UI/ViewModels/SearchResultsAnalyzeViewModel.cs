@@ -24,9 +24,10 @@ namespace IxleLia.UI.ViewModels
 			QueuedFilesService queuedFilesService, IBackgroundQueryManager backgroundQueryManager, IAnalysisQueueService analysisQueueService,
 			IDialogService dialogService, ISettingsProvider settingsProvider, IExportService exportService, ITempoPresenter tempoPresenter,
 			IMashupService mashupService, ISongGridColumnHelper songGridColumnHelper, IAddFilesService addFilesService, SubscriptionService subscriptionService,
-			ILicensingService licensingService, IFileNameParser fileNameParser, CuePointDev.CuePointDevService cuePointDevService)
+			ILicensingService licensingService, IFileNameParser fileNameParser, CuePointDev.CuePointDevService cuePointDevService,
+			System.Func<System.Guid?, PianoKeyViewModel> pianoFactory)
 			: base(collectionManager, messenger, localMessenger, queuedFilesService, backgroundQueryManager, analysisQueueService, dialogService, settingsProvider,
-			exportService, tempoPresenter, mashupService, songGridColumnHelper, addFilesService, subscriptionService, licensingService, fileNameParser, cuePointDevService)
+			exportService, tempoPresenter, mashupService, songGridColumnHelper, addFilesService, subscriptionService, licensingService, fileNameParser, cuePointDevService, pianoFactory)
 		{
 
 		}

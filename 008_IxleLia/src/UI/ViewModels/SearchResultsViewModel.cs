@@ -62,6 +62,7 @@ namespace IxleLia.UI.ViewModels
         private readonly IMashupService _mashupService;
         private IAnalysisQueueService _analysisQueueService;
         private readonly CuePointDevService _cuePointDevService;
+        private readonly Func<Guid?, PianoKeyViewModel> _pianoFactory;
 
         private Guid? _currentCollectionId;
         private IList<int> _currentEnergyLevels;
@@ -156,7 +157,8 @@ namespace IxleLia.UI.ViewModels
                                       SubscriptionService subscriptionService,
                                       ILicensingService licensingService,
                                       IFileNameParser fileNameParser,
-                                      CuePointDevService cuePointDevService)
+                                      CuePointDevService cuePointDevService,
+                                      Func<Guid?, PianoKeyViewModel> pianoFactory)
         {
             _collectionManager = collectionManager;
             _messenger = messenger;
@@ -175,6 +177,7 @@ namespace IxleLia.UI.ViewModels
             _licensingService = licensingService;
             _fileNameParser = fileNameParser;
             _cuePointDevService = cuePointDevService;
+            _pianoFactory = pianoFactory;
             _settingsProvider.PropertyChanged += SettingsProvider_PropertyChanged;
             // Refresh requests are throttled to one every half second.
             _refreshResultsThrottler = _actionThrottlerContainer.Create(TimeSpan.FromSeconds(0.5));
@@ -711,6 +714,17 @@ namespace IxleLia.UI.ViewModels
         }
 
         /// <summary>
+        /// Command to open the piano beside the results for the current song selection.
+        /// </summary>
+        public ICommand ShowPiano
+        {
+            get
+            {
+                return Commands.GetOrCreateCommand(() => ShowPiano, HandleShowPiano);
+            }
+        }
+
+        /// <summary>
         /// Command to export the current song selection.
         /// </summary>
         public ICommand ExportSongs
@@ -1141,6 +1155,14 @@ namespace IxleLia.UI.ViewModels
                 _messenger.Publish(new ShowEditSongDetailsMessage { SongId = SelectedFile.Song.ID, SearchResultsSongIds = searchResultsIds});
             }
         }
+        private void HandleShowPiano()
+        {
+            // The piano follows the song in the player, as Up and Down in it do, so the selected
+            // song is played first; the window is modeless and the results stay usable.
+            HandleDisplaySelectedSong();
+            _dialogService.ShowWindowForViewModel(_pianoFactory(SelectedFile?.Song?.ID));
+        }
+
         private void HandleRemoveKeysFromFileName()
         {
             if (SongSelection.Count == 0)
