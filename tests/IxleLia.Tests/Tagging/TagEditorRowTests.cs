@@ -5,14 +5,16 @@ using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
 using IxleLia.Data;
 using IxleLia.Features.TagEditing;
+using IxleLia.Framework.Collections;
 using IxleLia.Services;
 using Xunit;
 
 namespace IxleLia.Tests.Tagging
 {
     /// <summary>
-    /// The rows of the tag editor. (The editor itself subscribes with ObserveOnDispatcher, which
-    /// Mono's WPF dispatcher does not support, so it is exercised through its rows here.)
+    /// The rows of the tag editor, and the editor's bulk actions over them. (The editor's
+    /// constructor subscribes with ObserveOnDispatcher, which Mono's WindowsBase cannot run, so
+    /// the bulk actions run on an editor made without it, given only the rows and their lock.)
     /// </summary>
     public class TagEditorRowTests : TaggingFixture
     {
@@ -54,6 +56,30 @@ namespace IxleLia.Tests.Tagging
 
             Assert.False(Read(row.FileName, t => t.HasID3V1Tag()));
             Assert.Equal("Tune", Read(row.FileName, t => t.ReadTitle()));
+        }
+
+        [Fact]
+        public void Global_replace_and_extra_space_removal_change_the_chosen_tags_of_every_row()
+        {
+            var editor = (TagEditor)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(TagEditor));
+            SetField(editor, "<Tracks>k__BackingField", new ChildMonitoringBulkUpdateObservableCollection<EditableTrackTagsModel>());
+            SetField(editor, "_tracksLock", new object());
+            var first = Row("one.mp3", "Old  Tune ", "The  Band");
+            var second = Row("two.mp3", "Another OLD tune", "Old Solo");
+            editor.Tracks.Add(first);
+            editor.Tracks.Add(second);
+            var titles = new List<TagAccessor> { new TagAccessor { Getter = t => t.Title, Setter = (t, v) => t.Title = v } };
+
+            editor.DoReplace("old", "New", titles);
+            editor.DoRemoveExtraSpaces(titles);
+
+            Assert.Equal(new[] { "New Tune", "Another New tune" }, new[] { first.Title, second.Title });
+            Assert.Equal(new[] { "The  Band", "Old Solo" }, new[] { first.Artist, second.Artist });
+        }
+
+        private static void SetField(object target, string name, object value)
+        {
+            target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
         }
 
         private EditableTrackTagsModel Row(string name, string title, string artist)

@@ -277,6 +277,9 @@ namespace IxleLia.UI.ViewModels
 		}
 	}
 
+	/*
+	 * Declares two empty classes, ActivationCompleted and ActivationRequired, with no members.
+	 */
 	public class ActivationCompleted
 	{
 

@@ -47,6 +47,16 @@ namespace IxleLia.UI.ViewModels
 			get { return Commands.GetOrCreateCommand<ICommand>(() => AddFileCommand, HandleAddFileCommand); }
 		}
 
+		public ICommand ImportITunesPlaylistsCommand
+		{
+			get { return Commands.GetOrCreateCommand<ICommand>(() => ImportITunesPlaylistsCommand, HandleImportITunesPlaylistsCommand); }
+		}
+
+		void HandleImportITunesPlaylistsCommand()
+		{
+			_dialogService.ShowDialogForViewModel(new ITunesImportViewModel());
+		}
+
 		void HandleAddFileCommand()
 		{
 			var vm = new AddFilesDialogViewModel(_dialogService, _addFilesService, _currentlySelectedCollection);
