@@ -16,7 +16,7 @@ namespace IxleLia.Tests.Library
         [Fact]
         public async Task Collections_are_created_renamed_reordered_and_deleted_from_the_library_list()
         {
-            var library = new IxleLiaLibraryViewModel(CollectionManager, new ScopedMessenger(), Messenger, null);
+            var library = new IxleLiaLibraryViewModel(CollectionManager, new ScopedMessenger(), Messenger, null, null);
 
             Next(Messenger.Messages<LibraryChangedMessage>(), library.HandleCreateCollection);
             await library.RefreshCollections();

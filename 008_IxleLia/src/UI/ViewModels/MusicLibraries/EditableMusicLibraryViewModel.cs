@@ -24,13 +24,15 @@ namespace IxleLia.UI.ViewModels.MusicLibraries
 
         protected readonly Messenger _messenger;
         protected readonly IDialogService _dialogService;
+        private readonly IExportService _exportService;
 
         protected EditableMusicLibraryViewModel(LibraryTypes libraryType, string name, ICollectionManager collectionManager, ScopedMessenger localMessenger,
-            Messenger messenger, IDialogService dialogService)
+            Messenger messenger, IDialogService dialogService, IExportService exportService)
             : base(libraryType, name, collectionManager, localMessenger)
         {
             _messenger = messenger;
             _dialogService = dialogService;
+            _exportService = exportService;
         }
 
         public override bool IsEditable => true;
@@ -40,6 +42,23 @@ namespace IxleLia.UI.ViewModels.MusicLibraries
         public ICommand DeleteSelectedCollectionCommand => Commands.GetOrCreateCommand(HandleDeleteSelectedCollection);
 
         public ICommand RenameSelectedCollectionCommand => Commands.GetOrCreateCommand(() => (SelectedCollection as EditableCollectionViewModel)?.StartRename());
+
+        public ICommand ExportSelectedCollectionCommand => Commands.GetOrCreateCommand(HandleExportSelectedCollection);
+
+        public ICommand ExportLibraryCommand => Commands.GetOrCreateCommand(() => _exportService.ExportLibrary()
+            .OnError(t => _dialogService.ShowErrorMessage("Export failed."), TaskScheduler.FromCurrentSynchronizationContext()));
+
+        private void HandleExportSelectedCollection()
+        {
+            var collection = SelectedCollection;
+            if (collection == null)
+            {
+                return;
+            }
+
+            _exportService.ExportCollection(collection.CollectionInfo.Id, collection.Name)
+                .OnError(t => _dialogService.ShowErrorMessage("Export failed."), TaskScheduler.FromCurrentSynchronizationContext());
+        }
 
         public void HandleCreateCollection()
         {

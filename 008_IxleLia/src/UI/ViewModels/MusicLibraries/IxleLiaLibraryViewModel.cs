@@ -22,8 +22,9 @@ namespace IxleLia.UI.ViewModels.MusicLibraries
 
         private readonly RecentlyAddedCollectionViewModel _recentlyAdded;
 
-        public IxleLiaLibraryViewModel(ICollectionManager collectionManager, ScopedMessenger localMessenger, Messenger messenger, IDialogService dialogService)
-            : base(LibraryTypes.IxleLia, "Library", collectionManager, localMessenger, messenger, dialogService)
+        public IxleLiaLibraryViewModel(ICollectionManager collectionManager, ScopedMessenger localMessenger, Messenger messenger, IDialogService dialogService,
+            IExportService exportService)
+            : base(LibraryTypes.IxleLia, "Library", collectionManager, localMessenger, messenger, dialogService, exportService)
         {
             _recentlyAdded = new RecentlyAddedCollectionViewModel(
                 new CollectionInfo { Id = RecentlyAddedCollectionId, Name = "Recently Added", LibraryType = LibraryTypes.IxleLia, Sequence = -1 },
