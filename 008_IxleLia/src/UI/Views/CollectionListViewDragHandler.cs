@@ -10,7 +10,7 @@ using IxleLia.UI.ViewModels;
 
 namespace IxleLia.UI.Views
 {
-	internal class CollectionListViewDragHandler
+	internal class CollectionListViewDragHandler : IDragSource
 	{
 		private ICollectionManager _manager;
 		/// <summary>

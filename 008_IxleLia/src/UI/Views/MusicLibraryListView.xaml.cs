@@ -1,4 +1,8 @@
 using System.Windows.Controls;
+using Autofac;
+using IxleLia.Framework;
+using IxleLia.Framework.UI.DragDrop;
+using IxleLia.Services;
 
 namespace IxleLia.UI.Views
 {
@@ -10,6 +14,9 @@ namespace IxleLia.UI.Views
         public MusicLibraryListView()
         {
             InitializeComponent();
+            var manager = ContainerProvider.Container.Resolve<ICollectionManager>();
+            DragDrop.SetDragHandler(Tree, new CollectionListViewDragHandler(manager));
+            DragDrop.SetDropHandler(Tree, new CollectionListViewDropHandler(manager, ContainerProvider.Container.Resolve<Messenger>()));
         }
     }
 }

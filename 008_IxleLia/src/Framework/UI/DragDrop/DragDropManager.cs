@@ -235,7 +235,7 @@ namespace IxleLia.Framework.UI.DragDrop
         /// Shows the feedback element over the top container at the mouse position, or (with the
         /// mouse offset) just below and right of the pointer so it does not hide the drop point.
         /// </summary>
-        private class FeedbackAdorner : Adorner
+        internal class FeedbackAdorner : Adorner
         {
             private const double MouseOffset = 16;
             private readonly VisualCollection _children;
