@@ -438,8 +438,9 @@ namespace IxleLia
         {
             // The info string is split at its first CRLF, for example "Decode failed\r\ndetails"
             // becomes message "Decode failed" with an inner exception message of "details".
+            // An info string without a CRLF is the message alone.
             int lineBreakIndex = e.InfoString.IndexOf("\r\n", 0, e.InfoString.Length, StringComparison.Ordinal);
-            var exception = new Exception(
+            var exception = lineBreakIndex < 0 ? new Exception(e.InfoString) : new Exception(
                 e.InfoString.Substring(0, lineBreakIndex),
                 new Exception(e.InfoString.Substring(lineBreakIndex + 2)));
 
@@ -603,8 +604,13 @@ namespace IxleLia
             // feedback entered.
             errorWindow.ShowDialog();
 
-            var feedbackService = _container.Resolve<FeedbackService>();
-            ReportExceptionToFeedbackService(feedbackService, exception, errorWindow.Feedback);
+            // A crash before the container exists (e.g. no branding resources) has no feedback
+            // service to report to; the dialog still closes the program and releases the caller.
+            var feedbackService = _container?.Resolve<FeedbackService>();
+            if (feedbackService != null)
+            {
+                ReportExceptionToFeedbackService(feedbackService, exception, errorWindow.Feedback);
+            }
 
             // Shutdown is queued on the application dispatcher, while InvokeShutdown stops this
             // dialog thread's own dispatcher.
@@ -613,8 +619,8 @@ namespace IxleLia
 
             // Gives the feedback service up to 5000 ms to finish sending before its client is
             // disposed and the waiting thread is released.
-            feedbackService.Wait(5000);
-            feedbackService.DisposeClient();
+            feedbackService?.Wait(5000);
+            feedbackService?.DisposeClient();
             _threadCompleted.Set();
         }
 

@@ -41,6 +41,12 @@ namespace LANRAVAN.Logging.Feedback
         /// Guards _currentMessage and the double-checked replay flag.
         /// </summary>
         private object _gate = new object();
+        /// <summary>
+        /// Messages added and not yet sent. The consumer takes a message off the queue a moment
+        /// before it becomes _currentMessage; this count covers that moment, so Wait and Shutdown
+        /// do not take a message being picked up for no work left.
+        /// </summary>
+        private int _unsentCount;
 
         public RequestQueue(string offlineStore, Action<TPayload, TimeSpan> processor)
         {
@@ -56,7 +62,7 @@ namespace LANRAVAN.Logging.Feedback
             _blockingCollection.CompleteAdding();
             // A single fixed 500 ms grace period for work still pending; it does not wait until
             // that work is done.
-            if (GetCurrentMessage() != null || _blockingCollection.Count != 0)
+            if (Volatile.Read(ref _unsentCount) > 0)
             {
                 Thread.Sleep(500);
             }
@@ -82,7 +88,7 @@ namespace LANRAVAN.Logging.Feedback
             var start = DateTime.Now.Ticks;
             do
             {
-                if (GetCurrentMessage() == null && _blockingCollection.Count == 0)
+                if (Volatile.Read(ref _unsentCount) <= 0)
                 {
                     break;
                 }
@@ -189,6 +195,7 @@ namespace LANRAVAN.Logging.Feedback
                     // processor's age offset counts from the original post.
                     var item = JsonConvert.DeserializeObject<Message>(line);
                     _blockingCollection.Add(item);
+                    Interlocked.Increment(ref _unsentCount);
                 }
         }
 
@@ -214,6 +221,7 @@ namespace LANRAVAN.Logging.Feedback
                             // replayed from disk that was posted an hour ago gets about 1 h.
                             _processor(messageToProcess.Payload, DateTimeOffset.UtcNow - messageToProcess.PostedTime);
                             SetCurrentMessage(null);
+                            Interlocked.Decrement(ref _unsentCount);
                             needsRetry = false;
                             // The first success triggers replay from disk, so cached reports are
                             // loaded once the service has been reached.
@@ -253,6 +261,7 @@ namespace LANRAVAN.Logging.Feedback
         public void Post(TPayload payload)
         {
             _blockingCollection.Add(new Message { Payload = payload, PostedTime = DateTimeOffset.UtcNow });
+            Interlocked.Increment(ref _unsentCount);
 
         }
 

@@ -229,6 +229,9 @@ namespace IxleLia.AppAnalytics
 		/// </summary>
 		public void Dispose()
 		{
+			// Hits logged after the queue has shut down (e.g. while pending file updates are
+			// retried at exit) are dropped, as when reporting is off; posting them would throw.
+			_isReportingEnabled = false;
 			_requestQueue.Shutdown();
 		}
 	}

@@ -43,7 +43,7 @@ namespace IxleLia.AppAnalytics
 			_requestQueue = new RequestQueue<Metric>(offlineRequestCache, (metric, offsetFromRealTime) =>
 			{
 				// A new HttpClient per send, disposed after each attempt, including retries.
-				using (var client = new HttpClient { BaseAddress = new Uri(new Uri(baseUrl), new Uri("api/v1/appusage", UriKind.Relative)), Timeout = TimeSpan.FromMinutes(1.5), })
+				using (var client = new HttpClient { BaseAddress = new Uri(new Uri(baseUrl.TrimEnd('/') + "/"), new Uri("api/v1/appusage", UriKind.Relative)), Timeout = TimeSpan.FromMinutes(1.5), })
 				{
 					// Whole minutes the metric waited, e.g. 2 min 50 s gives 2.
 					metric.QueueTime = (int)offsetFromRealTime.TotalMinutes;

@@ -149,6 +149,11 @@ namespace IxleLia.Services
                 _analyticsClient.LogEvent("Files", "Export Cue Points to Traktor", null, m.Count);
                 CountMetric("Export Cue Points to Traktor", m.Count);
             });
+            Messenger.Messages<AnPioneerCuePointExported>().Subscribe(m =>
+            {
+                _analyticsClient.LogEvent("Files", "Export Cue Points to Pioneer", null, m.Count);
+                CountMetric("Export Cue Points to Pioneer", m.Count);
+            });
             Messenger.Messages<AnFileRenamed>().Subscribe(m =>
             {
                 // The naming convention is part of the action text, so each convention is counted

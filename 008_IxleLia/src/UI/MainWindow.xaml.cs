@@ -5,6 +5,7 @@
 using System.Windows;
 using System.Windows.Documents;
 using IxleLia.Framework;
+using IxleLia.Messages;
 using IxleLia.UI.Controls;
 
 namespace IxleLia.UI
@@ -19,6 +20,8 @@ namespace IxleLia.UI
         {
             _messenger = messenger;
             InitializeComponent();
+            // The analytics service reports the window size with each hit.
+            SizeChanged += (sender, args) => _messenger.Publish(new AnWindowSizeChanged { NewSize = args.NewSize });
         }
 
         /// <summary>
