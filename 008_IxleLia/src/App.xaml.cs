@@ -249,7 +249,8 @@ namespace IxleLia
             // and strings resolve; it throws if the assembly has no branding resources.
             AddBrandingThemeDictionaryToApplicationResources();
 
-            _container = new LanraVanContainerBuilder().BuildContainer();
+            // The IStartables and the feedback service start below, once the settings are migrated.
+            _container = new LanraVanContainerBuilder().BuildContainer(Autofac.Builder.ContainerBuildOptions.IgnoreStartableComponents);
             // Also exposes the container statically to code that cannot receive it by injection.
             ContainerProvider.Container = _container;
             // Needs the container for the settings provider.
@@ -257,6 +258,9 @@ namespace IxleLia
 
             // Settings are migrated before schedulers and initialisation tasks read them.
             EnsureSettingsAreUpgraded(_container);
+            foreach (var startable in _container.Resolve<IEnumerable<IStartable>>())
+                startable.Start();
+            _container.Resolve<FeedbackService>();
             InitialiseSchedulers();
 
             Core.WaveformDataCachePath = ApplicationPaths.GetAudioAnalysisCachePath();
@@ -386,7 +390,7 @@ namespace IxleLia
         /// Logs both the old and new full paths of a renamed database file.
         /// </summary>
         private static void OnRenamed(object source, RenamedEventArgs e) =>
-            Tracing.TraceInformation("File: {0} renamed to {1}", e.OldFullPath, e.FullPath);
+            Tracing.TraceInformation($"File: {e.OldFullPath} renamed to {e.FullPath}");
 
         private void InitialiseErrorHandling()
         {

@@ -1214,13 +1214,13 @@ namespace IxleLia.Audio
             // The downbeat is the first detected beat, taken before the grid is extended back to
             // the start of the song; it is 0 when there are no beats.
             audioAnalysisResult.DownbeatTime = audioAnalysisResult.Beats.Count == 0 ? 0.0 : audioAnalysisResult.Beats[0];
-// ReSharper disable once PossibleMultipleEnumeration
-            audioAnalysisResult.Beats = Core.ExtendBeatGridToBeginning(audioAnalysisResult.Beats, audioAnalysisResult.Tempo).ToList();
-
             if (job.FixedTempo > 0)
             {
                 audioAnalysisResult.Tempo = job.FixedTempo;
             }
+
+// ReSharper disable once PossibleMultipleEnumeration
+            audioAnalysisResult.Beats = Core.ExtendBeatGridToBeginning(audioAnalysisResult.Beats, audioAnalysisResult.Tempo).ToList();
 
             return audioAnalysisResult;
         }

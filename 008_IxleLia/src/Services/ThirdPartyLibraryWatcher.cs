@@ -30,7 +30,7 @@ namespace IxleLia.Services
         }
 
 		/// <summary>
-		/// Start runs while the container is built, before the schedulers and the database are
+		/// Start runs after the settings migration, before the schedulers and the database are
 		/// ready, so the first sync waits until the UI thread is idle, i.e. start-up is done.
 		/// </summary>
 		public void Start()

@@ -501,6 +501,7 @@ namespace IxleLia.UI.ViewModels
                 song.Genre = ProposedGenre;
                 song.Album = ProposedAlbum;
                 song.Grouping = ProposedGrouping;
+                song.Year = ProposedYear;
                 // Confidence becomes 1.0 only when the key actually changes, so an untouched
                 // detected key keeps its original confidence.
                 if (song.MainKey != ProposedMainKey)

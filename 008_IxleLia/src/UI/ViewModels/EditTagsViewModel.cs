@@ -86,7 +86,6 @@ namespace IxleLia.UI.ViewModels
             TagEditorTextSearch.ObservePropertyChanged(t => t.SearchText)
                 .Subscribe(u => TagEditor.UpdateSearchText(TagEditorTextSearch.SearchText));
             SetupColumnWidthSetterLookup();
-            MonitorColumnWidths();
         }
 
         private void UpdateBusyStatus()
@@ -125,6 +124,8 @@ namespace IxleLia.UI.ViewModels
             TagEditor.PauseTagReading = false;
             SubscribeToMessages();
             RefreshColumnWidths();
+            // Its subscriptions end on Unloaded, so each load watches the widths again.
+            MonitorColumnWidths();
             RefilterRows();
 
             // These subscriptions end on Unloaded, so each load subscribes again. Any of the three
