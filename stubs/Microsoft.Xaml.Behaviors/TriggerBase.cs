@@ -3,31 +3,23 @@
 using System;
 using System.Windows;
 using System.Windows.Markup;
-using System.Windows.Media.Animation;
 
 namespace Microsoft.Xaml.Behaviors
 {
     [ContentProperty("Actions")]
-    public abstract class TriggerBase : Animatable, IAttachedObject
+    public abstract class TriggerBase : AttachedObject
     {
         private static readonly DependencyPropertyKey ActionsPropertyKey =
             DependencyProperty.RegisterReadOnly("Actions", typeof(TriggerActionCollection), typeof(TriggerBase), new PropertyMetadata(null));
 
         public static readonly DependencyProperty ActionsProperty = ActionsPropertyKey.DependencyProperty;
 
-        private readonly AttachedObjectCore _core;
-
-        internal TriggerBase(Type associatedType)
+        internal TriggerBase(Type associatedType) : base(associatedType)
         {
-            _core = new AttachedObjectCore(this, associatedType);
             SetValue(ActionsPropertyKey, new TriggerActionCollection());
         }
 
         public TriggerActionCollection Actions => (TriggerActionCollection)GetValue(ActionsProperty);
-
-        protected DependencyObject AssociatedObject => _core.AssociatedObject;
-
-        DependencyObject IAttachedObject.AssociatedObject => _core.AssociatedObject;
 
         protected void InvokeActions(object parameter)
         {
@@ -35,34 +27,14 @@ namespace Microsoft.Xaml.Behaviors
                 action.CallInvoke(parameter);
         }
 
-        public void Attach(DependencyObject dependencyObject)
+        internal override void AttachParts(DependencyObject dependencyObject)
         {
-            if (!_core.Attach(dependencyObject))
-                return;
             Actions.Attach(dependencyObject);
-            OnAttached();
         }
 
-        public void Detach()
+        internal override void DetachParts()
         {
-            if (_core.AssociatedObject == null)
-                return;
-            OnDetaching();
             Actions.Detach();
-            _core.Clear();
-        }
-
-        protected virtual void OnAttached()
-        {
-        }
-
-        protected virtual void OnDetaching()
-        {
-        }
-
-        protected override Freezable CreateInstanceCore()
-        {
-            return (Freezable)Activator.CreateInstance(GetType());
         }
     }
 

@@ -16,8 +16,6 @@ namespace Midi
 
         private static readonly DeviceList<InputDevice> Devices = new DeviceList<InputDevice>();
 
-        private readonly object _lock = new object();
-
         private InputDevice(string name) : base(name)
         {
         }
@@ -52,32 +50,14 @@ namespace Midi
         /// </summary>
         public static void Unplug(InputDevice device) => Devices.Unplug(device);
 
-        public bool IsOpen { get; private set; }
-
         public bool IsReceiving { get; private set; }
-
-        public void Open()
-        {
-            lock (_lock)
-            {
-                if (IsOpen)
-                    throw new InvalidOperationException("device already open");
-                IsOpen = true;
-            }
-        }
 
         /// <summary>
         /// Closing also stops receiving.
         /// </summary>
-        public void Close()
+        protected override void OnClosing()
         {
-            lock (_lock)
-            {
-                if (!IsOpen)
-                    throw new InvalidOperationException("device not open");
-                IsReceiving = false;
-                IsOpen = false;
-            }
+            IsReceiving = false;
         }
 
         public void StartReceiving(Clock clock)

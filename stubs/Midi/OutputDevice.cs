@@ -9,8 +9,6 @@ namespace Midi
     {
         private static readonly DeviceList<OutputDevice> Devices = new DeviceList<OutputDevice>();
 
-        private readonly object _lock = new object();
-
         private OutputDevice(string name) : base(name)
         {
         }
@@ -32,40 +30,12 @@ namespace Midi
 
         public static void Unplug(OutputDevice device) => Devices.Unplug(device);
 
-        public bool IsOpen { get; private set; }
-
-        /// <summary>
-        /// Stand-in only: how many times SilenceAllNotes has sent note-off for every note.
-        /// </summary>
-        public int SilenceCount { get; private set; }
-
-        public void Open()
-        {
-            lock (_lock)
-            {
-                if (IsOpen)
-                    throw new InvalidOperationException("device already open");
-                IsOpen = true;
-            }
-        }
-
-        public void Close()
-        {
-            lock (_lock)
-            {
-                if (!IsOpen)
-                    throw new InvalidOperationException("device not open");
-                IsOpen = false;
-            }
-        }
-
         public void SilenceAllNotes()
         {
             lock (_lock)
             {
                 if (!IsOpen)
                     throw new InvalidOperationException("device not open");
-                SilenceCount++;
             }
         }
     }
