@@ -131,7 +131,7 @@ namespace Danceability.AudioEngine
       if (beats == null || beats.Count == 0 || tempo <= 0)
         return beats;
       double period = 60.0 / tempo;
-      int count = (int)Math.Floor(beats[0] / period);
+      int count = Math.Max(0, (int)Math.Floor(beats[0] / period));
       return Enumerable.Range(0, count).Select(i => beats[0] - (count - i) * period).Concat(beats);
     }
 

@@ -495,10 +495,10 @@ namespace IxleLia.Services
         public Task AddFiles(IEnumerable<string> fileNames, LibraryTypes libraryType,Guid? collectionId=null)
         {
             var collectionsToAddTo = collectionId.HasValue ? new List<Guid> { collectionId.Value } : new List<Guid>();
-            // Duplicate and invalid paths are dropped first; every file shares the same collection
-            // list instance.
+            // Duplicate and invalid paths are dropped first; every file gets its own copy of the
+            // collection list.
             var filesInCollections = fileNames.Distinct().Where(fn => !FolderSearch.FilePathHasInvalidChars(fn))
-                .ToDictionary(x => x, y => collectionsToAddTo);
+                .ToDictionary(x => x, y => collectionsToAddTo.ToList());
 
             return AddFilesInternal(filesInCollections, libraryType);
         }
@@ -508,7 +508,7 @@ namespace IxleLia.Services
             var collectionsToAddTo = collectionId.HasValue ? new List<Guid> { collectionId.Value } : new List<Guid>();
             // For duplicate paths only the first entry and its cue points are kept.
             var filesInCollections = files.GroupBy(f => f.Item1).Select(g => g.First()).Where(f => !FolderSearch.FilePathHasInvalidChars(f.Item1))
-                .ToDictionary(x => x.Item1, x => (collectionsToAddTo, x.Item2));
+                .ToDictionary(x => x.Item1, x => (collectionsToAddTo.ToList(), x.Item2));
 
             return AddFilesInternal(filesInCollections, libraryType);
         }

@@ -73,6 +73,11 @@ namespace IxleLia.Services
             };
 
             _tagManager.AlterTagsToIncludeKeyTempoAndCuePoints(file, keyAndTempo, writeCuePoints, _settingsProvider.OverrideDetectedCuePoints, songStructure);
+            // A tag-only job (an export) has no new structure: the song's stored one gives the cue points.
+            if (writeCuePoints && songStructure == null)
+            {
+                _tagManager.UpdateCuePoints(file.Song, _settingsProvider.OverrideDetectedCuePoints, false);
+            }
 
             if (file.Tags != null && _supportedFilesService.IsTagEditingSupported(file.FullPath))
             {

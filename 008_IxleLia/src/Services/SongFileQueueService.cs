@@ -73,6 +73,7 @@ namespace IxleLia.Services
 
         protected void UpdateItemWithError(QueuedFile file, Exception exception)
         {
+            exception = (exception as AggregateException)?.Flatten().InnerException ?? exception;
             file.ErrorType = GetErrorType(exception);
             file.ErrorText = exception.Message;
             file.Status = QueuedFileStatus.Error;

@@ -63,12 +63,16 @@ namespace IxleLia.Tests.Analysis
             Assert.Equal(AnalysisErrorType.InvalidLicense, queue.FailWith(new InvalidLicenseException("The VIP code you entered is no longer valid.")).ErrorType);
             Assert.Equal(AnalysisErrorType.ConnectionFailure, queue.FailWith(new KeyDetectionException("no server", null)).ErrorType);
             Assert.Equal(AnalysisErrorType.FileTooLong, queue.FailWith(new FileTooLongException()).ErrorType);
+            // The worker hands on a refusal still wrapped by the task that waited for it.
+            var refused = queue.FailWith(new AggregateException(new InvalidLicenseException("The VIP code you entered is no longer valid.")));
+            Assert.Equal(AnalysisErrorType.InvalidLicense, refused.ErrorType);
+            Assert.Equal("The VIP code you entered is no longer valid.", refused.ErrorText);
 
             var failed = queue.FailWith(new InvalidOperationException("odd"));
             Assert.Equal(AnalysisErrorType.Unknown, failed.ErrorType);
             Assert.Equal(QueuedFileStatus.Error, failed.Status);
             Assert.Equal("odd", failed.ErrorText);
-            Assert.Equal(6, errors);
+            Assert.Equal(7, errors);
         }
 
         [Fact]

@@ -8,9 +8,11 @@ using System.Threading;
 using System.Xml.Linq;
 using Autofac;
 using IxleLia.Audio.Pioneer;
+using IxleLia.Audio.Tagging;
 using IxleLia.Audio.Serato;
 using IxleLia.Audio.Traktor;
 using IxleLia.Data;
+using IxleLia.Domain;
 using IxleLia.Services;
 using IxleLia.Tests.Library;
 using Xunit;
@@ -109,12 +111,18 @@ namespace IxleLia.Tests.Export
         [Fact]
         public void Cue_points_and_key_go_into_the_Traktor_collection_and_the_rekordbox_xml_on_the_beat_grid()
         {
+            // The song's stored analysis; an export retags it with no new structure.
+            var songId = SaveSongs(new[] { _song }).Single().Song.ID;
+            CollectionManager.UpdateSong(songId, s => s.Tempo = 120);
+            CollectionManager.UpdateSongStructure(songId, new SongStructure { EnergySegments = Segments() }).Wait();
             Export((traktor, pioneer) =>
             {
                 var key = CamelotKey.FromCamelot("8A");
-                traktor.UpdateEnergySegments(_song, Segments(), true, false);
+                var file = new QueuedFile(_song);
+                file.RecordSong(CollectionManager.GetSong(songId));
+                var tagManager = new AudioFileTagManager(_settings, null, null, traktor, pioneer, CollectionManager, null, null, Messenger);
+                new FileAnalysisTaskProvider(tagManager, null, CollectionManager, _settings, null).RewriteTags(file, true, null);
                 traktor.UpdateKey(_song, key);
-                pioneer.UpdateEnergySegments(_song, Segments(), true, false, true, false);
                 pioneer.UpdateKey(_song, key);
             });
 
@@ -130,8 +138,9 @@ namespace IxleLia.Tests.Export
 
             var track = PioneerTrack();
             var marks = track.Elements("POSITION_MARK").ToList();
-            Assert.Equal(new[] { 10.1, 30.1 }, marks.Select(m => Math.Round(double.Parse((string)m.Attribute("Start"), CultureInfo.InvariantCulture), 3)));
-            Assert.Equal(new[] { "0", "1" }, marks.Select(m => (string)m.Attribute("Num")));
+            // Hot cues and memory cues, as the settings default to both.
+            Assert.Equal(new[] { 10.1, 30.1, 10.1, 30.1 }, marks.Select(m => Math.Round(double.Parse((string)m.Attribute("Start"), CultureInfo.InvariantCulture), 3)));
+            Assert.Equal(new[] { "0", "1", "-1", "-1" }, marks.Select(m => (string)m.Attribute("Num")));
             Assert.Equal("1m", (string)track.Attribute("Tonality"));
             var processed = XDocument.Load(_pioneerFile).Descendants("NODE").Single(n => (string)n.Attribute("Name") == PioneerXmlFileCache.ProcessedPlaylistName);
             Assert.Equal("1", (string)processed.Element("TRACK").Attribute("Key"));
