@@ -1,7 +1,9 @@
 /*
  * Stand-in for the native Magellan analysis filter (a DirectShow filter that cannot be had here).
  * It passes the audio through and, from the samples it sees, works out simply: the duration; the
- * RMS; the tempo, from the autocorrelation of a loudness-onset envelope within the tempo range;
+ * RMS; the tempo, from the autocorrelation of a loudness-onset envelope within the tempo range
+ * (the loudness over a Hann window of four hops, so that the partials of a sustained chord, which
+ * beat against each other within a hop, do not make onsets of their own);
  * the beats, at that period with the phase that meets most onsets; the energy of each of the 88
  * piano keys (A0..C8) per block of about 0.19 s, by the Goertzel algorithm, which are the pitch
  * features of any time range and of the segments of SetSegmentBeatCount beats; and the standard
@@ -21,8 +23,11 @@ namespace IxleLia.Audio
         private const int KeyCount = 88;
         private const int BlockSize = 2048;
         private const int HopSize = 128;
+        private const int LevelWindowSize = 4 * HopSize;
         private const int TuningBlockInterval = 16;
         private static readonly int[] TuningCents = { -40, -30, -20, -10, 0, 10, 20, 30, 40 };
+        private static readonly double[] LevelWindow = Enumerable.Range(0, LevelWindowSize)
+            .Select(k => 0.5 - 0.5 * Math.Cos(2 * Math.PI * (k + 0.5) / LevelWindowSize)).ToArray();
 
         private readonly MonoDownmixer _downmixer = new MonoDownmixer();
         private readonly List<float[]> _keyEnergies = new List<float[]>();
@@ -30,9 +35,10 @@ namespace IxleLia.Audio
         private readonly double[] _tuningEnergy = new double[TuningCents.Length];
         private readonly Stopwatch _pitchStopwatch = new Stopwatch();
         private float[] _block = new float[BlockSize];
+        private readonly float[] _recentSamples = new float[LevelWindowSize];
+        private int _recentPosition;
         private int _blockFill;
         private int _hopFill;
-        private double _hopEnergy;
         private double _previousHopLevel;
         private double _sumOfSquares;
         private long _sampleCount;
@@ -57,7 +63,8 @@ namespace IxleLia.Audio
             Array.Clear(_tuningEnergy, 0, _tuningEnergy.Length);
             _blockFill = 0;
             _hopFill = 0;
-            _hopEnergy = 0;
+            Array.Clear(_recentSamples, 0, LevelWindowSize);
+            _recentPosition = 0;
             _previousHopLevel = 0;
             _sumOfSquares = 0;
             _sampleCount = 0;
@@ -89,13 +96,19 @@ namespace IxleLia.Audio
 
         private void AddMonoSample(float value)
         {
-            _hopEnergy += value * value;
+            _recentSamples[_recentPosition] = value;
+            _recentPosition = (_recentPosition + 1) % LevelWindowSize;
             if (++_hopFill == HopSize)
             {
-                var level = Math.Sqrt(_hopEnergy / HopSize);
+                double energy = 0;
+                for (int k = 0; k < LevelWindowSize; k++)
+                {
+                    var sample = _recentSamples[(_recentPosition + k) % LevelWindowSize];
+                    energy += LevelWindow[k] * sample * sample;
+                }
+                var level = Math.Sqrt(energy / LevelWindowSize);
                 _onsets.Add(Math.Max(0, level - _previousHopLevel));
                 _previousHopLevel = level;
-                _hopEnergy = 0;
                 _hopFill = 0;
             }
 
