@@ -880,6 +880,16 @@ namespace IxleLia
                 // swallow
             }
 
+            try
+            {
+                // Keeps the feedback reports still queued on disk; the next start sends them.
+                _container.Resolve<FeedbackService>().DisposeClient();
+            }
+            catch (Exception)
+            {
+                // swallow
+            }
+
             // Required because the shutdown mode is explicit.
             Shutdown();
         }

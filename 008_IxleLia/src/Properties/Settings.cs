@@ -343,7 +343,7 @@ namespace IxleLia.Properties
         }
 
         [UserScopedSetting]
-        [DefaultSettingValue("False")]
+        [DefaultSettingValue("True")]
         public bool EnableMidiControl
         {
             get => (bool)this["EnableMidiControl"];
