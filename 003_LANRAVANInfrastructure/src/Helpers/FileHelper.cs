@@ -18,7 +18,7 @@ namespace LANRAVAN.Infrastructure.Helpers
             {
                 files = Directory
                 .GetFiles(path)
-                .Where(file => formattedExtensions.Any(extension => file.EndsWith(extension)))
+                .Where(file => formattedExtensions.Any(extension => file.EndsWith(extension, StringComparison.OrdinalIgnoreCase)))
                 .ToArray();
             }
             catch (Exception e)
