@@ -28,8 +28,8 @@ namespace LANRAVAN.Logging.Feedback
         private readonly Action<TPayload, TimeSpan> _processor;
         private readonly BlockingCollection<Message> _blockingCollection;
         /// <summary>
-        /// Set after the first successful send triggers replay. Replay started by Startup does not
-        /// set it, so with both paths the folder is scanned twice.
+        /// Set once replay has been started, either by Startup or by the first successful send,
+        /// so the folder is scanned only once.
         /// </summary>
         private bool _hasProcessedOfflineEntries = false;
         /// <summary>
@@ -144,14 +144,15 @@ namespace LANRAVAN.Logging.Feedback
 
             //Kick off the offline processing, this isn't critical to all implementations hence the boolean
             if (processOfflineItemsOnStartup)
-                ProcessOfflineEntries(); //Fire and forget
+                EnsureOfflineEntriesProcessed(); //Fire and forget
         }
 
         /// <summary>
         /// Runs on the thread pool. Files older than 7 days are deleted without being replayed; for
         /// example, a file from 8 days ago is deleted unread, while one from 2 days ago is loaded.
         /// Every file is deleted in the finally block even when reading it throws, and the
-        /// exception stays inside the task.
+        /// exception stays inside the task; a file is kept if adding was completed before it was
+        /// fully read.
         /// </summary>
         private void ProcessOfflineEntries()
         {
@@ -167,14 +168,17 @@ namespace LANRAVAN.Logging.Feedback
 
                 foreach (var file in dir.EnumerateFileSystemInfos("*.ofl1"))
                 {
+                    var read = false;
                     try
                     {
                         if (DateTimeOffset.UtcNow - file.LastWriteTimeUtc < TimeSpan.FromDays(7))
                             ProcessEntries(file.FullName);
+                        read = true;
                     }
                     finally
                     {
-                        file.Delete();
+                        if (read || !_blockingCollection.IsAddingCompleted)
+                            file.Delete();
                     }
                 }
             });
