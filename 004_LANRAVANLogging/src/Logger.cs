@@ -144,8 +144,7 @@ namespace LANRAVAN.Logging
                 SentrySdk.ConfigureScope((scope) =>
                 {
                     _configureScopeAction?.Invoke(scope);
-                    if (data != null)
-                        scope.SetExtra("additional-data", data);
+                    scope.SetExtra("additional-data", data);
                 });
                 // For a level outside the enum, ToSentryErrorLevel throws. The catch below then
                 // still passes the message to the second logger.
@@ -218,10 +217,10 @@ namespace LANRAVAN.Logging
                 {
                     _configureScopeAction?.Invoke(scope);
                     scope.Level = ToSentryErrorLevel(level);
-                    if (data != null)
-                        scope.SetExtra("additional-data", data);
+                    scope.SetExtra("additional-data", data);
                 });
                 SentrySdk.CaptureException(ex);
+                SentrySdk.ConfigureScope((scope) => scope.Level = null);
                 // The second logger receives a string form of the exception, not the exception
                 // object.
                 _additionalLogger?.Log(ex.ToVerboseString(), level, data);
