@@ -188,7 +188,10 @@ namespace IxleLia.Data
 
             // The exe's file version string is the search pattern, so any folder at any depth
             // under the company folder whose name equals that version matches.
-            var folders = Directory.GetDirectories(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "IxleLia_LLC"), versionInfo.FileVersion, SearchOption.AllDirectories);
+            var companyFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "IxleLia_LLC");
+            if (string.IsNullOrEmpty(versionInfo.FileVersion) || !Directory.Exists(companyFolder))
+                return null;
+            var folders = Directory.GetDirectories(companyFolder, versionInfo.FileVersion, SearchOption.AllDirectories);
 
             if (folders.Length > 0)
             {
