@@ -46,20 +46,24 @@ namespace IxleLia.Data.Database
 
         static void ExecuteSql(SQLiteConnection connection, string sql)
         {
-            var sqLiteCommand = connection.CreateCommand();
-            sqLiteCommand.CommandText = sql;
-            sqLiteCommand.ExecuteNonQuery();
+            using (var sqLiteCommand = connection.CreateCommand())
+            {
+                sqLiteCommand.CommandText = sql;
+                sqLiteCommand.ExecuteNonQuery();
+            }
         }
 
         static void ExecuteSql(SQLiteConnection connection, string sql, params SQLiteParameter[] parameters)
         {
-            var sqLiteCommand = connection.CreateCommand();
-            sqLiteCommand.CommandText = sql;
-            foreach (var parameter in parameters)
+            using (var sqLiteCommand = connection.CreateCommand())
             {
-                sqLiteCommand.Parameters.Add(parameter);
+                sqLiteCommand.CommandText = sql;
+                foreach (var parameter in parameters)
+                {
+                    sqLiteCommand.Parameters.Add(parameter);
+                }
+                sqLiteCommand.ExecuteNonQuery();
             }
-            sqLiteCommand.ExecuteNonQuery();
         }
     }
 }
