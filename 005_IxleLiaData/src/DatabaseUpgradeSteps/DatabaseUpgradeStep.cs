@@ -10,22 +10,26 @@ namespace IxleLia.Data.DatabaseUpgradeSteps
 
         protected void ExecuteSql(DbConnection connection, string sql)
         {
-            DbCommand command = connection.CreateCommand();
-            command.CommandText = sql;
-            command.ExecuteNonQuery();
+            using (DbCommand command = connection.CreateCommand())
+            {
+                command.CommandText = sql;
+                command.ExecuteNonQuery();
+            }
         }
 
         protected void ExecuteSql(DbConnection connection, string sql, params DbParameter[] parameters)
         {
-            DbCommand command = connection.CreateCommand();
-            command.CommandText = sql;
-
-            foreach (DbParameter parameter in parameters)
+            using (DbCommand command = connection.CreateCommand())
             {
-                command.Parameters.Add(parameter);
-            }
+                command.CommandText = sql;
 
-            command.ExecuteNonQuery();
+                foreach (DbParameter parameter in parameters)
+                {
+                    command.Parameters.Add(parameter);
+                }
+
+                command.ExecuteNonQuery();
+            }
         }
     }
 }
