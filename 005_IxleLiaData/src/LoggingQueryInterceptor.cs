@@ -26,6 +26,8 @@ namespace IxleLia.Data
               
         }
 
+        private static readonly object LogLock = new object();
+
         private readonly string _applicationVersion;
 
         public LoggingQueryInterceptor(string applicationVersion)
@@ -42,7 +44,8 @@ namespace IxleLia.Data
             {
                 Task.Factory.StartNew(() =>
                 {
-                    //Log to directory
+                    //Log to directory, one statement at a time, since all go to the same daily file
+                    lock (LogLock)
                     try
                     {
                         // There is one file per day, named by day, month and year, so all
@@ -66,8 +69,8 @@ namespace IxleLia.Data
                             };
                             // Each entry is one line of the form "time - version - query",
                             // followed by a dashed separator line.
-                            sw.WriteLineAsync(log.ToString());
-                            sw.WriteLineAsync("-----------------------------------");
+                            sw.WriteLine(log.ToString());
+                            sw.WriteLine("-----------------------------------");
                         }
                     }
                     catch (Exception)
