@@ -203,7 +203,7 @@ namespace IxleLia.Data
 			              IsTooQuiet           == other.IsTooQuiet &&
 			              IsTooLoud            == other.IsTooLoud &&
 			              ClippedPeaksCount    == other.ClippedPeaksCount &&
-			              Artwork              == other.Artwork &&
+			              (Artwork == other.Artwork || (Artwork != null && other.Artwork != null && Artwork.SequenceEqual( other.Artwork ))) &&
 			              IsAnalyzed           == other.IsAnalyzed;
 			return equals;
 		}
@@ -233,7 +233,7 @@ namespace IxleLia.Data
 			if ( ReferenceEquals( this, obj ) )
 				return true;
 
-			return obj.GetType() == typeof(Song) && Equals( (Song) obj );
+			return obj is Song && Equals( (Song) obj );
 		}
 
 		public override int GetHashCode() { return _hashCode; }
