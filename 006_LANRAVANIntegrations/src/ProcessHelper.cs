@@ -16,10 +16,10 @@ namespace LANRAVAN.Integrations
 			if (arguments.Any())
 			{
 				string argumentString = "\"" + arguments.Join("\" \"") + "\"";
-				Process.Start(filePath, argumentString);
+				Process.Start(filePath, argumentString)?.Dispose();
 			}
 			else
-				Process.Start(filePath);
+				Process.Start(filePath)?.Dispose();
 
 			return Result.Ok();
 		}
