@@ -47,7 +47,10 @@ namespace IxleLia.AppAnalytics
 				{
 					// Whole minutes the metric waited, e.g. 2 min 50 s gives 2.
 					metric.QueueTime = (int)offsetFromRealTime.TotalMinutes;
-					client.PostAsJsonAsync("", metric).Wait();
+					// A server error is retried; a metric the server refuses is not sent again.
+					using (var response = client.PostAsJsonAsync("", metric).Result)
+						if ((int)response.StatusCode >= 500)
+							response.EnsureSuccessStatusCode();
 				}
 			});
 
