@@ -90,7 +90,7 @@ namespace IxleLia.AppAnalytics
 			Task.Factory.StartNew(ProcessPayloads, TaskCreationOptions.LongRunning);
 			if (processOfflineItemsOnStartup)
 			{ 
-				ProcessOfflineEntries();
+				EnsureOfflineEntriesProcessed();
 			}
 		}
 
@@ -111,6 +111,7 @@ namespace IxleLia.AppAnalytics
 
 				foreach (var file in offlineStore.EnumerateFileSystemInfos("*.ofl1"))
 				{
+					bool read = false;
 					try
 					{
 						// Files older than 7 days are deleted unread.
@@ -118,12 +119,14 @@ namespace IxleLia.AppAnalytics
 						{
 							ProcessEntries(file.FullName);
 						}
+						read = true;
 					}
 					finally
 					{
 						// Deleted even if reading fails, so a corrupt file is not retried each
-						// start.
-						file.Delete();
+						// start; kept if adding was completed before it was fully read.
+						if (read || !_blockingCollection.IsAddingCompleted)
+							file.Delete();
 					}
 				}
 			});
@@ -163,6 +166,7 @@ namespace IxleLia.AppAnalytics
 					try
 					{
 						var currentMessage = GetCurrentMessage();
+						failed = false;
 						if (currentMessage != null)
 						{
 							// Time since first Post is passed, so replayed offline messages report
