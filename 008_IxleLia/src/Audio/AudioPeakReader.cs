@@ -133,9 +133,9 @@ namespace IxleLia.Audio {
 				// Drains all queued events without waiting, freeing each event's parameters so
 				// none leak.
 				while (mediaEvent.GetEvent(out eventCode, out intPtr, out intPtr2, 0) == 0) {
-					// Abort, completion and state change all end the read, so the partial last
+					// Abort and completion both end the read, so the partial last
 					// block is still reported.
-					if (eventCode == EventCode.ErrorAbort || eventCode == EventCode.UserAbort || eventCode == EventCode.Complete || eventCode == EventCode.StateChange) {
+					if (eventCode == EventCode.ErrorAbort || eventCode == EventCode.UserAbort || eventCode == EventCode.Complete) {
 						foundQuitEvent = true;
 					}
 
