@@ -262,7 +262,6 @@ namespace IxleLia.Audio {
 			_totalSamples += _blockSampleCount;
 
 			if (_blockSampleCount <= 0) {
-				_subject.OnNext(new AudioPeakValues(0,0));
 				return;
 			}
 
