@@ -475,7 +475,7 @@ namespace IxleLia.Audio
             {
                 VerifyAccess();
                 _cuePoints = value;
-                _numberOfCuePoints = _cuePoints.Count;
+                _numberOfCuePoints = _cuePoints?.Count ?? 0;
                 this.RaisePropertyChanged(() => CuePoints);
                 this.RaisePropertyChanged(() => CanAddCuePoints);
                 this.RaisePropertyChanged(() => AddCuePointHint);
