@@ -537,7 +537,8 @@ namespace IxleLia.Audio
         {
             // The deck doesn't need to update after its done analyzing or if
             // its not playing back.
-            if (DeckState == DeckState.Loaded && IsAnalyzingWaveform == false && IsPlaying == false)
+            if ((DeckState == DeckState.Loaded && IsAnalyzingWaveform == false && IsPlaying == false)
+                || DeckState == DeckState.Empty)
                 SetUpdatePeriod(0);
         }
 
@@ -587,6 +588,8 @@ namespace IxleLia.Audio
                 {
                     _deckState = DeckState.Loaded;
                     RaisePropertyChanged(() => CanPlay);
+                    RaisePropertyChanged(() => DeckState);
+                    OnDeckLoaded();
                 }
             }
 
