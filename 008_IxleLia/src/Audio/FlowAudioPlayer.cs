@@ -221,7 +221,7 @@ namespace IxleLia.Audio
 
             // Without a stored structure or a positive tempo, the file opens with no downbeats and
             // tempo 0.
-            if (structure == null || song.Tempo <= 0)
+            if (structure == null || song.Tempo == null || song.Tempo <= 0)
             {
                 PreparationDeck.Instance.Open(uri.LocalPath, null, 0, 0);
             }
@@ -474,6 +474,7 @@ namespace IxleLia.Audio
         /// </summary>
         public void Dispose()
         {
+            PreparationDeck.Instance.PropertyChanged -= Instance_PropertyChanged;
             this.Close();
         }
         #endregion
