@@ -544,7 +544,14 @@ namespace IxleLia.Audio.Pioneer
                     stopWatch.Stop();
                     // Splitting reads _cache.Document, so it must run before finally clears
                     // _cache.
-                    SplitDatabase();
+                    try
+                    {
+                        SplitDatabase();
+                    }
+                    catch (Exception ex)
+                    {
+                        Tracing.TraceHandledError(ex);
+                    }
                     return true;
                 }
                 finally
@@ -806,14 +813,15 @@ namespace IxleLia.Audio.Pioneer
                     // A single failing action is logged and skipped. It is not retried, and the
                     // rest of the batch still runs and commits.
                     Tracing.TraceHandledError(e);
+                    updateCount++;
                 }
             }
 
             // Remove actions from the queue
             lock (_updateXDocQueue)
             {
-                // This only counts the actions that succeeded. Failed ones drop out of the queue
-                // but are not taken off the pending count.
+                // This counts every action that left the queue, including failed ones, so they
+                // are taken off the pending count too.
                 _pendingActionCount -= updateCount;
                 pendingCountChange -= updateCount;
             }
