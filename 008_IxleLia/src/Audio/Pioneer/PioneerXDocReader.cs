@@ -132,7 +132,9 @@ namespace IxleLia.Audio.Pioneer
             newEntry.SetAttributeValue("Type", "1");
             newEntry.SetAttributeValue("KeyType", "0");
             newEntry.SetAttributeValue("Entries", "0");
-            // createIfNotExist is not checked, so a playlist that is not found is always created.
+            // A playlist that is not found is only added when createIfNotExist is set.
+            if (!createIfNotExist)
+                return null;
             nodeEntry.Add(newEntry);
 
             return newEntry;
