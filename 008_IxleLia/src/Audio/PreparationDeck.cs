@@ -111,12 +111,11 @@ namespace IxleLia.Audio
 
         public void FastForward()
         {
-            // Steps forward one second. Past the end it jumps back to 0 rather than clamping to
-            // the duration.
+            // Steps forward one second, clamping at the duration.
             if (this.Position + SeekInterval <= this.Duration)
                 this.Seek(this.Position + SeekInterval);
             else
-                this.Seek(0);
+                this.Seek(this.Duration);
         }
 
         public override void Unload()
