@@ -712,6 +712,8 @@ namespace IxleLia.Audio.Tagging
             {
                 AudioFileTags originalTags = ReadTagsCore(file);
                 var context = new UpdateFileContext(_tagManipulatorFactory.GetFor(file), null, originalTags, keyAndTempoInfo, null);
+                UpdateCustomKey(context, fileName);
+                UpdateCustomTempo(context);
                 UpdateCustomEnergyLevelTag(context);
                 if (context.FileModified)
                 {
