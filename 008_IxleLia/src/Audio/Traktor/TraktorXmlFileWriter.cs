@@ -206,7 +206,10 @@ namespace IxleLia.Audio.Traktor
 
 				// The count drops only after a successful write, so a failed batch stays counted
 				// while it waits in the queue again.
-				PendingActionCountInternal -= updateQueueClone.Count;
+				lock( _updateXDocQueue )
+				{
+					PendingActionCountInternal -= updateQueueClone.Count;
+				}
 				PendingActionCountChanged?.Invoke( this, EventArgs.Empty );
 			}
 		}
@@ -300,7 +303,7 @@ namespace IxleLia.Audio.Traktor
 					}
 
 					// Backup, then save
-					File.Copy( _tempFiles.TempFilePath, _tempFiles.BackupFilePath, true );
+					File.Copy( _tempFiles.OriginalFilePath, _tempFiles.BackupFilePath, true );
 					File.Copy( _tempFiles.TempFilePath, _tempFiles.OriginalFilePath, true );
 					_isUpdating = false;
 					PendingActionCountChanged?.Invoke( this, EventArgs.Empty );
