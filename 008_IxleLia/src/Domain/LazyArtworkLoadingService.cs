@@ -42,7 +42,7 @@ namespace IxleLia.Domain
 
             // The ID is captured here, so a later change of the file's song does not change which
             // row is fetched for this request.
-            Guid id = (file?.Song?.ID).Value;
+            Guid id = file?.Song?.ID ?? Guid.Empty;
 
             if (id == Guid.Empty)
                 return;
