@@ -307,7 +307,7 @@ namespace IxleLia.Domain
                 if (song != null)
                     return song.SecondKey;
 
-                if (analysisResult == null || analysisResult.Segments.Count <= 0)
+                if (analysisResult?.Segments == null || analysisResult.Segments.Count <= 0)
                     return CamelotKey.None;
 
                 return CamelotKey.FromCamelot(analysisResult.KeySummary.SecondKey);
