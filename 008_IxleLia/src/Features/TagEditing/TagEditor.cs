@@ -540,8 +540,14 @@ namespace IxleLia.Features.TagEditing
                     {
                         // The file is renamed first. The model and database are then pointed at
                         // the new path inside the same file-update scope.
-                        AudioFileHelpers.RenameAudioFile(trackWithName.Track.FileName, newFileName);
+                        var oldFileName = trackWithName.Track.FileName;
+                        AudioFileHelpers.RenameAudioFile(oldFileName, newFileName);
                         trackWithName.Track.FileName = newFileName;
+                        lock (_editableTrackLookupLock)
+                        {
+                            _editableTrackLookup.Remove(oldFileName);
+                            _editableTrackLookup[newFileName] = trackWithName.Track;
+                        }
                         SaveFileNameChangeDatabase(trackWithName.Track, newFileName);
                     }, trackWithName.Track.FileName, true);
                 }
@@ -566,6 +572,7 @@ namespace IxleLia.Features.TagEditing
             // and Title "A", "B" with a .mp3 file give "A - B.mp3". ChangeExtension replaces any
             // text after a final dot in the joined tags.
             var newFileName = string.Join(" - ", selectedAccessors.Select(a => a.Getter(track)));
+            newFileName = string.Join("_", newFileName.Split(System.IO.Path.GetInvalidFileNameChars()));
 
             return System.IO.Path.ChangeExtension(newFileName, fileExtension);
         }
@@ -812,22 +819,18 @@ namespace IxleLia.Features.TagEditing
                         _pictureCacheService,
                         song);
 
-                    songModels.Add(editableTrack);
-
                     lock (_editableTrackLookupLock)
                     {
                         if (_retaggedSongs.Contains(song.File))
                         {
                             // A continue inside the lock still leaves the lock before the while
-                            // loop repeats. Note that the stale model has already been added to
-                            // songModels, so a retagged file can appear twice in the result.
+                            // loop repeats. The stale model is not added to songModels.
                             continue;
                         }
 
                         // Another search may have inserted this file while tags were being read.
                         // The existing entry wins, so one file keeps one model and its pending
-                        // edits. The local variable is only reassigned, though; songModels still
-                        // holds the newly built model.
+                        // edits, and that model is the one added to songModels.
                         if (_editableTrackLookup.ContainsKey(song.File))
                         {
                             editableTrack = _editableTrackLookup[song.File];
@@ -837,6 +840,7 @@ namespace IxleLia.Features.TagEditing
                             _editableTrackLookup.Add(song.File, editableTrack);
                         }
 
+                        songModels.Add(editableTrack);
                         break;
                     }
                 }
