@@ -65,7 +65,7 @@ namespace IxleLia.Framework.Extensions
             if (comparer == null)
             {
                 comparer = (item, compareItem) => {
-                    return item.Equals(compareItem);
+                    return EqualityComparer<T>.Default.Equals(item, compareItem);
                 };
             }
 
