@@ -12,8 +12,8 @@ namespace IxleLia.Framework.Extensions
 		{
 			for (var i = 0; i < list.Count; ++i)
 			{
-				var item = (T)list.GetItemAt(i);
-				if (item != null && predicate(item))
+				var entry = list.GetItemAt(i);
+				if (entry is T && predicate((T)entry))
 				{
 					return i;
 				}
