@@ -125,10 +125,11 @@ namespace IxleLia.Framework.Extensions
 
         private static List<PropertyDetails> CreatePropertyDetailsList(Type type)
         {
-            // Only readable public properties that are not indexers.
+            // Only readable public instance properties that are not indexers.
             return type
-                .GetProperties()
+                .GetProperties(BindingFlags.Public | BindingFlags.Instance)
                 .Where(propertyInfo => propertyInfo.CanRead && 
+                    (propertyInfo.GetGetMethod() != null) &&
                     (propertyInfo.GetGetMethod().GetParameters().Length == 0))
                 .Select(propertyInfo => new PropertyDetails {
                     Name = propertyInfo.Name,
