@@ -9,6 +9,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -58,6 +59,13 @@ namespace IxleLia.Framework.INPC
         {
             wrapperCollection.CollectionChanged += (s, e) =>
                 {
+                    // A reset carries no old items, so rebuild the model from the wrapper collection
+                    if (e.Action == NotifyCollectionChangedAction.Reset)
+                    {
+                        modelCollection.Clear();
+                        modelCollection.AddRange(wrapperCollection.Select(w => w.DTO));
+                    }
+
                     // Remove from the model in any case if oldItems is not null
                     if (e.OldItems != null)
                     {
