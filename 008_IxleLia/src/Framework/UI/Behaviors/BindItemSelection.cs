@@ -121,7 +121,7 @@ namespace IxleLia.Framework.UI.Behaviors
             // reads the Target property, which already holds the new value.
             UnregisterFromOldTarget();
                 
-            if (this.AssociatedObject.IsLoaded)
+            if (this.AssociatedObject != null && this.AssociatedObject.IsLoaded)
             {
                 RegisterWithTarget();
             }
@@ -144,6 +144,9 @@ namespace IxleLia.Framework.UI.Behaviors
         protected override void OnDetaching()
         {
             UnregisterFromOldTarget();
+            this.AssociatedObject.Loaded -= HandleLoaded;
+            this.AssociatedObject.Unloaded -= HandleUnloaded;
+            base.OnDetaching();
         }
     }
 }
