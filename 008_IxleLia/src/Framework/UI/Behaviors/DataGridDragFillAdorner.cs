@@ -28,6 +28,7 @@ namespace IxleLia.Framework.UI.Behaviors
 				HorizontalAlignment = HorizontalAlignment.Right,
 				Margin = new Thickness(0, 0, -5, -5)
 			};
+			AddVisualChild(_rectangle);
 		}
 
 		protected override Size MeasureOverride(Size constraint)
