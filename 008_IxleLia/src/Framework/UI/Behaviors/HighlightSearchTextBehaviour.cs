@@ -112,7 +112,10 @@ namespace IxleLia.Framework.UI.Behaviors
             //priority background to allow all visuals to come through first
             System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() =>
             {
-                UpdateHighlighting();
+                if (this.AssociatedObject != null)
+                {
+                    UpdateHighlighting();
+                }
             }), System.Windows.Threading.DispatcherPriority.Background, null);
         }
 
