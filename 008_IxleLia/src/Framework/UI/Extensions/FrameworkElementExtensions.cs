@@ -16,6 +16,11 @@ namespace IxleLia.Framework.UI.Extensions
         {
             var container = VisualTreeHelper.GetParent(element);
 
+            while (container != null && !(container is FrameworkElement))
+            {
+                container = VisualTreeHelper.GetParent(container);
+            }
+
             if (container == null)
             {
                 return default(T);
