@@ -42,7 +42,7 @@ namespace IxleLia.Framework.UI.MarkupExtensions
 
             object value = values[1];
 
-            if (value == null) 
+            if (value == null || frameworkElement == null) 
             {
                 return null;
             }
