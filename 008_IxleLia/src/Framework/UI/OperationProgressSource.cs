@@ -49,7 +49,7 @@ namespace IxleLia.Framework.UI
 
             if (null == this._cancellationTokenSource)
             {
-                _cancellationTokenSource = new CancellationTokenSource();
+                Interlocked.CompareExchange(ref _cancellationTokenSource, new CancellationTokenSource(), null);
             }
         }
 
