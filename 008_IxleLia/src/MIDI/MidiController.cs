@@ -106,8 +106,11 @@ namespace IxleLia.MIDI
 					_loggingService.Log ("Start Receiving: {0}", _inputDevice.Name);
 				}
 
-				// These handlers are attached on every call. Calling SetController again without
-				// Unload subscribes them twice, and each message is then handled twice.
+				// These handlers are attached on every call. Any earlier subscription is removed
+				// first, so calling SetController again does not subscribe them twice.
+				_inputDevice.ControlChange -= InputDeviceControlChange;
+				_inputDevice.NoteOn -= InputDevice_Note;
+				_inputDevice.NoteOff -= InputDevice_Note;
 				_inputDevice.ControlChange += InputDeviceControlChange;
 				_inputDevice.NoteOn += InputDevice_Note;
 				_inputDevice.NoteOff += InputDevice_Note;
