@@ -47,10 +47,17 @@ namespace IxleLia.Models
 
 		protected override void InsertItem(int index, T item)
 		{
-			// Subscribed before insertion; replacing an item through SetItem is not overridden and
-			// does not update subscriptions.
+			// Subscribed before insertion; replacing an item through SetItem also updates
+			// subscriptions.
 			item.PropertyChanged += HandleSegmentPropertyChanged;
 			base.InsertItem(index, item);
+		}
+
+		protected override void SetItem(int index, T item)
+		{
+			DetachHandler(this[index]);
+			item.PropertyChanged += HandleSegmentPropertyChanged;
+			base.SetItem(index, item);
 		}
 
 		void HandleSegmentPropertyChanged(object sender, PropertyChangedEventArgs e)
