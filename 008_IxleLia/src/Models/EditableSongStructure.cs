@@ -173,6 +173,8 @@ namespace IxleLia.Models
         {
             // The first and last segments are indexed without a count check, so an empty list
             // throws here; an exact match on the outer edges wins over any inner boundary.
+            if (segments.Count == 0)
+                return null;
             if (segments[0].StartBeat == beat)
                 return new SegmentBoundary<T> { Right = segments[0] };
             else if (segments.Last().EndBeat == beat)
@@ -222,6 +224,9 @@ namespace IxleLia.Models
                     closestDistance = distanceToBoundary;
                 }
             }
+
+            if (Math.Abs(beat - segments.Last().EndBeat) < closestDistance)
+                closestBoundary = new SegmentBoundary<T> { Left = segments.Last() };
 
             return closestBoundary;
         }
@@ -399,9 +404,11 @@ namespace IxleLia.Models
             }
             else
             {
-                // A beat that lands exactly on a boundary matches the earlier segment, and the
-                // split then leaves a new segment there with zero length.
-                var intersectedSegment = segmentsList.First(s => s.StartBeat <= beat && beat <= s.EndBeat);
+                // A beat that lands exactly on a boundary lies strictly inside no segment, so
+                // nothing is split there.
+                var intersectedSegment = segmentsList.FirstOrDefault(s => s.StartBeat < beat && beat < s.EndBeat);
+                if (intersectedSegment == null)
+                    return;
                 var insertIndex = segmentsList.IndexOf(intersectedSegment);
 
                 BeginInteractiveEdit();
