@@ -148,7 +148,7 @@ namespace IxleLia.Online
 			var fileName = Path.GetFileNameWithoutExtension(detectKeyParams.FileName);
 			// The name is the audio file's name without its extension, plus .anreq. Two tracks
 			// with the same name in different folders overwrite each other's log.
-			fileName = Path.ChangeExtension(fileName, "anreq");
+			fileName = fileName + ".anreq";
 			var filePath = Path.Combine(baseFolder, fileName);
 
 			using (var stream = File.Open(filePath, FileMode.OpenOrCreate, FileAccess.Write))
