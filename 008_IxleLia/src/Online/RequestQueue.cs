@@ -143,7 +143,7 @@ namespace IxleLia.Online
 			Task.Factory.StartNew(ProcessPayloads, TaskCreationOptions.LongRunning);
 			if (processOfflineItemsOnStartup)
 			{
-				ProcessOfflineEntries();
+				EnsureOfflineEntriesProcessed();
 			}
 		}
 
@@ -158,6 +158,7 @@ namespace IxleLia.Online
 				{
 					foreach (FileSystemInfo item in directoryInfo.EnumerateFileSystemInfos("*.ofl1"))
 					{
+						bool keep = false;
 						try
 						{
 							// Files seven days old or older are skipped without being sent, yet
@@ -168,11 +169,18 @@ namespace IxleLia.Online
 							}
 							ProcessEntries(item.FullName);
 						}
+						catch (InvalidOperationException) when (_blockingCollection.IsAddingCompleted)
+						{
+							keep = true;
+						}
 						finally
 						{
 							// Every file is deleted even when reading it throws, so a damaged file
-							// is never read again.
-							item.Delete();
+							// is never read again; a file whose reload shutdown interrupted is kept.
+							if (!keep)
+							{
+								item.Delete();
+							}
 						}
 					}
 				}
@@ -230,6 +238,7 @@ namespace IxleLia.Online
 					try
 					{
 						Message currentMessage = GetCurrentMessage();
+						flag = false;
 						if (currentMessage != null)
 						{
 							// The processor receives the payload's age measured from the time it
