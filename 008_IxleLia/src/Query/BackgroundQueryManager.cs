@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Linq.Expressions;
 using System.Threading;
 using System.Threading.Tasks;
@@ -131,11 +132,13 @@ namespace IxleLia.Query
 								modifier(queryOver);
 							}
 							// Applied after the modifiers so they cannot replace the projection;
-							// with null columns the List call still asks for object[] rows.
+							// with null columns each entity is returned as a one-element row.
 							SetQueryColumns(queryOver, columns);
 							var rowCount = queryOver.RowCount();
 							result.RowCount = rowCount;
-							result.AppendResults(queryOver.List<object[]>());
+							result.AppendResults(columns == null
+								? queryOver.List().Select(e => new object[] { e })
+								: queryOver.List<object[]>());
 							result.Complete();
 						}
 						successful = true;
