@@ -450,7 +450,7 @@ namespace IxleLia.Services
 
         private async void SetCuePointsForFile(QueuedFile file, List<CuePoint> cuePoints)
         {
-            if (cuePoints == null)
+            if (cuePoints == null || file.Song == null)
             {
                 return;
             }
