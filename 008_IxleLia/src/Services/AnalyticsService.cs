@@ -70,7 +70,9 @@ namespace IxleLia.Services
             {
                 // The metrics client takes the VIP code in its constructor, so a new client is
                 // built whenever the code changes.
+                var previousMetricsClient = _lanravanMetricsClient;
                 _lanravanMetricsClient = CreateMetricsClient();
+                previousMetricsClient.Dispose();
             }
         }
 
@@ -254,7 +256,7 @@ namespace IxleLia.Services
             {
             }
 
-            if (analyticsId == null)
+            if (string.IsNullOrEmpty(analyticsId))
             {
                 analyticsId = Guid.NewGuid().ToString();
             }
