@@ -68,8 +68,8 @@ namespace IxleLia.Services
                     .AttachDatabaseChangedListener(DatabaseChangedListener);
 
             EnsureDatabaseExists(configuration);
-            EnsureDatabaseSchemaVersionIsCorrect();
             EnsureSqlCeVersionIsLastVersion(ApplicationPaths.LANRAVANDatabaseLocation);
+            EnsureDatabaseSchemaVersionIsCorrect();
 
             return configuration.BuildSessionFactory();
         }
@@ -87,8 +87,10 @@ namespace IxleLia.Services
 
                 if (version < SQLCEVersion.SQLCE40)
                 {
-                    var sqlEngine = new SqlCeEngine(ApplicationPaths.SQLCEConnectionString);
-                    sqlEngine.Upgrade();
+                    using (var sqlEngine = new SqlCeEngine(ApplicationPaths.SQLCEConnectionString))
+                    {
+                        sqlEngine.Upgrade();
+                    }
                 }
             }
             catch (Exception ex)
