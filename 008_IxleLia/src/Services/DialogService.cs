@@ -151,22 +151,21 @@ namespace IxleLia.Services
                 // Pushed before ShowDialog so dialogs opened from inside this one take it as their
                 // owner; the finally block pops it even when ShowDialog throws.
                 _windowStack.Push(dialog);
-                // DialogActive is set only when the main window is the owner, and if ShowDialog
-                // throws it is not reset.
+                // DialogActive is set only when the main window is the owner, and the finally
+                // block resets it even if ShowDialog throws.
                 if (currentTopWindow is MainWindow)
                 {
                     (currentTopWindow as MainWindow).DialogActive = true;
                 }
-                var result = dialog.ShowDialog();
-                if (currentTopWindow is MainWindow)
-                {
-                    (currentTopWindow as MainWindow).DialogActive = false;
-                }
-                return result;
+                return dialog.ShowDialog();
             }
             finally
             {
                 _windowStack.Pop();
+                if (currentTopWindow is MainWindow)
+                {
+                    (currentTopWindow as MainWindow).DialogActive = false;
+                }
             }
         }
 
@@ -318,7 +317,7 @@ namespace IxleLia.Services
             if (!typeof(FrameworkElement).IsAssignableFrom(viewType))
             {
                 throw new ArgumentException(string.Format("Expected {0} (View for {1}) to be derived from FrameworkElement",
-                    viewTypeFullName, viewTypeName));
+                    viewTypeFullName, viewModelTypeName));
             }
             // The view type needs a public parameterless constructor.
             return Activator.CreateInstance(viewType) as FrameworkElement;
