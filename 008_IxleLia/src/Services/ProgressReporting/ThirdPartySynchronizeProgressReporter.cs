@@ -41,8 +41,8 @@ namespace IxleLia.Services.ProgressReporting
         private double _percentOfStepsCompletedUpToThisPoint;
         private ProgressStepTypes _currentStepType;
         /// <summary>
-        /// Extra share given to adding songs: the sync and add-song percentages add the remainder
-        /// up to 100 divided by this value.
+        /// Extra share given to adding songs: the sync percentage adds the remainder up to 100, and
+        /// the add-song percentage the remainder of the song share, divided by this value.
         /// </summary>
         private const double AddSongsWeight = 2.5;
         public enum ProgressStepTypes
@@ -393,9 +393,9 @@ namespace IxleLia.Services.ProgressReporting
         {
             get
             {
-                // The amounts are ints, so this ratio is integer division and is 1 only when all
-                // playlist changes are adds, else 0.
-                return TotalPlaylistDBTransactions == 0 ? 0 : PercentageTimeSyncPlaylistsToDB * (AmountOfPlaylistsToAdd / TotalPlaylistDBTransactions);
+                // The ratio is taken as a double so each playlist step gets its share of the
+                // playlist changes.
+                return TotalPlaylistDBTransactions == 0 ? 0 : PercentageTimeSyncPlaylistsToDB * ((double)AmountOfPlaylistsToAdd / TotalPlaylistDBTransactions);
             }
         }
 
@@ -403,7 +403,7 @@ namespace IxleLia.Services.ProgressReporting
         {
             get
             {
-                return TotalPlaylistDBTransactions == 0 ? 0 : PercentageTimeSyncPlaylistsToDB * (AmountOfPlaylistsToDelete / TotalPlaylistDBTransactions);
+                return TotalPlaylistDBTransactions == 0 ? 0 : PercentageTimeSyncPlaylistsToDB * ((double)AmountOfPlaylistsToDelete / TotalPlaylistDBTransactions);
             }
         }
 
@@ -411,7 +411,7 @@ namespace IxleLia.Services.ProgressReporting
         {
             get
             {
-                return TotalPlaylistDBTransactions == 0 ? 0 : PercentageTimeSyncPlaylistsToDB * (AmountOfPlaylistsToUpdate / TotalPlaylistDBTransactions);
+                return TotalPlaylistDBTransactions == 0 ? 0 : PercentageTimeSyncPlaylistsToDB * ((double)AmountOfPlaylistsToUpdate / TotalPlaylistDBTransactions);
             }
         }
 
@@ -420,11 +420,11 @@ namespace IxleLia.Services.ProgressReporting
         {
             get
             {
-                if (TotalSongDBTransactions == 0)
+                if (TotalSongDBTransactions == 0 || AmountOfSongsToAdd == 0)
                     return 0;
-                // Integer division again: the ratio is 1 only when every song change is an add.
-                _standardPercentToAddSongs = PercentageTimeSyncSongsToDB * (AmountOfSongsToAdd / TotalSongDBTransactions);
-                return _standardPercentToAddSongs + ((100 - _standardPercentToAddSongs) / AddSongsWeight);
+                // The ratio is taken as a double; the bonus stays within the song share.
+                _standardPercentToAddSongs = PercentageTimeSyncSongsToDB * ((double)AmountOfSongsToAdd / TotalSongDBTransactions);
+                return _standardPercentToAddSongs + ((PercentageTimeSyncSongsToDB - _standardPercentToAddSongs) / AddSongsWeight);
             }
         }
 
@@ -432,7 +432,7 @@ namespace IxleLia.Services.ProgressReporting
         {
             get
             {
-                return TotalSongDBTransactions == 0 ? 0 : PercentageTimeSyncSongsToDB * ((TotalSongDBTransactions - PercentToAddSongs) / TotalDbTransactions);
+                return TotalSongDBTransactions == 0 ? 0 : PercentageTimeSyncSongsToDB - PercentToAddSongs;
             }
         }
 
@@ -452,7 +452,7 @@ namespace IxleLia.Services.ProgressReporting
         {
             get
             {
-                return TotalMembershipDBTransactions == 0 ? 0 : PercentageTimeSyncMembershipsToDB * (AmountOfMembershipsToAdd / TotalMembershipDBTransactions);
+                return TotalMembershipDBTransactions == 0 ? 0 : PercentageTimeSyncMembershipsToDB * ((double)AmountOfMembershipsToAdd / TotalMembershipDBTransactions);
             }
         }
 
@@ -460,7 +460,7 @@ namespace IxleLia.Services.ProgressReporting
         {
             get
             {
-                return TotalMembershipDBTransactions == 0 ? 0 : PercentageTimeSyncMembershipsToDB * (AmountOfMembershipsToDelete / TotalMembershipDBTransactions);
+                return TotalMembershipDBTransactions == 0 ? 0 : PercentageTimeSyncMembershipsToDB * ((double)AmountOfMembershipsToDelete / TotalMembershipDBTransactions);
             }
         }
     }
