@@ -10,6 +10,7 @@ namespace IxleLia.Services
 {
     internal class QueryInterceptor: EmptyInterceptor, IInterceptor
     {
+        private static readonly object LogLock = new object();
         SqlString IInterceptor.OnPrepareStatement(SqlString sql)
         {
             if (!sql.StartsWithCaseInsensitive("select"))
@@ -18,6 +19,8 @@ namespace IxleLia.Services
                 {
                     try
                     {
+                        lock (LogLock)
+                        {
                         var filename = Path.Combine(ApplicationPaths.QueryLogDir, DateTime.Now.ToString("dd_MM_yyyy") + "-queryLog.txt");
                         if (!File.Exists(filename))
                         {
@@ -33,8 +36,9 @@ namespace IxleLia.Services
                                 Query = sql.ToString()
                             };
 
-                            sw.WriteLineAsync(queryLog.ToString());
-                            sw.WriteLineAsync("-----------------------------------");
+                            sw.WriteLine(queryLog.ToString());
+                            sw.WriteLine("-----------------------------------");
+                        }
                         }
                     }
                     catch (Exception ex)
