@@ -93,6 +93,7 @@ namespace IxleLia.UI.Controls
 		private void InitializeViewModels()
 		{
 			var selection = SelectedKey;
+			Keys.Clear();
 
 			Point center = new Point(OuterEllipse.ActualWidth / 2,
 									 OuterEllipse.ActualHeight / 2);
