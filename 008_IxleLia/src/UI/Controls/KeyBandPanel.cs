@@ -40,7 +40,7 @@ namespace IxleLia.UI.Controls
 
 		public static void SetEndTime(DependencyObject obj, double value)
 		{
-			obj.SetValue(EndTimeProperty, value);
+			obj.SetValue(EndTimeProperty, TimeSpan.FromSeconds(value));
 		}
 
 		public static readonly DependencyProperty EndTimeProperty =
@@ -57,7 +57,7 @@ namespace IxleLia.UI.Controls
 
 		public static void SetStartTime(DependencyObject obj, double value)
 		{
-			obj.SetValue(StartTimeProperty, value);
+			obj.SetValue(StartTimeProperty, TimeSpan.FromSeconds(value));
 		}
 
 		#endregion
