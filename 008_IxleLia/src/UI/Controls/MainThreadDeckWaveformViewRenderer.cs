@@ -33,6 +33,16 @@ namespace IxleLia.UI.Controls
                 if (IsVisible)
                     BeginBitmapUpdate(true, false, false);
             };
+            // Release the deck subscriptions while out of the visual tree and restore them on return.
+            Unloaded += (a, b) =>
+            {
+                if (Deck != null)
+                {
+                    Deck.PropertyChanged -= HandlePlayerPropertyChanged;
+                    Deck.DeckUnloaded -= DeckOnDeckUnloaded;
+                }
+            };
+            Loaded += (a, b) => HandleDeckChanged(Deck, Deck);
             // Set after _tiledRenderer exists, because HandleDeckChanged assigns the deck to it.
             Deck = IxleLia.Audio.PreparationDeck.Instance;
 		}
@@ -441,7 +451,7 @@ namespace IxleLia.UI.Controls
 			{
 				// Calculate view range as time as a piece of the track
 				// (show part of track under cursor when zoomed in)
-				double halfWidthInSeconds = data.BeatGridLinesToSeconds(WidthInBeats.Value/2);
+				double halfWidthInSeconds = data.BeatGridLinesToSeconds(WidthInBeats.Value) / 2.0;
 				startTime = cursorPos - halfWidthInSeconds;
 				endTime = cursorPos + halfWidthInSeconds;
 
