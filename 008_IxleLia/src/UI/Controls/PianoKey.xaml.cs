@@ -24,10 +24,10 @@ namespace IxleLia.UI.Controls
     {
         private readonly Messenger _messenger;
         /// <summary>
-        /// Starts false, so leaving the key before it was ever pressed also publishes a release.
+        /// Starts true, so leaving the key before it was ever pressed publishes nothing.
         /// Any release sets it true, so a later leave sends nothing.
         /// </summary>
-        private bool _released;
+        private bool _released = true;
 
         public PianoKey()
         {
