@@ -43,12 +43,12 @@ namespace IxleLia.UI.Controls
 
 			// The path goes clockwise along the inner arc, out to the outer radius, back
 			// counterclockwise along the outer arc, then inward to its start point. isLargeArc is
-			// false, so each arc takes the shorter way round, which matches the wedge only up to
-			// 180 degrees.
+			// set when the wedge exceeds 180 degrees, so each arc goes the way round that matches
+			// the wedge.
 			figure.Segments.Add(new ArcSegment(endInner,
 											   new Size(innerRadius, innerRadius),
 											   wedgeAngle,
-											   false,
+											   wedgeAngle > 180,
 											   SweepDirection.Clockwise,
 											   true));
 			figure.Segments.Add(new LineSegment(endOuter, true));
@@ -56,7 +56,7 @@ namespace IxleLia.UI.Controls
 			figure.Segments.Add(new ArcSegment(startOuter,
 											   new Size(radius, radius),
 											   wedgeAngle,
-											   false,
+											   wedgeAngle > 180,
 											   SweepDirection.Counterclockwise,
 											   true));
 			figure.Segments.Add(new LineSegment(startInner, true));
