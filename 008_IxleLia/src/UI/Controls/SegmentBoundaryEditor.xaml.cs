@@ -111,7 +111,13 @@ namespace IxleLia.UI.Controls
 
             // A theme change swaps the marker brushes looked up in DrawMarker, so the control is
             // redrawn.
-            App.ThemeService.PropertyChanged += ThemeService_PropertyChanged;
+            Loaded += (s, e) =>
+            {
+                App.ThemeService.PropertyChanged -= ThemeService_PropertyChanged;
+                App.ThemeService.PropertyChanged += ThemeService_PropertyChanged;
+                InvalidateVisual();
+            };
+            Unloaded += (s, e) => App.ThemeService.PropertyChanged -= ThemeService_PropertyChanged;
         }
 
         private void ThemeService_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
@@ -550,7 +556,7 @@ namespace IxleLia.UI.Controls
 
         private void SetStandardBeatGridPoints()
         {
-            if (SongStructure == null || SongStructure.BeatGrid == null)
+            if (SongStructure == null || SongStructure.BeatGrid == null || SongStructure.EnergySegments.Count == 0)
             {
                 return;
             }
@@ -714,7 +720,7 @@ namespace IxleLia.UI.Controls
                 bool isFirst = SongStructure.EnergySegments.IndexOf(segment) == 0;
 
                 var leftX = beatGrid.BeatToTime(segment.StartBeat);
-                var rightX = Math.Round(beatGrid.BeatToTime(segment.EndBeat));
+                var rightX = beatGrid.BeatToTime(segment.EndBeat);
 
                 var leftPosition = ViewRange.TimeToPixel(leftX, ActualWidth);
                 var rightPosition = Math.Round(ViewRange.TimeToPixel(rightX, ActualWidth));
@@ -820,7 +826,7 @@ namespace IxleLia.UI.Controls
                 FlowDirection.LeftToRight,
                 typeface,
                 14,
-                markerTextColorBrush) { MaxLineCount = 1, MaxTextWidth = Math.Max(1, pixel + segmentWidth - 15.0), Trimming = TextTrimming.CharacterEllipsis };
+                markerTextColorBrush) { MaxLineCount = 1, MaxTextWidth = Math.Max(1, segmentWidth - 15.0), Trimming = TextTrimming.CharacterEllipsis };
 
             drawingContext.DrawText(formattedText, new Point(pixel + 5, 0));
 
@@ -833,7 +839,7 @@ namespace IxleLia.UI.Controls
                 typeface,
                 11,
                 markerTextColorBrush)
-                { MaxLineCount = 1, MaxTextWidth = Math.Max(1.0, pixel + segmentWidth - 15.0), Trimming = TextTrimming.None };
+                { MaxLineCount = 1, MaxTextWidth = Math.Max(1.0, segmentWidth - 15.0), Trimming = TextTrimming.None };
 
                 drawingContext.DrawText(formattedText, new Point(pixel + 5, 15));
             }
