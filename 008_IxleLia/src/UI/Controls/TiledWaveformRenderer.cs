@@ -687,7 +687,7 @@ namespace IxleLia.UI.Controls
                 {
                     // Any failure, such as no common ancestor, is swallowed and only the stored
                     // offset is returned.
-                    var scrnP = this._frameworkElement.TransformToAncestor(Application.Current.MainWindow).Transform(new Point(0, 0));
+                    var scrnP = this._frameworkElement.TransformToAncestor(window).Transform(new Point(0, 0));
                     return new Point(scrnP.X + this._absolutePosition.X, scrnP.Y + this._absolutePosition.Y);
                 }
             }
