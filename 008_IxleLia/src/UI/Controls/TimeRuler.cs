@@ -18,8 +18,9 @@ namespace IxleLia.UI.Controls
             Loaded += (a, b) =>
             {
                 Deck = IxleLia.Audio.PreparationDeck.Instance;
-                // The property callback has already tried to subscribe, so this second call can
-                // add the handler twice.
+                // The property callback may already have subscribed, so any existing handler is
+                // removed first to keep a single subscription.
+                UnsubscribeFromDeckEvents(Deck);
                 SubscribeToDeckEvents(Deck);
             };
             Unloaded += (a, b) =>
@@ -112,7 +113,7 @@ namespace IxleLia.UI.Controls
                 var black = new SolidColorBrush(Colors.Black);
                 var pen = new Pen(black, _dpiFactor);
                 pen.Freeze();
-                double p = ToNearestPixelCenter(ActualHeight + 0.5);
+                double p = ToNearestPixelCenter(ActualHeight - 0.5);
                 drawingContext.DrawLine(pen, new System.Windows.Point(-1, p), new System.Windows.Point(ActualWidth + 1, p));
             }
 
@@ -191,7 +192,14 @@ namespace IxleLia.UI.Controls
             }
 
             Brush textBrush = TextBlock.GetForeground(this);
-            textBrush.Freeze();
+            if (!textBrush.IsFrozen)
+            {
+                textBrush = textBrush.CloneCurrentValue();
+                if (textBrush.CanFreeze)
+                {
+                    textBrush.Freeze();
+                }
+            }
 
             var textPen = new Pen(textBrush, _dpiFactor * 1);
             textPen.Freeze();
