@@ -79,7 +79,7 @@ namespace IxleLia.UI.Controls
             // range already shown.
             if (e.OldValue != e.NewValue && e.NewValue != d.GetValue(CurrentValueProperty))
             {
-                ((ViewRangeAnimationManager)d).PerformAnimationStep((ViewRange)e.OldValue);
+                ((ViewRangeAnimationManager)d).PerformAnimationStep((ViewRange)e.NewValue);
             }
         }
 
