@@ -27,7 +27,7 @@ namespace IxleLia.UI.Controls
         /// and invalidates the visual itself.
         /// </summary>
         public static readonly DependencyProperty PeaksProperty = DependencyProperty.Register("Peaks", typeof(ObservableCollection<AudioPeakValues>), typeof(WaveformRenderer), new UIPropertyMetadata(null, HandlePeaksChanged));
-        public static readonly DependencyProperty DurationProperty = DependencyProperty.Register("Duration", typeof(TimeSpan), typeof(WaveformRenderer), new UIPropertyMetadata(default(TimeSpan)));
+        public static readonly DependencyProperty DurationProperty = DependencyProperty.Register("Duration", typeof(TimeSpan), typeof(WaveformRenderer), new FrameworkPropertyMetadata(default(TimeSpan), FrameworkPropertyMetadataOptions.AffectsRender));
         /// <summary>
         /// Time covered by one peak, in the unit of Duration.TotalSeconds, since both layouts
         /// compare it with or multiply it by that value.
@@ -184,20 +184,18 @@ namespace IxleLia.UI.Controls
             foreach (var peak in peaks)
             {
                 currentPeakEnd += PeakLength;
-                if (currentPeakEnd <= currentBlockEnd)
-                {
-                    currentPeaks.Add(peak);
-                }
-                else
+                while (currentPeakEnd > currentBlockEnd)
                 {
                     // The same list instance is yielded and then cleared, so a caller must use
                     // each group before asking for the next, as the Select in RenderBlockStyle
-                    // does.
+                    // does. A block lying wholly inside one peak takes that peak.
+                    if (currentPeaks.Count == 0)
+                        currentPeaks.Add(peak);
                     yield return currentPeaks;
                     currentPeaks.Clear();
                     currentBlockEnd += blockDuration;
-                    currentPeaks.Add(peak);
                 }
+                currentPeaks.Add(peak);
             }
             // The last, possibly partial, group is always returned, even when no peaks were given.
             yield return currentPeaks;
