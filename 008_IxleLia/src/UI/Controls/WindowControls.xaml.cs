@@ -1,7 +1,7 @@
 /*
  * Hosts the window buttons and keeps their styling in step with the application's theme service.
- * The constructor loads the markup, subscribes to the service's property changes and applies the
- * current theme once. After that, every change of CurrentTheme rebuilds the control's merged
+ * The constructor loads the markup and applies the current theme once; while the control is loaded
+ * it listens to the service's property changes. Every change of CurrentTheme rebuilds the control's merged
  * resource dictionaries from what the service returns. Window and ShowCloseButton are plain stored
  * properties, and the close button is shown by default.
  */
@@ -20,7 +20,8 @@ namespace IxleLia.UI.Controls
         public WindowControls()
         {
             this.InitializeComponent();
-            App.ThemeService.PropertyChanged += ThemeService_PropertyChanged;
+            Loaded += WindowControls_Loaded;
+            Unloaded += WindowControls_Unloaded;
             // The theme is applied once here because the change event only reports later theme
             // switches.
             UpdateTheme();
@@ -66,6 +67,18 @@ namespace IxleLia.UI.Controls
             {
                 Resources.MergedDictionaries.Add(mergedDictionary);
             }
+        }
+
+        private void WindowControls_Loaded(object sender, RoutedEventArgs e)
+        {
+            App.ThemeService.PropertyChanged -= ThemeService_PropertyChanged;
+            App.ThemeService.PropertyChanged += ThemeService_PropertyChanged;
+            UpdateTheme();
+        }
+
+        private void WindowControls_Unloaded(object sender, RoutedEventArgs e)
+        {
+            App.ThemeService.PropertyChanged -= ThemeService_PropertyChanged;
         }
 
         private void ThemeService_PropertyChanged(object sender, PropertyChangedEventArgs e)
