@@ -12,8 +12,8 @@ namespace IxleLia.UI.Converters
 
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            // Throws NullReferenceException when the bound value is null.
-            return value.Equals(TrueWhen);
+            // A null bound value yields false.
+            return value != null && value.Equals(TrueWhen);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
