@@ -24,9 +24,12 @@ namespace IxleLia.UI.Converters
             {
                 return null;
             }
-            // If the key is not found, resourceValue is null and is passed on to the path join
-            // unchanged.
+            // If the key is not found, resourceValue is null and the binding gets no URI.
             var resourceValue = frameworkElement.TryFindResource(resourceKey) as string;
+            if (resourceValue == null)
+            {
+                return null;
+            }
             var chordSampleMediaFile = CreateAbsolutePathTo(resourceValue);
 
             return new Uri(chordSampleMediaFile,UriKind.Absolute);
@@ -55,6 +58,10 @@ namespace IxleLia.UI.Converters
                 return null;
             }
             var resourceValue = frameworkElement.TryFindResource(value) as string;
+            if (resourceValue == null)
+            {
+                return null;
+            }
             var chordSampleMediaFile = CreateAbsolutePathTo(resourceValue);
 
             return new Uri(chordSampleMediaFile, UriKind.Absolute);
