@@ -24,6 +24,14 @@ namespace IxleLia.UI.Interactivity
             AssociatedObject.Unloaded += HandleObjectUnloaded;
         }
 
+        protected override void OnDetaching()
+        {
+            AssociatedObject.Loaded -= HandleObjectLoaded;
+            AssociatedObject.Unloaded -= HandleObjectUnloaded;
+            AssociatedObject.PreviewMouseDown -= HandlePreviewMouseDown;
+            base.OnDetaching();
+        }
+
         void HandleObjectUnloaded(object sender, RoutedEventArgs e)
         {
             AssociatedObject.PreviewMouseDown -= HandlePreviewMouseDown;
