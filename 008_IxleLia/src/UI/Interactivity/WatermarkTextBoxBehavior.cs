@@ -38,6 +38,7 @@ namespace IxleLia.UI.Interactivity
             AssociatedObject.GotFocus += UpdateState;
             AssociatedObject.LostFocus += UpdateState;
             AssociatedObject.Loaded += UpdateState;
+            AssociatedObject.TextChanged += UpdateState;
 
             AssociatedObject.IsVisibleChanged += AssociatedObject_IsVisibleChanged;
 
@@ -94,7 +95,8 @@ namespace IxleLia.UI.Interactivity
             }
 
             // A new adorner is added on every qualifying event, for example each LostFocus while
-            // empty, without removing an earlier one.
+            // empty, after removing an earlier one.
+            RemoveAdorner();
             var adorner = new TextBoxAdorner(AssociatedObject, WatermarkText, WatermarkStyle);
             adornerLayer.Add(adorner);
         }
@@ -107,6 +109,7 @@ namespace IxleLia.UI.Interactivity
             AssociatedObject.GotFocus -= UpdateState;
             AssociatedObject.LostFocus -= UpdateState;
             AssociatedObject.Loaded -= UpdateState;
+            AssociatedObject.TextChanged -= UpdateState;
 
             AssociatedObject.IsVisibleChanged -= AssociatedObject_IsVisibleChanged;
         }
@@ -117,8 +120,8 @@ namespace IxleLia.UI.Interactivity
         }
 
         /// <summary>
-        /// Focus and Loaded events share one handler because each only needs the state
-        /// re-evaluated.
+        /// Focus, Loaded and TextChanged events share one handler because each only needs the
+        /// state re-evaluated.
         /// </summary>
         private void UpdateState(object sender, RoutedEventArgs e)
         {
