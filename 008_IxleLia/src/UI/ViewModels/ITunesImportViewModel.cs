@@ -218,15 +218,25 @@ namespace IxleLia.UI.ViewModels
 
                 var fileNamesAndCollections = new Dictionary<string, List<Guid>>();
 
-                foreach (var fileToAdd in FixITunesFilePaths(_service.GetFilePathsForTracks(selectedPlaylists)))
+                // Track ids are unique only within one library file, so each file's playlists are
+                // looked up on their own.
+                foreach (var playlistsOfFile in selectedPlaylists.GroupBy(sp => sp.FilePath))
+                foreach (var fileToAdd in FixITunesFilePaths(_service.GetFilePathsForTracks(playlistsOfFile)))
                 {
                     // One file may belong to several selected playlists; it is queued once with
                     // every matching collection id.
                     var collectionsForFile =
-                        selectedPlaylists.Where(sp => sp.TrackIds.Contains(fileToAdd.Key)).Select(sp => sp.Id).ToList();
-                    // Dictionary.Add throws if two track ids resolve to the same path, which
-                    // aborts the whole import into the catch below.
-                    fileNamesAndCollections.Add(fileToAdd.Value, collectionsForFile);
+                        playlistsOfFile.Where(sp => sp.TrackIds.Contains(fileToAdd.Key)).Select(sp => sp.Id).ToList();
+                    // Two track ids may resolve to the same path; their collection ids are merged
+                    // into the one entry for that path.
+                    if (fileNamesAndCollections.TryGetValue(fileToAdd.Value, out var existingCollections))
+                    {
+                        existingCollections.AddRange(collectionsForFile.Except(existingCollections).ToList());
+                    }
+                    else
+                    {
+                        fileNamesAndCollections.Add(fileToAdd.Value, collectionsForFile);
+                    }
                 }
 
                 StartAnalysisOfFilesFromITunes(fileNamesAndCollections);
