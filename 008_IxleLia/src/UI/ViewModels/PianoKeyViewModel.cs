@@ -127,6 +127,13 @@ namespace IxleLia.UI.ViewModels {
 		protected override void OnViewLoaded() {
 			base.OnViewLoaded();
 
+			if (this._audioPlayerService != null && this._audioPlayerService.Engine != null) {
+				// While the view is loaded the handler keeps CurrentSongId, and through it
+				// CurrentKey, in step with whatever song the engine moves to.
+				this._audioPlayerService.Engine.PropertyChanged -= this.Engine_PropertyChanged;
+				this._audioPlayerService.Engine.PropertyChanged += this.Engine_PropertyChanged;
+			}
+
 			// These two subscriptions are kept so the cancel handler can dispose them; the MIDI
 			// subscription below ends by itself through TakeUntil when the view unloads.
 			this._depressKeySubscription = this._messenger.Messages<DepressKeyMessage>().Subscribe(message => this.DepressKey(message.Key));
@@ -141,9 +148,6 @@ namespace IxleLia.UI.ViewModels {
 		private void Initialize(Guid? currentSongId) {
 			if (this._audioPlayerService != null && this._audioPlayerService.Engine != null) {
 				this.CurrentKey = _audioPlayerService.Engine.MainKey;
-				// The handler keeps CurrentSongId, and through it CurrentKey, in step with
-				// whatever song the engine moves to.
-				this._audioPlayerService.Engine.PropertyChanged += this.Engine_PropertyChanged;
 			}
 			this._currentSongId = currentSongId;
 			this.SelectedKey = CamelotKey.None;
@@ -152,6 +156,12 @@ namespace IxleLia.UI.ViewModels {
 			// mode changes.
 			this.ModeOptions.PropertyChanged += (sender, args) => this.RaisePropertyChanged(() => this.ModeOptions);
 			this.UpdateKeyFills();
+		}
+
+		protected override void OnViewUnloaded() {
+			base.OnViewUnloaded();
+			if (this._audioPlayerService != null && this._audioPlayerService.Engine != null)
+				this._audioPlayerService.Engine.PropertyChanged -= this.Engine_PropertyChanged;
 		}
 
 		private void Engine_PropertyChanged(object sender, PropertyChangedEventArgs e) {
