@@ -152,12 +152,12 @@ namespace IxleLia.UI.Views
                 }
 
                 // Arrow up & down
-                if (Keyboard.IsKeyDown(Key.Up))
+                if (e.Key == Key.Up)
                 {
                     _messenger.Publish(new LoadPreviousSongInPianoMessage());
                 }
 
-                if (Keyboard.IsKeyDown(Key.Down))
+                if (e.Key == Key.Down)
                 {
                     _messenger.Publish(new LoadNextSongInPianoMessage());
                 }
