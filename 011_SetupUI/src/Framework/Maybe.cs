@@ -68,7 +68,7 @@ namespace SetupUI.Framework
             {
                 return true;
             }
-            return Equals(other._value, _value);
+            return other._hasValue == _hasValue && Equals(other._value, _value);
         }
 
         /// <summary>
@@ -101,7 +101,7 @@ namespace SetupUI.Framework
             {
                 return typeof(T).GetHashCode();
             }
-            return _value.GetHashCode();
+            return _value == null ? 0 : _value.GetHashCode();
         }
 
         public static bool operator ==(Maybe<T> left, Maybe<T> right)
@@ -119,7 +119,7 @@ namespace SetupUI.Framework
         /// </summary>
         public static implicit operator Maybe<T>(T item)
         {
-            if (Equals(item, default(T)))
+            if (item == null)
             {
                 return Empty;
             }
