@@ -56,6 +56,9 @@ namespace SetupUI.Framework.UI
         {
             condition = condition ?? new TrueCondition();
 
+            if (commandName.IsNullOrEmpty())
+                return new ActionInvokingCommand(executeCommandAction, condition);
+
             if (!_commands.ContainsKey(commandName))
             {
                 ActionInvokingCommand command = new ActionInvokingCommand(executeCommandAction, condition);
