@@ -481,16 +481,17 @@ namespace SetupUI
                 {
                     Log(LogLevel.Verbose, "Operation cancelled");
                     ResetUIAfterCancellation();
-                    return;
                 }
+                else
+                {
+                    // Any non-negative status counts as success, per HResult.Succeeded.
+                    State = HResult.Succeeded(e.Status) ? InstallState.Applied : InstallState.Failed;
+                    Log(LogLevel.Verbose, String.Format("Final state : {0}", State.ToString()));
 
-                // Any non-negative status counts as success, per HResult.Succeeded.
-                State = HResult.Succeeded(e.Status) ? InstallState.Applied : InstallState.Failed;
-                Log(LogLevel.Verbose, String.Format("Final state : {0}", State.ToString()));
-
-                // The cast reinterprets the bits to match the dictionary keys, e.g. status
-                // -2147012889 becomes 0x80072EE7.
-                UpdateMessageIfFailed((uint)e.Status);
+                    // The cast reinterprets the bits to match the dictionary keys, e.g. status
+                    // -2147012889 becomes 0x80072EE7.
+                    UpdateMessageIfFailed((uint)e.Status);
+                }
             }
 
             if( e.Restart == ApplyRestart.RestartRequired )
