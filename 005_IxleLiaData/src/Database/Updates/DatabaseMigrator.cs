@@ -124,20 +124,24 @@ namespace IxleLia.Data.Database.Updates
 
         protected void ExecuteSql(IDbConnection connection, string sql)
         {
-            var command = connection.CreateCommand();
-            command.CommandText = sql;
-            command.ExecuteNonQuery();
+            using (var command = connection.CreateCommand())
+            {
+                command.CommandText = sql;
+                command.ExecuteNonQuery();
+            }
         }
 
         protected void ExecuteSql(IDbConnection connection, string sql, params IDbDataParameter[] parameters)
         {
-            var command = connection.CreateCommand();
-            command.CommandText = sql;
-            foreach (var parameter in parameters)
+            using (var command = connection.CreateCommand())
             {
-                command.Parameters.Add(parameter);
+                command.CommandText = sql;
+                foreach (var parameter in parameters)
+                {
+                    command.Parameters.Add(parameter);
+                }
+                command.ExecuteNonQuery();
             }
-            command.ExecuteNonQuery();
         }
     }
 }
