@@ -111,7 +111,7 @@ namespace SetupUI
 
 			try
 			{
-			Process.Start(path);
+			Process.Start(path)?.Dispose();
 			// The model is shut down only after Process.Start has returned, so the installer keeps
 			// running when the start throws.
 			_model.Shutdown();
@@ -291,7 +291,7 @@ namespace SetupUI
 			// highlighted.
 			string args = string.Format("/select, \"{0}\"", _model.LogPath);
 
-			Process.Start("explorer.exe", args);
+			Process.Start("explorer.exe", args)?.Dispose();
 		}
 
 
@@ -534,7 +534,7 @@ namespace SetupUI
 
 		private void HandleShowPrivacyPolicy()
 		{
-			Process.Start("https://ixlelia.com/privacy-policy/");
+			Process.Start("https://ixlelia.com/privacy-policy/")?.Dispose();
 		}
 
 		//------------------------------------------------------------------------------

@@ -9,7 +9,7 @@ namespace LANRAVAN.Integrations.WebBrowsers
 		{
 			try
 			{
-				Process.Start("explorer.exe", "\"" + url + "\"");
+				Process.Start("explorer.exe", "\"" + url + "\"")?.Dispose();
 			}
 			catch (Win32Exception exception)
 			{

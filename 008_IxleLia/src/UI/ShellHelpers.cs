@@ -18,14 +18,14 @@ namespace IxleLia.UI
 
             if (File.Exists(filePath))
             {
-                Process.Start("explorer.exe", $"/select,\"{filePath}\"");
+                Process.Start("explorer.exe", $"/select,\"{filePath}\"")?.Dispose();
                 return;
             }
 
             var folder = Path.GetDirectoryName(filePath);
             if (!string.IsNullOrEmpty(folder) && Directory.Exists(folder))
             {
-                Process.Start("explorer.exe", $"\"{folder}\"");
+                Process.Start("explorer.exe", $"\"{folder}\"")?.Dispose();
             }
         }
     }
