@@ -211,10 +211,10 @@ namespace IxleLia.UI.Controls
             Loaded += HandleLoaded;
             PreviewMouseWheel += HandleMouseWheel;
             IsVisibleChanged += HandleIsVisibleChanged;
-            App.ThemeService.PropertyChanged += ThemeService_PropertyChanged;
+            Unloaded += HandleUnloaded;
             AutoScroll = true; // default to true
-            // The renderer is only assigned in HandleLoaded, so this event and the theme event
-            // need the control to be loaded before they fire.
+            // The renderer is only assigned in HandleLoaded, so this event needs the control to be
+            // loaded before it fires; the theme event is only subscribed there.
             _cuePointDevService.WaveformRendererChanged += CuePointDevService_WaveformRendererChanged;
         }
 
@@ -331,7 +331,11 @@ namespace IxleLia.UI.Controls
                 StartAnimations();
             }
 
+            // The shared deck and theme service are released on unload and taken up again here.
+            Deck.PropertyChanged -= HandleDeckPropertyChanged;
             Deck.PropertyChanged += HandleDeckPropertyChanged;
+            App.ThemeService.PropertyChanged -= ThemeService_PropertyChanged;
+            App.ThemeService.PropertyChanged += ThemeService_PropertyChanged;
             // Moves the playhead each time the animated range changes, so the playhead stays on
             // its time while the view scrolls or zooms.
             ViewRangeManager.OnCurrentValueChanged += (a, b) =>
@@ -375,6 +379,8 @@ namespace IxleLia.UI.Controls
         private void HandleUnloaded(object sender, RoutedEventArgs e)
         {
             EndAnimations();
+            Deck.PropertyChanged -= HandleDeckPropertyChanged;
+            App.ThemeService.PropertyChanged -= ThemeService_PropertyChanged;
         }
 
         /// <summary>
