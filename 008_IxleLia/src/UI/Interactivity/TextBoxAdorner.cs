@@ -18,6 +18,7 @@ namespace IxleLia.UI.Interactivity
             : base(adornedElement)
         {
             _textBlock = new TextBlock { Style = labelStyle, Text = label };
+            AddVisualChild(_textBlock);
         }
 
         protected override Size MeasureOverride(Size constraint)
