@@ -390,17 +390,19 @@ namespace IxleLia.Domain
         {
             get
             {
+                Song song;
                 lock (_artworkLock)
                 {
                     if (_hasArtworkBeenSet || _sessionFactory == null)
                         return _artwork;
 
-                    if (Song == null || Song.ID == Guid.Empty)
+                    song = Song;
+                    if (song == null || song.ID == Guid.Empty)
                         return _artwork;
                 }
 
                 // The cache lookup and queueing run outside _artworkLock.
-                byte[] bytes = GetCache(Song.ID);
+                byte[] bytes = GetCache(song.ID);
 
                 if (bytes != null)
                     return bytes;
