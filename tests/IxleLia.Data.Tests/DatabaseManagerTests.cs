@@ -105,6 +105,26 @@ namespace IxleLia.Data.Tests
         }
 
         [Fact]
+        public void A_song_read_in_two_sessions_or_through_a_proxy_equals_itself()
+        {
+            var factory = Open();
+            var songId = Save(factory, new Song { File = "/music/a.mp3", Artwork = new byte[] { 1, 2, 3 } });
+            Song first, second;
+            using (var session = factory.OpenSession())
+                first = session.Get<Song>(songId);
+            using (var session = factory.OpenSession())
+                second = session.Get<Song>(songId);
+            Assert.True(first.DataEquals(second));
+
+            using (var session = factory.OpenSession())
+            {
+                var proxy = session.Load<Song>(songId);
+                Assert.NotEqual(typeof(Song), proxy.GetType());
+                Assert.True(first == proxy);
+            }
+        }
+
+        [Fact]
         public void Inserts_updates_and_deletes_are_reported()
         {
             var manager = new DatabaseManager("10.0.0");

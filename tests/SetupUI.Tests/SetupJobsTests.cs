@@ -85,9 +85,6 @@ namespace SetupUI.Tests
             {
                 if (callback == "OnExecuteProgress" && !Bootstrapper.Model.IsCancelling && Bootstrapper.Model.State == InstallState.Applying)
                     Bootstrapper.Model.CancelCurrentAction();
-                // The user closes the window afterwards.
-                if (callback == "OnApplyComplete")
-                    Bootstrapper.Model.Shutdown();
             };
 
             int exitCode = Run(engine, "-quiet");

@@ -154,6 +154,7 @@ namespace IxleLia.Tests.Export
                 traktor.UpdateEnergySegments(_song, Segments(), true, false);
                 pioneer.UpdateEnergySegments(_song, Segments(), true, false, true, false);
             });
+            var firstExport = File.ReadAllText(_traktorFile);
 
             Export((traktor, pioneer) =>
             {
@@ -163,6 +164,8 @@ namespace IxleLia.Tests.Export
 
             Assert.Equal(new[] { "4" }, TraktorEntry().Elements("CUE_V2").Select(c => (string)c.Attribute("TYPE")));
             Assert.Empty(PioneerTrack().Elements("POSITION_MARK"));
+            // The backup keeps the collection as it stood before the last save.
+            Assert.Equal(firstExport, File.ReadAllText(Path.Combine(Root, "Traktor", "collection_backup.nml")));
         }
 
         [Fact]

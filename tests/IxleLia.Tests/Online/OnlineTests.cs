@@ -156,6 +156,9 @@ namespace IxleLia.Tests.Online
                 "<configuration><configSections><sectionGroup name=\"userSettings\" type=\"System.Configuration.UserSettingsGroup, System\">" +
                 "<section name=\"IxleLia.Properties.Settings\" type=\"System.Configuration.ClientSettingsSection, System\" allowExeDefinition=\"MachineToLocalUser\" />" +
                 "</sectionGroup></configSections></configuration>");
+            // Without the company folder there is nothing to carry over, and the start goes on.
+            _container.Resolve<IStartupMigrationService>().TryMigrateSettingsFromPreviousMajorRelease();
+            Assert.Equal("", Settings.Default.VIPCode);
             var userConfigFolder = Path.Combine(local, "IxleLia_LLC", "IxleLia.exe_Url_x", version);
             Directory.CreateDirectory(userConfigFolder);
             File.WriteAllText(Path.Combine(userConfigFolder, "user.config"),

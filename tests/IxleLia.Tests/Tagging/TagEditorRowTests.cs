@@ -77,6 +77,27 @@ namespace IxleLia.Tests.Tagging
             Assert.Equal(new[] { "The  Band", "Old Solo" }, new[] { first.Artist, second.Artist });
         }
 
+        [Fact]
+        public void Files_renamed_from_their_tags_stay_in_their_folder_and_are_found_by_the_new_name()
+        {
+            var editor = (TagEditor)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(TagEditor));
+            SetField(editor, "<Tracks>k__BackingField", new ChildMonitoringBulkUpdateObservableCollection<EditableTrackTagsModel>());
+            SetField(editor, "_tracksLock", new object());
+            SetField(editor, "_editableTrackLookupLock", new object());
+            SetField(editor, "_fileUpdateManager", Stub<IFileUpdateManager>.Create((name, args) => { ((Action)args[0])(); return null; }));
+            SetField(editor, "_collectionManager", Stub<ICollectionManager>.Create((name, args) => null));
+            var row = Row("one.mp3", "Tune", "AC/DC");
+            var lookup = new Dictionary<string, EditableTrackTagsModel> { [row.FileName] = row };
+            SetField(editor, "_editableTrackLookup", lookup);
+            editor.Tracks.Add(row);
+            var renamed = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(row.FileName), "AC_DC - Tune.mp3");
+
+            editor.DoRenameFilesAsync(new List<TagAccessor> { new TagAccessor { Getter = t => t.Artist }, new TagAccessor { Getter = t => t.Title } }).Wait();
+
+            Assert.True(System.IO.File.Exists(renamed));
+            Assert.Equal(new[] { renamed }, lookup.Keys);
+        }
+
         private static void SetField(object target, string name, object value)
         {
             target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
