@@ -53,21 +53,17 @@ namespace IxleLia.Online
 		public void Wait(int timeoutMs)
 		{
 			_blockingCollection.CompleteAdding();
-			DateTime now = DateTime.Now;
-			long ticks = now.Ticks;
 			// Ticks converted to milliseconds give an absolute clock value; only the difference to
 			// later readings matters.
-			double num = new TimeSpan(ticks).TotalMilliseconds;
+			double startMilliseconds = new TimeSpan(DateTime.Now.Ticks).TotalMilliseconds;
 			while (true)
 			{
 				if (GetCurrentMessage() != null || _blockingCollection.Count != 0)
 				{
 					Thread.Sleep(10);
-					now = DateTime.Now;
-					ticks = now.Ticks;
 					// Waiting ends once the queue is empty and idle, or once more than timeoutMs
 					// has passed.
-					if (new TimeSpan(ticks).TotalMilliseconds - num <= (double)timeoutMs)
+					if (new TimeSpan(DateTime.Now.Ticks).TotalMilliseconds - startMilliseconds <= timeoutMs)
 					{
 						continue;
 					}
@@ -82,17 +78,15 @@ namespace IxleLia.Online
 			{
 				Directory.CreateDirectory(_offlineStore);
 			}
-			string path = _offlineStore;
-			Guid guid = Guid.NewGuid();
 			// Each shutdown writes its own file under a new GUID with extension "ofl1", the
 			// pattern that ProcessOfflineEntries reads back.
-			FileStream stream = new FileStream(Path.ChangeExtension(Path.Combine(path, guid.ToString()), "ofl1"), FileMode.Create, FileAccess.Write);
+			FileStream stream = new FileStream(Path.ChangeExtension(Path.Combine(_offlineStore, Guid.NewGuid().ToString()), "ofl1"), FileMode.Create, FileAccess.Write);
 			try
 			{
-				DeflateStream stream2 = new DeflateStream(stream, CompressionMode.Compress);
+				DeflateStream deflateStream = new DeflateStream(stream, CompressionMode.Compress);
 				try
 				{
-					StreamWriter streamWriter = new StreamWriter(stream2);
+					StreamWriter streamWriter = new StreamWriter(deflateStream);
 					try
 					{
 						JsonSerializer serializer = JsonSerializer.Create(new JsonSerializerSettings
@@ -113,17 +107,17 @@ namespace IxleLia.Online
 					}
 					finally
 					{
-						((IDisposable)streamWriter)?.Dispose();
+						streamWriter.Dispose();
 					}
 				}
 				finally
 				{
-					((IDisposable)stream2)?.Dispose();
+					deflateStream.Dispose();
 				}
 			}
 			finally
 			{
-				((IDisposable)stream)?.Dispose();
+				stream.Dispose();
 			}
 		}
 
@@ -192,10 +186,10 @@ namespace IxleLia.Online
 			FileStream stream = new FileStream(file, FileMode.Open, FileAccess.Read);
 			try
 			{
-				DeflateStream stream2 = new DeflateStream(stream, CompressionMode.Decompress);
+				DeflateStream deflateStream = new DeflateStream(stream, CompressionMode.Decompress);
 				try
 				{
-					StreamReader streamReader = new StreamReader(stream2);
+					StreamReader streamReader = new StreamReader(deflateStream);
 					try
 					{
 						while (!streamReader.EndOfStream)
@@ -211,17 +205,17 @@ namespace IxleLia.Online
 					}
 					finally
 					{
-						((IDisposable)streamReader)?.Dispose();
+						streamReader.Dispose();
 					}
 				}
 				finally
 				{
-					((IDisposable)stream2)?.Dispose();
+					deflateStream.Dispose();
 				}
 			}
 			finally
 			{
-				((IDisposable)stream)?.Dispose();
+				stream.Dispose();
 			}
 		}
 
@@ -230,22 +224,22 @@ namespace IxleLia.Online
 			foreach (Message current in _blockingCollection.GetConsumingEnumerable())
 			{
 				// Retry delay for the current message: 10, 20, 40 ... seconds, capped at 600.
-				TimeSpan ts = TimeSpan.FromSeconds(10.0);
+				TimeSpan retryDelay = TimeSpan.FromSeconds(10.0);
 				SetCurrentMessage(current);
-				bool flag = false;
+				bool needsRetry = false;
 				do
 				{
 					try
 					{
 						Message currentMessage = GetCurrentMessage();
-						flag = false;
+						needsRetry = false;
 						if (currentMessage != null)
 						{
 							// The processor receives the payload's age measured from the time it
 							// was posted.
 							_processor(currentMessage.Payload, DateTimeOffset.UtcNow - currentMessage.PostedTime);
 							SetCurrentMessage(null);
-							flag = false;
+							needsRetry = false;
 							// Saved files are loaded only after the first successful send, so the
 							// service is reachable before old requests are queued again.
 							EnsureOfflineEntriesProcessed();
@@ -254,12 +248,12 @@ namespace IxleLia.Online
 					catch (Exception innerException)
 					{
 						Tracing.TraceHandledError(innerException);
-						flag = true;
-						Thread.Sleep(ts);
-						ts = TimeSpan.FromSeconds(Math.Min(ts.TotalSeconds * 2.0, 600.0));
+						needsRetry = true;
+						Thread.Sleep(retryDelay);
+						retryDelay = TimeSpan.FromSeconds(Math.Min(retryDelay.TotalSeconds * 2.0, 600.0));
 					}
 				}
-				while (flag);
+				while (needsRetry);
 			}
 		}
 

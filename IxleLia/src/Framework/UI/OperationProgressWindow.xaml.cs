@@ -112,12 +112,12 @@ namespace IxleLia.Framework.UI
             // Example: a baseline of 10 at the start and 30 after 2 minutes gives a rate of 10 per
             // minute, and (100 - 30) / 10 = 7 minutes left. With no gain since the baseline the
             // rate is zero and no estimate is shown.
-            double num = (OperationProgressSource.Progress - _firstProgressMeasurement) / timeElapsed;
-            if (num > 0.0)
+            double progressPerMinute = (OperationProgressSource.Progress - _firstProgressMeasurement) / timeElapsed;
+            if (progressPerMinute > 0.0)
             {
-                double num2 = Math.Min((100 - OperationProgressSource.Progress) / num, _previousEstimate);
-                _previousEstimate = num2;
-                return num2;
+                double minutesRemaining = Math.Min((100 - OperationProgressSource.Progress) / progressPerMinute, _previousEstimate);
+                _previousEstimate = minutesRemaining;
+                return minutesRemaining;
             }
             return null;
         }
