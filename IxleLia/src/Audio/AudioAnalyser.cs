@@ -865,9 +865,9 @@ namespace IxleLia.Audio
                     // has no connection.
                     filter = currentFilter.GetOutputPin();
                 }
-                foreach (var tmp2 in unusedFilters)
+                foreach (var unusedFilter in unusedFilters)
                 {
-                    graphBuilder.RemoveFilter(tmp2);
+                    graphBuilder.RemoveFilter(unusedFilter);
                 }
 
                 if (!alreadyInGraph)
@@ -985,8 +985,8 @@ namespace IxleLia.Audio
             var mediaEvent = (IMediaEventEx) job.FilterGraph;
 
             EventCode code;
-            IntPtr p1 = default(IntPtr);
-            IntPtr p2 = default(IntPtr);
+            IntPtr p1;
+            IntPtr p2;
 
             // Every event's parameters must be freed after reading.
             while (mediaEvent.GetEvent(out code, out p1, out p2, 0) == 0)

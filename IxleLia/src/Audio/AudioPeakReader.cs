@@ -129,17 +129,17 @@ namespace IxleLia.Audio {
 				var mediaEvent = (IMediaEventEx)_filterGraph;
 
 				EventCode eventCode;
-				IntPtr intPtr, intPtr2;
+				IntPtr param1, param2;
 				// Drains all queued events without waiting, freeing each event's parameters so
 				// none leak.
-				while (mediaEvent.GetEvent(out eventCode, out intPtr, out intPtr2, 0) == 0) {
+				while (mediaEvent.GetEvent(out eventCode, out param1, out param2, 0) == 0) {
 					// Abort and completion both end the read, so the partial last
 					// block is still reported.
 					if (eventCode == EventCode.ErrorAbort || eventCode == EventCode.UserAbort || eventCode == EventCode.Complete) {
 						foundQuitEvent = true;
 					}
 
-					mediaEvent.FreeEventParams(eventCode, intPtr, intPtr2);
+					mediaEvent.FreeEventParams(eventCode, param1, param2);
 				}
 
 				if (foundQuitEvent)

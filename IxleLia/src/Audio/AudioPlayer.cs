@@ -227,10 +227,10 @@ namespace IxleLia.Audio {
 		private void ProcessGraphNotifyMessages() {
 			var mediaEvent = (IMediaEventEx) _filterGraph;
 			EventCode eventCode;
-			IntPtr intPtr, intPtr2;
-			while (mediaEvent.GetEvent(out eventCode, out intPtr, out intPtr2, 0) == 0) {
-				OnMediaEvent(eventCode, intPtr, intPtr2);
-				mediaEvent.FreeEventParams(eventCode, intPtr, intPtr2);
+			IntPtr param1, param2;
+			while (mediaEvent.GetEvent(out eventCode, out param1, out param2, 0) == 0) {
+				OnMediaEvent(eventCode, param1, param2);
+				mediaEvent.FreeEventParams(eventCode, param1, param2);
 			}
 		}
 

@@ -24,10 +24,10 @@ namespace IxleLia.UI.Views
         {
             // Counting first decides the payload shape: a single item travels as itself, several
             // as one list, and none leaves Data null so the drag is refused.
-            int num = dragInfo.SourceItems.Cast<object>().Count();
-            if (num == 1) {
+            int itemCount = dragInfo.SourceItems.Cast<object>().Count();
+            if (itemCount == 1) {
                 dragInfo.Data = dragInfo.SourceItems.Cast<object>().First();
-            } else if (num > 1) {
+            } else if (itemCount > 1) {
                 // Several selected collections are packed into one typed list so the drop side can
                 // enumerate them as one payload.
                 dragInfo.Data = TypeUtilities.CreateDynamicallyTypedList(dragInfo.SourceItems);

@@ -76,13 +76,13 @@ namespace IxleLia.UI.Views
             // Only collection entries get a sequence number, so other item types in the list never
             // shift the numbering.
             IEnumerable<CollectionViewModel> list = targetList.Cast<IListViewItemViewModel>().Where(d => typeof(CollectionViewModel).IsAssignableFrom(d.GetType())).Cast<CollectionViewModel>();
-            int num = 0;
-            foreach (var item2 in list)
+            int sequence = 0;
+            foreach (var collection in list)
             {
                 // Sequence is rewritten from zero in list order, so it always matches the visible
                 // position after a drop.
-                item2.Sequence = num;
-                num++;
+                collection.Sequence = sequence;
+                sequence++;
             }
 
             _messenger.Publish(new LibraryChangedMessage());
