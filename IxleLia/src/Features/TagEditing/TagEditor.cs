@@ -773,7 +773,7 @@ namespace IxleLia.Features.TagEditing
             // query was built and time has passed since.
             if (_filter.CollectionType == CollectionType.RecentlyAdded)
             {
-                songs = songs.Where(x => x.DateAdded >= DateTime.Now.AddHours(-24));
+                songs = songs.Where(x => x.DateAdded >= DateTime.Now.AddHours(-CollectionManager.TimeInHoursThatSongConsideredIsRecentlyAdded));
             }
 
             // Only files without an existing model count toward progress, because reused models
@@ -1013,7 +1013,7 @@ namespace IxleLia.Features.TagEditing
             // either.
             if (_filter.CollectionType == CollectionType.RecentlyAdded)
             {
-                yield return q => q.Where(x => x.DateAdded >= DateTime.Now.AddHours(-24));
+                yield return q => q.Where(x => x.DateAdded >= DateTime.Now.AddHours(-CollectionManager.TimeInHoursThatSongConsideredIsRecentlyAdded));
             }
             else if (_filter.CollectionId.HasValue)
             {

@@ -248,7 +248,7 @@ namespace IxleLia.UI.Controls
 						// setter ignores writes, which keeps the dragged boundary fixed.
 						_isMouseDown = true;
 
-						// Issue #19060252: A boundary can be moved in place and then moved back to its original position.  
+						// A boundary can be moved in place and then moved back to its original position.  
 						// Save song structure data only when moving has actually occurred.
 						SongStructure.BeginInteractiveEdit();
 

@@ -1955,7 +1955,7 @@ namespace IxleLia.UI.ViewModels
                 {
                     // Recently Added means added within the last 24 hours of local time, measured
                     // when the query is built.
-                    yield return q => q.Where(x => x.DateAdded >= DateTime.Now.AddHours(-24));
+                    yield return q => q.Where(x => x.DateAdded >= DateTime.Now.AddHours(-CollectionManager.TimeInHoursThatSongConsideredIsRecentlyAdded));
                 }
                 else if (_currentCollectionType == CollectionType.EnergyRange)
                 {
