@@ -1,186 +1,212 @@
+/*
+ * The cue-point tuning service of CueDevMode. It holds the parameters of the engine's cue-point
+ * detection (boost factor, downbeats only, even-beat boost), the algorithms and waveform render
+ * modes to choose from, and measures how well the detection predicts the cue points stored for
+ * songs: each predicted cue point within half a beat of a stored one is a hit. The parameter values
+ * are kept in a JSON file in the data directory (SaveToDB) and read back when the service starts.
+ */
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
+using Danceability.AudioEngine;
+using IxleLia.CLR;
 using IxleLia.Data;
 using IxleLia.Framework.INPC;
+using IxleLia.Framework.UI;
+using IxleLia.Services;
+using Newtonsoft.Json;
 
 namespace IxleLia.CuePointDev
 {
-	public class CuePointPredictionPerformance
-	{
-		public string FilePath;
-		public IList<SongEnergySegment> ReferenceCuePoints { get; set; }
-		public IList<SongEnergySegment> PredictedCuePoints { get; set; }
-		public BeatGrid ReferenceBeatGrid;
-		public BeatGrid PredictedBeatGrid;
-		public int HitCount { get; set; }
-		public int MissCount { get; set; }
-		public double HitRate { get; set; }
-		public double MissRate { get; set; }
-		public double Score { get; set; }
-		public bool CorrectTempo;
-		public bool CorrectInitialPhraseStart;
-		public bool CorrectPhraseStarts;
-		public bool ReferenceHasFixedTempo;
-		public int ReferencePhraseLengthHCF;
-		public double InitialPhraseStartError;
-		public double ReferenceTempo;
-		public double PredictedTempo;
-		public IList<double> PrioritizedHitRates { get; set; }
-		public CuePointPredictionPerformance PerformanceForOptimalCuePointLimit { get; set; }
-		public double? EstimatedTempoError;
-		public double? TempoError;
-		public int PhaseErrorMask;
-		public double PhaseError;
-		/// <summary>
-		/// This is the part of PhaseError left after removing the nearest whole beat, so it always
-		/// lies between -0.5 and 0.5. Example: 2.3 gives 0.3.
-		/// </summary>
-		public double SubBeatError => PhaseError - ( Math.Round( PhaseError / 1.0 ) * 1.0 );
+    public class CuePointDevService : Observable, IService
+    {
+        private const string BoostFactorId = "BoostFactor";
+        private const string UseDownbeatsId = "UseDownbeats";
+        private const string AddEvenBeatsId = "AddEvenBeatsToBoostedScores";
+        private const int LatestAlgorithmVersion = 3;
 
-		/// <summary>
-		/// Returns 1 when this instance is better: a lower phase error mask wins, and the smaller
-		/// absolute sub-beat error breaks a tie.
-		/// </summary>
-		public int CompareDownbeatPerformance( CuePointPredictionPerformance p2 )
-		{
-			var p1 = this;
-			if ( p1.PhaseErrorMask < p2.PhaseErrorMask )
-				return 1;
-			if ( p1.PhaseErrorMask > p2.PhaseErrorMask )
-				return -1;
-			if ( Math.Abs( p1.SubBeatError ) < Math.Abs( p2.SubBeatError ) )
-				return 1;
-			if ( Math.Abs( p1.SubBeatError ) > Math.Abs( p2.SubBeatError ) )
-				return -1;
-			return 0;
-		}
+        private readonly ICollectionManager _collectionManager;
+        private readonly string _parametersFile;
+        private double _analysisProgress;
+        private string _analysisResultsText;
 
-		public int CompareTempoPerformance( CuePointPredictionPerformance p2 )
-		{
-			var p1 = this;
-			// A missing TempoError ranks below any known error. After that, the smaller absolute
-			// error returns 1.
-			if ( !p1.TempoError.HasValue && !p2.TempoError.HasValue )
-				return 0;
-			if ( !p1.TempoError.HasValue )
-				return -1;
-			if ( !p2.TempoError.HasValue )
-				return 1;
-			if ( Math.Abs( p1.TempoError.Value ) < Math.Abs( p2.TempoError.Value ) )
-				return 1;
-			if ( Math.Abs( p1.TempoError.Value ) > Math.Abs( p2.TempoError.Value ) )
-				return -1;
-			return 0;
-		}
-	}
+        public CuePointDevService(ICollectionManager collectionManager)
+            : this(collectionManager, Path.Combine(ApplicationPaths.DataDirectory, "CuePointDevParameters.json"))
+        {
+        }
 
-	public class CuePointAnalysisParameterDTO
-	{
-		public string Algorithm { get; set; }
-		public string Id { get; set; }
-		public double Value { get; set; }
-	}
+        public CuePointDevService(ICollectionManager collectionManager, string parametersFile)
+        {
+            _collectionManager = collectionManager;
+            _parametersFile = parametersFile;
 
-	public class CuePointDevDTO
-	{
-		public List<CuePointAnalysisParameterDTO> Parameters { get; set; }
-	}
+            Algorithms = new ObservableCollection<CuePointAnalysisAlgorithm>(
+                Enumerable.Range(0, CuePointAnalysis.GetAnalysisUnitCount()).Select(i => new CuePointAnalysisAlgorithm(LatestAlgorithmVersion - i)));
+            CurrentAlgorithm = new ItemSelection<CuePointAnalysisAlgorithm>();
+            CurrentAlgorithm.AddRange(Algorithms.Take(1));
 
-	public class CuePointAnalysisParameter : Observable
-	{
-		private string _name;
-		private double _normalizedValue;
-		public string Algorithm { get; set; }
-		public string Id { get; set; }
+            // The engine draws with its own renderer only (CuePointAnalysis.GetExternalWaveformRenderer
+            // gives none), so there is a single mode.
+            WaveformRenderModes = new ObservableCollection<CuePointAnalysisWaveformRenderMode>
+            {
+                new CuePointAnalysisWaveformRenderMode { Algorithm = LatestAlgorithmVersion.ToString(), Id = "Detailed", Name = "Detailed waveform" }
+            };
+            CurrentWaveformRenderMode = new ItemSelection<CuePointAnalysisWaveformRenderMode>();
+            CurrentWaveformRenderMode.AddRange(WaveformRenderModes.Take(1));
+            CurrentWaveformRenderMode.SelectionChanged += (sender, args) => WaveformRendererChanged?.Invoke(this, EventArgs.Empty);
 
-		public string Name
-		{
-			get { return _name; }
-			set
-			{
-				if ( _name == value )
-					return;
-				_name = value;
-				OnPropertyChanged( nameof( Name ) );
-			}
-		}
-		public double NormalizedValue
-		{
-			get { return _normalizedValue; }
-			set
-			{
-				if ( _normalizedValue == value )
-					return;
-				_normalizedValue = value;
-				OnPropertyChanged( nameof( NormalizedValue ) );
-				OnPropertyChanged( nameof( Value ) );
-				OnPropertyChanged( nameof( ValueDisplayString ) );
-			}
-		}
-		public double Value
-		{
-			get { return NormalizedToPlainValue( _normalizedValue ); }
-			set
-			{
-				// The normalized field is never snapped, so a value is skipped when it maps to the
-				// current snapped plain value or to the same normalized position.
-				if ( NormalizedToPlainValue( _normalizedValue ) == value || PlainToNormalizedValue( value ) == _normalizedValue )
-					return;
-				_normalizedValue = PlainToNormalizedValue( value );
-				OnPropertyChanged( nameof( Value ) );
-				OnPropertyChanged( nameof( NormalizedValue ) );
-				OnPropertyChanged( nameof( ValueDisplayString ) );
-			}
-		}
-		public string ValueDisplayString => $"{Value:0.000}";
-		public double MinimumValue { get; set; }
-		public double MaximumValue { get; set; } = 1.0;
-		public double StepSize { get; set; }
-		/// <summary>
-		/// This expresses the step as a fraction of the range, matching the 0..1 scale of
-		/// NormalizedValue. Example: step 0.5 over range 0..10 gives 0.05.
-		/// </summary>
-		public double TickFrequency => StepSize / ( MaximumValue - MinimumValue );
-		public bool IsSnapToTickEnabled => TickFrequency > 0;
+            AnalysisParameters = new ObservableCollection<CuePointAnalysisParameter>
+            {
+                CreateParameter(BoostFactorId, "Boost factor", 0, 16, 0.5, 8),
+                CreateParameter(UseDownbeatsId, "Downbeats only", 0, 1, 1, 0),
+                CreateParameter(AddEvenBeatsId, "Boost even beats", 0, 1, 1, 1)
+            };
+            LoadParameters();
+        }
 
-		public void SetRange( double min, double max, double step )
-		{
-			if ( MinimumValue == min && MaximumValue == max && StepSize == step )
-				return;
-			// Value is read under the old range and written back under the new one, so the plain
-			// value stays put and only its normalized position moves. Example: 0.5 in range 0..1
-			// becomes 0.25 in range 0..2.
-			double v = Value;
-			MinimumValue = min;
-			MaximumValue = max;
-			StepSize = step;
-			OnPropertyChanged( nameof( MinimumValue ) );
-			OnPropertyChanged( nameof( MaximumValue ) );
-			OnPropertyChanged( nameof( StepSize ) );
-			OnPropertyChanged( nameof( TickFrequency ) );
-			OnPropertyChanged( nameof( IsSnapToTickEnabled ) );
-			Value = v;
-			OnPropertyChanged( nameof( Value ) );
-			OnPropertyChanged( nameof( NormalizedValue ) );
-			OnPropertyChanged( nameof( ValueDisplayString ) );
-		}
+        public event EventHandler WaveformRendererChanged;
 
-		private double NormalizedToPlainValue( double v )
-		{
-			double v2 = MinimumValue + ( MaximumValue - MinimumValue ) * v;
-			if ( IsSnapToTickEnabled && StepSize > 0 )
-			{
-				// Snapping counts steps from MinimumValue, not from zero. With min 0.1 and step
-				// 0.25, a raw 0.4 gives 0.1 + round(1.2) * 0.25 = 0.35.
-				v2 = Math.Round( ( ( v2 - MinimumValue ) / StepSize ) ) * StepSize + MinimumValue;
-			}
-			return v2;
-		}
-		private double PlainToNormalizedValue( double v )
-		{
-			// Values outside the range give normalized values below 0 or above 1 and are not
-			// clamped. Equal minimum and maximum divide by zero.
-			return ( v - MinimumValue ) / ( MaximumValue - MinimumValue );
-		}
-	}
+        public double AnalysisProgress
+        {
+            get { return _analysisProgress; }
+            private set { _analysisProgress = value; OnPropertyChanged(); }
+        }
+
+        public string AnalysisResultsText
+        {
+            get { return _analysisResultsText; }
+            private set { _analysisResultsText = value; OnPropertyChanged(); }
+        }
+
+        public ObservableCollection<CuePointAnalysisParameter> AnalysisParameters { get; }
+
+        public ObservableCollection<CuePointAnalysisWaveformRenderMode> WaveformRenderModes { get; }
+
+        public ItemSelection<CuePointAnalysisWaveformRenderMode> CurrentWaveformRenderMode { get; }
+
+        public ObservableCollection<CuePointAnalysisAlgorithm> Algorithms { get; }
+
+        public ItemSelection<CuePointAnalysisAlgorithm> CurrentAlgorithm { get; }
+
+        public void SaveToDB()
+        {
+            var dto = new CuePointDevDTO
+            {
+                Parameters = AnalysisParameters.Select(p => new CuePointAnalysisParameterDTO { Algorithm = p.Algorithm, Id = p.Id, Value = p.Value }).ToList()
+            };
+            File.WriteAllText(_parametersFile, JsonConvert.SerializeObject(dto, Formatting.Indented));
+        }
+
+        private void LoadParameters()
+        {
+            if (!File.Exists(_parametersFile))
+            {
+                return;
+            }
+
+            var dto = JsonConvert.DeserializeObject<CuePointDevDTO>(File.ReadAllText(_parametersFile));
+            foreach (var saved in dto?.Parameters ?? new List<CuePointAnalysisParameterDTO>())
+            {
+                var parameter = AnalysisParameters.FirstOrDefault(p => p.Algorithm == saved.Algorithm && p.Id == saved.Id);
+                if (parameter != null)
+                {
+                    parameter.Value = saved.Value;
+                }
+            }
+        }
+
+        private static CuePointAnalysisParameter CreateParameter(string id, string name, double min, double max, double step, double defaultValue)
+        {
+            var parameter = new CuePointAnalysisParameter { Algorithm = LatestAlgorithmVersion.ToString(), Id = id, Name = name };
+            parameter.SetRange(min, max, step);
+            parameter.Value = defaultValue;
+            return parameter;
+        }
+
+        private double GetParameterValue(string id) => AnalysisParameters.First(p => p.Id == id).Value;
+
+        /// <summary>
+        /// Runs the detection on each analysed song of the list with the current parameters and
+        /// compares it with the song's stored cue points; files that are not analysed are skipped.
+        /// The results and the progress are published through AnalysisResultsText and
+        /// AnalysisProgress.
+        /// </summary>
+        public Task<IList<CuePointPredictionPerformance>> CalculateCuePointPerformance(List<string> filePaths)
+        {
+            var version = CurrentAlgorithm.FirstOrDefault()?.Version ?? LatestAlgorithmVersion;
+            var boostFactor = GetParameterValue(BoostFactorId);
+            var useDownbeats = GetParameterValue(UseDownbeatsId) >= 0.5;
+            var addEvenBeats = GetParameterValue(AddEvenBeatsId) >= 0.5;
+            AnalysisProgress = 0;
+            AnalysisResultsText = "Analysing...";
+
+            return Task.Run(() =>
+            {
+                var results = new List<CuePointPredictionPerformance>();
+                var text = new StringBuilder();
+                for (var i = 0; i < filePaths.Count; i++)
+                {
+                    var performance = CalculatePerformance(filePaths[i], version, boostFactor, useDownbeats, addEvenBeats);
+                    if (performance != null)
+                    {
+                        results.Add(performance);
+                        text.AppendLine($"{Path.GetFileName(performance.FilePath)}: {performance.HitCount} hits, {performance.MissCount} misses, hit rate {performance.HitRate:0.00}");
+                    }
+                    AnalysisProgress = (i + 1) / (double)filePaths.Count;
+                }
+
+                text.Insert(0, results.Count == 0
+                    ? "No analysed songs with cue points.\n"
+                    : $"Mean hit rate {results.Average(r => r.HitRate):0.00}, mean score {results.Average(r => r.Score):0.00} over {results.Count} songs\n");
+                AnalysisResultsText = text.ToString();
+                return (IList<CuePointPredictionPerformance>)results;
+            });
+        }
+
+        private CuePointPredictionPerformance CalculatePerformance(string filePath, int version, double boostFactor, bool useDownbeats, bool addEvenBeats)
+        {
+            var songId = _collectionManager.FindSongByFileName(filePath);
+            if (songId == null || !File.Exists(filePath))
+            {
+                return null;
+            }
+
+            var song = _collectionManager.GetSong(songId.Value);
+            var structure = _collectionManager.GetSongStructure(songId.Value);
+            if (song?.Tempo == null || song.Tempo <= 0 || structure == null || structure.EnergySegments.Count == 0)
+            {
+                return null;
+            }
+
+            var tempo = song.Tempo.Value;
+            var grid = structure.CreateBeatGrid(tempo, structure.EnergySegments.Max(s => s.EndTime));
+            var detection = Core.DetectLikelyCuePoints(version, filePath, grid.Beats, tempo, grid.Beats[0], null, boostFactor, useDownbeats, addEvenBeats, null);
+
+            var reference = structure.EnergySegments.ToList();
+            var predicted = detection.PredictedCuePoints
+                .Select(c => new SongEnergySegment(TimeSpan.FromSeconds(c.Item1), TimeSpan.FromSeconds(c.Item1), 0))
+                .ToList();
+            var tolerance = 30.0 / tempo;
+            var hits = predicted.Count(p => reference.Any(r => Math.Abs((r.StartTime - p.StartTime).TotalSeconds) <= tolerance));
+
+            return new CuePointPredictionPerformance
+            {
+                FilePath = filePath,
+                ReferenceCuePoints = reference,
+                PredictedCuePoints = predicted,
+                HitCount = hits,
+                MissCount = predicted.Count - hits,
+                HitRate = (double)hits / reference.Count,
+                MissRate = predicted.Count == 0 ? 0 : (double)(predicted.Count - hits) / predicted.Count,
+                // Hits found among the stored cue points, less the share of false alarms.
+                Score = (double)hits / reference.Count - (predicted.Count == 0 ? 0 : (double)(predicted.Count - hits) / predicted.Count),
+                ReferenceTempo = tempo,
+                PredictedTempo = tempo
+            };
+        }
+    }
 }
