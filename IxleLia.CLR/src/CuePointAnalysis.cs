@@ -69,14 +69,14 @@ namespace IxleLia.CLR {
 
 	public class CuePointAnalysis {
 		public static int GetAnalysisUnitCount() {
-			return Module1.GetAnalysisUnitCount();
+			return CuePointAnalysisNative.GetAnalysisUnitCount();
 		}
 		/// <summary>
 		/// Returns the native renderer pointer as an IntPtr without wrapping or ownership, so
 		/// callers must not assume this class frees it.
 		/// </summary>
 		public static unsafe IntPtr GetExternalWaveformRenderer() {
-			return (IntPtr)Module1.GetExternalWaveformRenderer();
+			return (IntPtr)CuePointAnalysisNative.GetExternalWaveformRenderer();
 		}
 		public CuePointAnalysis() {
 		}

@@ -1,7 +1,7 @@
 // Stand-in for the native functions of IxleLia.CLR: the cue-point analysis units and the external waveform renderer.
 namespace IxleLia.CLR
 {
-  public static class Module1
+  public static class CuePointAnalysisNative
   {
     /// <summary>The number of cue-point algorithms the engine implements.</summary>
     public static int GetAnalysisUnitCount()
