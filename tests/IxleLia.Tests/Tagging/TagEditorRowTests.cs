@@ -61,9 +61,7 @@ namespace IxleLia.Tests.Tagging
         [Fact]
         public void Global_replace_and_extra_space_removal_change_the_chosen_tags_of_every_row()
         {
-            var editor = (TagEditor)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(TagEditor));
-            SetField(editor, "<Tracks>k__BackingField", new ChildMonitoringBulkUpdateObservableCollection<EditableTrackTagsModel>());
-            SetField(editor, "_tracksLock", new object());
+            var editor = EditorWithRowsOnly();
             var first = Row("one.mp3", "Old  Tune ", "The  Band");
             var second = Row("two.mp3", "Another OLD tune", "Old Solo");
             editor.Tracks.Add(first);
@@ -80,9 +78,7 @@ namespace IxleLia.Tests.Tagging
         [Fact]
         public void Files_renamed_from_their_tags_stay_in_their_folder_and_are_found_by_the_new_name()
         {
-            var editor = (TagEditor)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(TagEditor));
-            SetField(editor, "<Tracks>k__BackingField", new ChildMonitoringBulkUpdateObservableCollection<EditableTrackTagsModel>());
-            SetField(editor, "_tracksLock", new object());
+            var editor = EditorWithRowsOnly();
             SetField(editor, "_editableTrackLookupLock", new object());
             SetField(editor, "_fileUpdateManager", Stub<IFileUpdateManager>.Create((name, args) => { ((Action)args[0])(); return null; }));
             SetField(editor, "_collectionManager", Stub<ICollectionManager>.Create((name, args) => null));
@@ -96,6 +92,14 @@ namespace IxleLia.Tests.Tagging
 
             Assert.True(System.IO.File.Exists(renamed));
             Assert.Equal(new[] { renamed }, lookup.Keys);
+        }
+
+        private static TagEditor EditorWithRowsOnly()
+        {
+            var editor = (TagEditor)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(TagEditor));
+            SetField(editor, "<Tracks>k__BackingField", new ChildMonitoringBulkUpdateObservableCollection<EditableTrackTagsModel>());
+            SetField(editor, "_tracksLock", new object());
+            return editor;
         }
 
         private static void SetField(object target, string name, object value)
