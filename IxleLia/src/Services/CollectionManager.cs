@@ -699,11 +699,11 @@ namespace IxleLia.Services
                 using (var tx = session.BeginTransaction())
                 {
                     session.CreateQuery("DELETE FROM SongCollectionMembership").ExecuteUpdate();
-                    session.CreateQuery("DELETE FROM SongSegment; ").ExecuteUpdate();
-                    session.CreateQuery("DELETE FROM Collection; ").ExecuteUpdate();
-                    session.CreateQuery("DELETE FROM SerializedSongStructure; DELETE FROM Song;")
+                    session.CreateQuery("DELETE FROM SongSegment").ExecuteUpdate();
+                    session.CreateQuery("DELETE FROM Collection").ExecuteUpdate();
+                    session.CreateQuery("DELETE FROM SerializedSongStructure")
                         .ExecuteUpdate();
-                    session.CreateQuery("DELETE FROM Song;").ExecuteUpdate();
+                    session.CreateQuery("DELETE FROM Song").ExecuteUpdate();
 
                     tx.Commit();
                 }
@@ -1262,9 +1262,7 @@ namespace IxleLia.Services
                             session.Delete(songCollectionMembership);
                         }
 
-                        // Every file must have a Song here, unlike the filters above, or this
-                        // throws.
-                        var songIds = songs.Select(s => s.Song.ID);
+                        var songIds = songs.Where(s => s.Song != null).Select(s => s.Song.ID);
                         // Songs left in no other collection are deleted through the song manager;
                         // the returned task is not awaited, so the deletion is not part of this
                         // transaction.
@@ -1656,7 +1654,8 @@ namespace IxleLia.Services
                     {
                         // The left join keeps memberships whose collection is of another type;
                         // "collection.id is null" then selects memberships in the given type, and
-                        // songs can appear once per such membership.
+                        // songs can appear once per such membership. A song with any membership
+                        // in a collection of another type is left out.
                         var songsQuery = session.CreateSQLQuery(@"select song.ID, [File] from song
                                                             join songCollectionMembership membership
                                                             on song.id = membership.songid
@@ -1664,6 +1663,9 @@ namespace IxleLia.Services
                                                             on collection.id = membership.collectionid
                                                             and collection.LibraryTypeId <> :libraryType
                                                             where collection.id is null
+                                                            and not exists (select 1 from songCollectionMembership other
+                                                                join collection otherCollection on otherCollection.id = other.collectionid
+                                                                where other.songid = song.id and otherCollection.LibraryTypeId <> :libraryType)
                                                     ")
                             .AddScalar("ID", NHibernateUtil.Guid)
                             .AddScalar("File", NHibernateUtil.String)

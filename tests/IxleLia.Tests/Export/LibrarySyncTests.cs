@@ -8,6 +8,7 @@ using NHibernate;
 using IxleLia.Audio.ITunes;
 using IxleLia.Audio.Traktor;
 using IxleLia.Data;
+using IxleLia.Domain;
 using IxleLia.Framework.UI;
 using IxleLia.Messages;
 using IxleLia.Services;
@@ -58,20 +59,39 @@ namespace IxleLia.Tests.Export
         /// </summary>
         private TraktorLibrarySynchronizer CreateTraktorSynchronizer()
         {
-            var reader = new TraktorCollectionXmlFileReader(_settings);
-            var xDocReader = new TraktorXDocReader();
-            var writer = new TraktorXmlFileWriter(reader, new TraktorCuePointElementBuilder(), new TraktorBeatGridService(xDocReader), xDocReader, null, _settings);
-            var library = new TraktorLibraryService(_settings, reader, CollectionManager, Container.Resolve<ISupportedFilesService>(), writer);
+            var library = CreateTraktorLibrary();
             var queue = new ImportThirdPartySongsQueueService(new FileAnalysisTaskProvider(null, null, CollectionManager, null, null));
             return new TraktorLibrarySynchronizer(CollectionManager, Container.Resolve<ISongManager>(), Container.Resolve<Lazy<ISessionFactory>>(), Messenger,
                 queue, library, new TraktorSynchronizeProgressReporter(library));
+        }
+
+        private TraktorLibraryService CreateTraktorLibrary()
+        {
+            var reader = new TraktorCollectionXmlFileReader(_settings);
+            var xDocReader = new TraktorXDocReader();
+            var writer = new TraktorXmlFileWriter(reader, new TraktorCuePointElementBuilder(), new TraktorBeatGridService(xDocReader), xDocReader, null, _settings);
+            return new TraktorLibraryService(_settings, reader, CollectionManager, Container.Resolve<ISupportedFilesService>(), writer);
+        }
+
+        [Fact]
+        public void Reading_a_Traktor_library_reports_the_share_of_its_file_read_in_percent()
+        {
+            var collectionFile = Path.Combine(Root, "collection.nml");
+            File.WriteAllText(collectionFile, new string(' ', 10000));
+            _settings.TraktorCustomFileLocation = collectionFile;
+            var step = new ReadThirdPartyLibraryProgressStep(CreateTraktorLibrary(), 1, "Reading Traktor Library");
+
+            // Four songs of 500 bytes each are a fifth of the file.
+            step.IncrementProgress(4);
+
+            Assert.Equal(20, step.Progress);
         }
 
         [Fact]
         public void A_Traktor_collection_changed_on_disk_is_synced_into_the_database()
         {
             var collectionFile = Path.Combine(Root, "collection.nml");
-            File.WriteAllText(collectionFile, Nml(Playlist("Warm up", "u1", "a.mp3") + Playlist("_LOOPS", "u2"), "a.mp3", "b.mp3"));
+            File.WriteAllText(collectionFile, Nml(Playlist("Warm up", "u1", "a.mp3") + Playlist("_LOOPS", "u2"), "a.mp3", "b.mp3", "d.mp3"));
             _settings.TraktorCustomFileLocation = collectionFile;
             var errors = new List<ErrorImportingThirdPartyLibraryMessage>();
             var synchronizer = CreateTraktorSynchronizer();
@@ -82,7 +102,11 @@ namespace IxleLia.Tests.Export
 
                 Assert.Equal(new[] { "Warm up" }, CollectionManager.GetCollections(LibraryTypes.Traktor).Result.Select(c => c.Name));
                 Assert.Equal(new[] { @"C:\Music\a.mp3" }, FilesIn("Warm up"));
-                Assert.Equal(new[] { @"C:\Music\b.mp3" }, FilesInCollection(CollectionManager.GetLibraryRootCollectionId(LibraryTypes.Traktor)));
+                Assert.Equal(new[] { @"C:\Music\b.mp3", @"C:\Music\d.mp3" }, FilesInCollection(CollectionManager.GetLibraryRootCollectionId(LibraryTypes.Traktor)));
+
+                // The user also keeps d.mp3 in this program's own library.
+                Assert.True(CollectionManager.TryGetSongByFileName(@"C:\Music\d.mp3", out var kept));
+                CollectionManager.AddToCollection(new[] { new QueuedFile(kept, true) }, LibraryRootId);
 
                 File.WriteAllText(collectionFile, Nml(Playlist("Warm up (new)", "u1", "b.mp3", "c.mp3") + Playlist("Peak", "u3", "c.mp3"), "b.mp3", "c.mp3"));
                 Assert.True(synchronizer.Synchronize().Wait(TimeSpan.FromSeconds(60)));
@@ -93,6 +117,7 @@ namespace IxleLia.Tests.Export
             Assert.Equal(new[] { @"C:\Music\c.mp3" }, FilesIn("Peak"));
             Assert.Empty(FilesInCollection(CollectionManager.GetLibraryRootCollectionId(LibraryTypes.Traktor)));
             Assert.DoesNotContain(CollectionManager.GetSongs(null).Result, s => s.File == @"C:\Music\a.mp3");
+            Assert.Equal(new[] { @"C:\Music\d.mp3" }, FilesInCollection(LibraryRootId));
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System.Linq;
 using IxleLia.Data;
+using IxleLia.Domain;
 using IxleLia.Messages;
 using Xunit;
 
@@ -21,6 +22,30 @@ namespace IxleLia.Tests.Library
             Assert.Null(CollectionManager.GetSong(deleted));
             Assert.Equal(new[] { files[1].FullPath }, FilesInCollection(LibraryRootId));
             Assert.Equal(new[] { files[1].FullPath }, FilesInCollection(collectionId));
+        }
+
+        [Fact]
+        public void Songs_taken_out_of_the_library_and_in_no_other_collection_are_deleted()
+        {
+            var files = SaveSongs(new[] { CreateFile("a.mp3") });
+
+            // A file still waiting for analysis has no song yet.
+            CollectionManager.RemoveFromCollection(files.Append(new QueuedFile(CreateFile("b.mp3"))), LibraryRootId);
+            WaitForDatabaseWrites();
+
+            Assert.Null(CollectionManager.GetSong(files[0].Song.ID));
+        }
+
+        [Fact]
+        public void Clearing_the_database_removes_every_song_and_collection()
+        {
+            var files = SaveSongs(new[] { CreateFile("a.mp3") });
+            CollectionManager.AddToCollection(files, CollectionManager.AddCollection("Party", LibraryTypes.IxleLia, 0));
+
+            CollectionManager.ClearDatabase();
+
+            Assert.Equal(0, CollectionManager.GetSongCount(null));
+            Assert.Empty(CollectionManager.GetCollections(null, false, true).Result);
         }
     }
 }

@@ -41,8 +41,8 @@ namespace IxleLia.Services.ProgressReporting
             {
                 _totalSongsRead += increment;
                 // For example 500 songs of 8,000 bytes average in a 400,000,000 byte file gives
-                // 4,000,000 / 400,000,000, which rounds to 0.
-                _progress = System.Convert.ToInt32((_totalSongsRead * _cachedAverageSongSize).Value / (double)_cachedFileSize.Value);
+                // 100 * 4,000,000 / 400,000,000, which is 1 percent.
+                _progress = System.Math.Min(100, System.Convert.ToInt32(100 * (_totalSongsRead * _cachedAverageSongSize).Value / (double)_cachedFileSize.Value));
             }
         }
     }
