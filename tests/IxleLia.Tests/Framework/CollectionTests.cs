@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.ComponentModel;
+using System.Linq;
 using IxleLia.Framework.Collections;
 using IxleLia.Framework.INPC;
 using Xunit;
@@ -25,6 +26,20 @@ namespace IxleLia.Tests.Framework
 
             Assert.Equal(NotifyCollectionChangedAction.Reset, Assert.Single(actions));
             Assert.Equal(new[] { "a", "b", "c" }, collection);
+        }
+
+        [Fact]
+        public void Items_picked_from_the_lookup_collection_itself_are_removed_and_no_longer_found()
+        {
+            var collection = new BulkUpdateObservableCollectionWithLookup<Item, int>(i => i.GetHashCode());
+            var kept = new Item();
+            var removed = new Item();
+            collection.AddRange(new[] { removed, kept });
+
+            collection.RemoveRange(collection.Where(i => i == removed));
+
+            Assert.Equal(new[] { kept }, collection);
+            Assert.Null(collection.GetByKey(removed.GetHashCode()));
         }
 
         [Fact]

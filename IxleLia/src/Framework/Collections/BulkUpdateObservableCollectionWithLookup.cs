@@ -58,7 +58,7 @@ namespace IxleLia.Framework.Collections
 
         public void RemoveRange(IEnumerable<T> items)
         {
-            foreach (var item in items)
+            foreach (var item in items.ToArray())
             {
                 ProcessRemovedItem(item);
                 Items.Remove(item);
