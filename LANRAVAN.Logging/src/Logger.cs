@@ -117,14 +117,14 @@ namespace LANRAVAN.Logging
         }
 
         /// <summary>
-        /// Log an exception as a warning (recorded with the Fatal level)
+        /// Log an exception as a warning
         /// </summary>
         /// <param name="ex"></param>
         /// <param name="extraData"></param>
         public void LogWarning(Exception ex, object extraData = null)
         {
 
-            LogExceptionInternal(ex, ErrorLevel.Fatal, extraData);
+            LogExceptionInternal(ex, ErrorLevel.Warning, extraData);
         }
 
         /// <summary>

@@ -8,6 +8,7 @@ using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using LANRAVAN.Infrastructure.Settings;
+using LANRAVAN.Logging;
 using LANRAVAN.Logging.Feedback;
 using Newtonsoft.Json;
 using Xunit;
@@ -107,6 +108,23 @@ namespace LANRAVAN.Libraries.Tests
                         Directory.Delete(folder, true);
                 }
             }
+        }
+
+        private class RecordingLogger : LANRAVAN.Logging.ILogger
+        {
+            public List<ErrorLevel> Levels { get; } = new List<ErrorLevel>();
+
+            public void Log(string message, ErrorLevel errorLevel, object data = null) => Levels.Add(errorLevel);
+        }
+
+        [Fact]
+        public void AnExceptionLoggedAsAWarningKeepsTheWarningLevel()
+        {
+            var sink = new RecordingLogger();
+
+            new Logger("", "10.0.1", sink).LogWarning(new InvalidOperationException("Deck stalled"));
+
+            Assert.Equal(ErrorLevel.Warning, Assert.Single(sink.Levels));
         }
 
         private static int FreeLoopbackPort()
