@@ -381,7 +381,7 @@ namespace IxleLia.Audio
 
         void CheckForNewJobs()
         {
-            if (_pendingCheckForNewJobs)
+            if (_pendingCheckForNewJobs || _isPaused)
             {
                 return;
             }
@@ -978,7 +978,7 @@ namespace IxleLia.Audio
 
         /// <summary>
         /// Drains all queued graph events without waiting. A completion starts the next pass or
-        /// finishes the job; an abort finishes it without another pass.
+        /// finishes the job; an abort fails it without another pass.
         /// </summary>
         private void ProcessDirectShowMessageForJob(AnalysisJob job, bool complete, bool error)
         {
@@ -1023,6 +1023,10 @@ namespace IxleLia.Audio
                     var mediaControl = (IMediaControl) job.FilterGraph;
                     DsError.ThrowExceptionForHR(mediaControl.Stop());
 
+                    if (error)
+                    {
+                        throw new InvalidOperationException("The audio graph aborted the analysis of " + job.FileName);
+                    }
                     CompleteProcessing(job);
                 }
             }
