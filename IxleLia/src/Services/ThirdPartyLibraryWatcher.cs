@@ -53,8 +53,18 @@ namespace IxleLia.Services
                         // watched paths, so overlapping file events queue instead of syncing
                         // concurrently.
                         await _watcherSemaphore.WaitAsync();
-                        await service.Synchronize();
-                        _watcherSemaphore.Release();
+                        try
+                        {
+                            await service.Synchronize();
+                        }
+                        catch (Exception ex)
+                        {
+                            Tracing.TraceHandledError(ex);
+                        }
+                        finally
+                        {
+                            _watcherSemaphore.Release();
+                        }
                     });
                 }
             }
