@@ -440,7 +440,8 @@ namespace IxleLia.Models
 
         private void RemoveSegment<T>(IList<T> segments, T segment) where T : EditableSegment
         {
-            if (segment == null)
+            // The last segment left is never removed, as in MergeOrDeleteSegments.
+            if (segment == null || segments.Count < 2)
                 return;
 
             var boundaries = GetSegmentBoundaries(segments, segment);
@@ -448,8 +449,7 @@ namespace IxleLia.Models
             using (_undoManager.BeginTransaction(false))
             {
                 // The neighbouring segment takes over the removed span: the left one grows if it
-                // exists, otherwise the right one. A lone segment has neither neighbour, so the
-                // right one is null here.
+                // exists, otherwise the right one.
                 if (boundaries.HasLeft)
                 {
                     var leftSegment = boundaries.Left;

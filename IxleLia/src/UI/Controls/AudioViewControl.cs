@@ -712,8 +712,8 @@ namespace IxleLia.UI.Controls
             }
 
             // The message is published even when no segment was added, and carries the current
-            // segment count.
-            _messenger.Publish(new CuePointAmountChangedMessage(SongStructure.EnergySegments.Count));
+            // segment count, 0 without a song structure.
+            _messenger.Publish(new CuePointAmountChangedMessage(SongStructure?.EnergySegments.Count ?? 0));
         }
 
         private void HandleMouseWheel(object sender, MouseWheelEventArgs e)

@@ -1200,7 +1200,7 @@ namespace IxleLia.UI.ViewModels
 
             var msg = new RemoveMetadataAdditionsFromSongsRequest
             {
-                SongIds = SongSelection.Select(x => x.Song.ID).ToList(),
+                SongIds = SongSelection.Where(s => s?.Song != null).Select(s => s.Song.ID).ToList(),
                 Options = MetadataAdditionsRemovalOptions.FromTags
             };
 
@@ -2699,6 +2699,7 @@ namespace IxleLia.UI.ViewModels
 
         private void HandleReadTagsErrorMessage(ReadTagsErrorMessage errorMessage)
         {
+            _readTagErrors.RemoveAll(m => m.SongId == errorMessage.SongId);
             _readTagErrors.Add(errorMessage);
         }
 

@@ -26,8 +26,8 @@ namespace IxleLia.Framework.UI.Controls
                 {
                     HighlightBackgroundBrush = Brushes.Yellow
                 };
-                BindingOperations.SetBinding(behaviour, HighlightSearchTextBehaviour.SearchTextProperty, this.SearchTextBinding);
                 Interaction.GetBehaviors(element).Add(behaviour);
+                BindingOperations.SetBinding(behaviour, HighlightSearchTextBehaviour.SearchTextProperty, this.SearchTextBinding);
             }
             return element;
         }
